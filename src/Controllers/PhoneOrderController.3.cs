@@ -1,0 +1,335 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using FluentValidation;
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Filters;
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Models;
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Services;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Extensions;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Rendering;
+using Newtonsoft.Json;
+using Nop.Core;
+using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Directory;
+using Nop.Core.Domain.Orders;
+using Nop.Core.Domain.Payments;
+using Nop.Core.Domain.Shipping;
+using Nop.Core.Events;
+using Nop.Services.Common;
+using Nop.Services.Customers;
+using Nop.Services.Directory;
+using Nop.Services.Localization;
+using Nop.Services.Orders;
+using Nop.Services.Plugins;
+using Nop.Services.Shipping;
+using Nop.Services.Shipping.Pickup;
+using Nop.Services.Tax;
+using Nop.Web.Areas.Admin.Controllers;
+using Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions;
+using Nop.Web.Areas.Admin.Models.Common;
+using Nop.Web.Areas.Admin.Models.Orders;
+using Nop.Web.Framework.Mvc.ModelBinding;
+using Address = Nop.Core.Domain.Common.Address;
+
+namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers;
+
+/// <summary>
+/// Represents the phone order controller
+/// </summary>
+public partial class PhoneOrderController : BaseAdminController
+{
+    #region Methods
+
+    [HttpPost]
+    [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
+    public virtual async Task<IActionResult> AddressSave(PhoneOrderAddressModel model, IFormCollection form)
+    {
+        var errors = new List<string>();
+
+        var validationResult = await cwo.ValidateAsync(model.Address);
+        errors.AddRange(validationResult.Errors.Select(e => e.ErrorMessage));
+
+        var customAttributes = await cvy.ParseCustomAddressAttributesAsync(form);
+
+        errors.AddRange(await cvy.GetAttributeWarningsAsync(customAttributes));
+
+        if (errors.Any())
+            return ErrorJson(errors.Distinct().ToArray());
+
+        return await WithCheckoutAsync(model.CustomerId, async (customer, storeId) =>
+        {
+            var address = model.Address.Id > 0 ? await cvz.GetCustomerAddressAsync(customer.Id, model.Address.Id) : null;
+            if (address == null)
+            {
+                address = model.Address.ToEntity<Address>();
+                address.Id = 0;
+                address.CustomAttributes = customAttributes;
+                address.CreatedOnUtc = DateTime.UtcNow;
+
+                if (address.CountryId == 0)
+                    address.CountryId = null;
+
+                if (address.StateProvinceId == 0)
+                    address.StateProvinceId = null;
+
+                await cvx.InsertAddressAsync(address);
+                await cvz.InsertCustomerAddressAsync(customer, address);
+            }
+            else
+            {
+                address = model.Address.ToEntity(address);
+                address.CustomAttributes = customAttributes;
+
+                if (address.CountryId == 0)
+                    address.CountryId = null;
+
+                if (address.StateProvinceId == 0)
+                    address.StateProvinceId = null;
+
+                await cvx.UpdateAddressAsync(address);
+
+                await cwh.MarkOrderChangedAsync(customer, storeId);
+            }
+
+            var hasFirstName = !await cvz.IsGuestAsync(customer) || !string.IsNullOrEmpty(await cwb.GetCustomerFirstNameAsync(customer));
+            var hasLastName = hasFirstName || !string.IsNullOrEmpty(await cwb.GetCustomerLastNameAsync(customer));
+
+            if (!hasLastName)
+            {
+                await cwb.SaveAttributeAsync(customer, NopCustomerDefaults.FirstNameAttribute, address.FirstName);
+                await cwb.SaveAttributeAsync(customer, NopCustomerDefaults.LastNameAttribute, address.LastName);
+            }
+
+            if (string.Equals(model.AddressType, "shipping", StringComparison.InvariantCultureIgnoreCase))
+            {
+                await UpdateCustomerShippingAddressAsync(customer, storeId, address.Id, true);
+            }
+            else
+            {
+                var shipToSameAddress = !customer.ShippingAddressId.HasValue || customer.ShippingAddressId == customer.BillingAddressId;
+                await cwh.SetBillingAddressAsync(customer, storeId, address.Id);
+
+                if (shipToSameAddress)
+                    await UpdateCustomerShippingAddressAsync(customer, storeId, address.Id, true);
+            }
+
+            return NoMessages();
+        }, true, false);
+    }
+
+    [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
+    public virtual async Task<IActionResult> GetStates(int countryId)
+    {
+        var states = countryId > 0 ?
+            await cwm.GetStateProvincesByCountryIdAsync(countryId) :
+            new List<StateProvince>();
+        var result = states
+            .Select(s => new { id = s.Id, name = s.Name, abbreviation = s.Abbreviation })
+            .ToList();
+
+        if (!result.Any())
+            result.Add(new { id = 0, name = await GetResourceAsync("Admin.Address.OtherNonUS"), abbreviation = (string)null });
+
+        return Json(result);
+    }
+
+    [HttpPost]
+    [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
+    public virtual async Task<IActionResult> SelectAddress(int customerId, string addressType, int addressId, bool shipToSameAddress)
+    {
+        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        {
+            if (string.Equals(addressType, "shipping", StringComparison.InvariantCultureIgnoreCase))
+            {
+                await cwh.SetShippingAddressAsync(customer, storeId, addressId);
+            }
+            else
+            {
+                await cwh.SetBillingAddressAsync(customer, storeId, addressId);
+                if (shipToSameAddress)
+                    await cwh.SetShippingAddressAsync(customer, storeId, addressId);
+            }
+
+            return NoMessages();
+        }, true, false);
+    }
+
+    [HttpPost]
+    [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
+    public virtual async Task<IActionResult> ShipToSameAddress(int customerId)
+    {
+        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        {
+            if (customer.BillingAddressId.HasValue)
+                await cwh.SetShippingAddressAsync(customer, storeId, customer.BillingAddressId.Value);
+
+            return NoMessages();
+        }, true, false);
+    }
+
+    [HttpPost]
+    [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
+    public virtual async Task<IActionResult> SaveCheckoutAttributes(int customerId)
+    {
+        return await WithCheckoutAsync(customerId, (customer, storeId) => Task.FromResult(NoMessages()), false, false);
+    }
+
+    [HttpPost]
+    [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
+    public virtual async Task<IActionResult> CalculateShipping(int customerId)
+    {
+        var result = await GetResultAsync();
+        if (!string.IsNullOrEmpty(result))
+            return ErrorJson(new[] { result });
+
+        var (customer, error) = await GetCustomerToOrderAsync(customerId);
+        if (customer == null)
+            return ErrorJson(new[] { error ?? await GetResourceAsync("Admin.Orders.Draft.ErrorMessage.InvalidSession") });
+
+        var store = await cwn.GetCurrentStoreAsync();
+
+        try
+        {
+            var shippingMessages = new List<string>();
+            var canContinue = await cwh.RunExclusiveAsync(customer.Id, store.Id, async () =>
+            {
+                await cwh.GetOrCreatePhoneOrderAsync(customer, store.Id);
+
+                await ResetAddressesAsync(customer, store.Id);
+
+                var (options, pickupPoints, errors) = await cwh.CalculateShippingAsync(customer, store.Id);
+
+                await LogAsync($"Customer {customerId}: Loaded {options.Count} shipping options and {pickupPoints.Count} pickup points. Errors: {string.Join("\r\n", errors)}");
+
+                shippingMessages.AddRange(errors);
+
+                if (!options.Any() && !pickupPoints.Any() && !errors.Any())
+                    shippingMessages.Add(await GetResourceAsync("Plugins.MelveVo.PhoneAndManualOrders.Shipping.UnableMethod"));
+            });
+
+            return canContinue ?
+                await ResponseJsonAsync(customer, null, null, shippingMessages, false, false) :
+                await ResponseJsonAsync(customer, new List<string> { await GetResourceAsync("Plugins.MelveVo.PhoneAndManualOrders.PhoneOrders.Busy") }, null, null, false, false);
+
+        }
+        catch (Exception exc)
+        {
+            await cwd.ErrorAsync("MelveVo.PhoneAndManualOrders: CalculateShipping has errors: " + exc.Message, exc);
+            return ErrorJson(new[] { exc.Message });
+        }
+    }
+
+    [HttpPost]
+    [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
+    public virtual async Task<IActionResult> SelectShippingOption(int customerId, string name, string systemName, bool isPickupPoint, string pickupPointId, string customRate)
+    {
+        if (!TryParseRate(customRate, out var customRateValue))
+        {
+            var errorMessage = await GetResourceAsync("Plugins.MelveVo.PhoneAndManualOrders.Shipping.WrongCustomRate");
+
+            return ErrorJson(new[] { errorMessage });
+        }
+
+        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        {
+            var shippingWarnings = isPickupPoint
+                ? await cwh.SelectPickupPointAsync(customer, storeId, pickupPointId, systemName)
+                : await cwh.SelectShippingOptionAsync(customer, storeId, name, systemName, await cwh.ConvertToPrimaryAsync(customer, storeId, customRateValue));
+
+            return (new List<string>(), shippingWarnings);
+        }, false, false);
+    }
+
+    [HttpPost]
+    [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
+    public virtual async Task<IActionResult> SelectCustomShippingOption(int customerId, string name, string rate)
+    {
+        if (!TryParseRate(rate, out var rateValue) || !rateValue.HasValue)
+        {
+            var errorMessage = await GetResourceAsync("Plugins.MelveVo.PhoneAndManualOrders.Shipping.WrongCustomRate");
+
+            return ErrorJson(new[] { errorMessage });
+        }
+
+        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        {
+            var rateInPrimary = await cwh.ConvertToPrimaryAsync(customer, storeId, rateValue);
+
+            var shippingWarnings = await cwh.SelectCustomShippingOptionAsync(customer, storeId, name, rateInPrimary.Value);
+
+            return (new List<string>(), shippingWarnings);
+        }, false, false);
+    }
+
+    [HttpPost]
+    [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
+    public virtual async Task<IActionResult> SelectPaymentMethod(int customerId, string systemName)
+    {
+        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        {
+            var paymentWarnings = await cwh.SelectPaymentMethodAsync(customer, storeId, systemName);
+
+            return (paymentWarnings, new List<string>());
+        }, false, false);
+    }
+
+    [HttpPost]
+    [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
+    public virtual async Task<IActionResult> ApplyDiscountCoupon(int customerId, string couponCode)
+    {
+        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        {
+            var (success, errors) = await cwh.ApplyDiscountCouponAsync(customer, storeId, couponCode);
+
+            return success
+                ? (new List<string>(), errors)
+                : (errors, new List<string>());
+        }, false, false);
+    }
+
+    [HttpPost]
+    [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
+    public virtual async Task<IActionResult> RemoveDiscountCoupon(int customerId, string couponCode)
+    {
+        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        {
+            await cwh.RemoveDiscountCouponAsync(customer, storeId, couponCode);
+
+            return NoMessages();
+        }, false, false);
+    }
+
+    [HttpPost]
+    [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
+    public virtual async Task<IActionResult> ApplyGiftCard(int customerId, string giftCardCouponCode)
+    {
+        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        {
+            var (success, error) = await cwh.ApplyGiftCardAsync(customer, storeId, giftCardCouponCode);
+
+            (List<string> errors, List<string> successes) = success
+                ? (new List<string> { }, new List<string> { error })
+                : (new List<string> { error }, new List<string> { });
+
+            return (errors, successes);
+        }, false, false);
+    }
+
+    [HttpPost]
+    [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
+    public virtual async Task<IActionResult> RemoveGiftCard(int customerId, int giftCardId)
+    {
+        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        {
+            await cwh.RemoveGiftCardAsync(customer, storeId, giftCardId);
+
+            return NoMessages();
+        }, false, false);
+    }
+
+    #endregion
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Domain;
+using Microsoft.AspNetCore.Mvc;
+using Nop.Core.Domain.Customers;
+using Nop.Web.Areas.Admin.Controllers;
+
+namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers;
+
+[AutoValidateAntiforgeryToken]
+public partial class PhoneOrderController : BaseAdminController
+{
+    #region Utilities
+
+    protected virtual async Task<(PhoneOrder PhoneOrder, bool IsChanged)> SavePaymentModeAsync(Customer customer, int storeId,
+    PhoneOrderPaymentMode paymentMode, string adminComment, bool markAsPaid, decimal orderTotal)
+    {
+        await _phoneOrderService.EnsureCustomerLanguageAsync(customer, storeId);
+        if (paymentMode != PhoneOrderPaymentMode.None)
+            await _phoneOrderService.EnsureCustomerCurrencyAsync(customer, storeId);
+
+        var phoneOrder = await _phoneOrderService.GetOrCreatePhoneOrderAsync(customer, storeId);
+
+        var isChanged = phoneOrder.PaymentMode != paymentMode;
+
+        phoneOrder.AdminComment = adminComment?.Trim();
+        phoneOrder.PaymentMode = paymentMode;
+        phoneOrder.MarkAsPaid = markAsPaid;
+
+        phoneOrder.PaymentMethodSystemName = await _phoneOrderService.GetSelectedPaymentMethodAsync(customer, storeId);
+        phoneOrder.OrderTotal = orderTotal;
+        phoneOrder.CreatedByCustomerId = (await _workContext.GetCurrentCustomerAsync()).Id;
+
+        if (paymentMode == PhoneOrderPaymentMode.None)
+        {
+            phoneOrder.Status = PhoneOrderStatus.Draft;
+        }
+
+        await _phoneOrderDataService.UpdatePhoneOrderAsync(phoneOrder);
+
+        return (phoneOrder, isChanged);
+    }
+
+    protected virtual async Task SaveShippingAddressAsync(Customer customer, int storeId, int addressId, bool force)
+    {
+        if (force && customer.ShippingAddressId == addressId)
+        {
+            customer.ShippingAddressId = null;
+            await _customerService.UpdateCustomerAsync(customer);
+        }
+
+        await _phoneOrderService.SetShippingAddressAsync(customer, storeId, addressId);
+    }
+
+    protected virtual async Task SaveCheckoutAttributesAsync(Customer customer, int storeId)
+    {
+        if (Request.HasFormContentType && Request.Form.ContainsKey(PhoneAndManualOrdersDefaults.CheckoutAttributesFormKey))
+            await _phoneOrderService.SaveCheckoutAttributesAsync(customer, storeId, Request.Form);
+    }
+
+    protected virtual async Task<string> GetResourceStringAsync(string resourceName)
+    {
+        return await _localizationService.GetResourceAsync(resourceName);
+    }
+
+    protected virtual async Task<ValueTuple<decimal, IList<string>>> GetOrderTotalAsync(Customer customer, int storeId)
+    {
+        var warnings = await _phoneOrderService.ValidateOrderAsync(customer, storeId, true);
+        if (warnings.Any())
+            return new ValueTuple<decimal, IList<string>>(decimal.Zero, warnings);
+
+        var orderTotal = await _orderProcessingService.GetOrderTotalAsync(customer, storeId);
+
+        if (orderTotal == null)
+        {
+            var orderCalculation = new List<string> { await GetResourceStringAsync("PhoneOrder.Warning.UnknownCalculateTOrderTotalOrPaymentMethodOrShippingAddress") };
+            return new ValueTuple<decimal, IList<string>>(decimal.Zero, orderCalculation);
+        }
+
+        return new ValueTuple<decimal, IList<string>>(orderTotal.Value, warnings);
+    }
+
+    #endregion
+}

@@ -1,0 +1,402 @@
+using System.Net;
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Domain;
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Models;
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Services;
+using Microsoft.AspNetCore.Mvc.Rendering;
+using Nop.Core;
+using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Common;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Orders;
+using Nop.Services.Catalog;
+using Nop.Services.Customers;
+using Nop.Services.Directory;
+using Nop.Services.Orders;
+using Nop.Services.Stores;
+using Nop.Web.Areas.Admin.Extensions;
+using Nop.Web.Areas.Admin.Factories;
+using Nop.Web.Areas.Admin.Models.Orders;
+using Nop.Web.Framework.Models.Extensions;
+using PaymentState = Nop.Core.Domain.Orders.PaymentStatus;
+
+namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories;
+
+/// <summary>
+/// Represents the phone order model factory implementation
+/// </summary>
+public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
+{
+    #region Methods
+
+    /// <summary>
+    /// Prepare the phone order product search model
+    /// </summary>
+    /// <param name="searchModel">Phone order product search model</param>
+    /// <param name="customer">The target customer</param>
+    /// <returns>
+    /// A task that represents the asynchronous operation
+    /// The task result contains the phone order product search model
+    /// </returns>
+    public async Task<ProductLookupSearchModel> PrepareProductSearchModelAsync(ProductLookupSearchModel searchModel, Customer customer)
+    {
+        ArgumentNullException.ThrowIfNull(searchModel);
+
+        searchModel.CustomerId = customer?.Id ?? 0;
+
+        //prepare available categories
+        await _baseAdminModelFactory.PrepareCategoriesAsync(searchModel.AvailableCategories);
+
+        //prepare available manufacturers
+        await _baseAdminModelFactory.PrepareManufacturersAsync(searchModel.AvailableManufacturers);
+
+        //prepare available vendors
+        await _baseAdminModelFactory.PrepareVendorsAsync(searchModel.AvailableVendors);
+
+        //prepare grid
+        searchModel.SetPopupGridPageSize();
+
+        return searchModel;
+    }
+
+    /// <summary>
+    /// Prepare paged phone order product list model
+    /// </summary>
+    /// <param name="searchModel">Phone order product search model</param>
+    /// <param name="customer">The target customer</param>
+    /// <param name="storeId">Store identifier</param>
+    /// <returns>
+    /// A task that represents the asynchronous operation
+    /// The task result contains the phone order product list model
+    /// </returns>
+    public async Task<ProductLookupListModel> PrepareProductLookupListModelAsync(ProductLookupSearchModel searchModel, Customer customer, int storeId)
+    {
+        ArgumentNullException.ThrowIfNull(searchModel);
+        ArgumentNullException.ThrowIfNull(customer);
+
+        return await _customerContextSwitcher.RunAsAsync(customer, async () =>
+        {
+            var store = await _storeService.GetStoreByIdAsync(storeId);
+            var currency = await _phoneOrderProcessingService.GetOrderCurrencyAsync(customer, storeId);
+
+            //include subcategories
+            var categoryIds = new List<int>();
+            if (searchModel.SearchCategoryId > 0)
+            {
+                categoryIds.Add(searchModel.SearchCategoryId);
+                categoryIds.AddRange(await _categoryService.GetChildCategoryIdsAsync(searchModel.SearchCategoryId, showHidden: true));
+            }
+
+            //get products
+            var products = await _productService.SearchProductsAsync(pageIndex: searchModel.Page - 1,
+                pageSize: searchModel.PageSize,
+                categoryIds: categoryIds,
+                manufacturerIds: searchModel.SearchManufacturerId > 0 ? new List<int> { searchModel.SearchManufacturerId } : null,
+                storeId: storeId,
+                vendorId: searchModel.SearchVendorId,
+                productType: ProductType.SimpleProduct,
+                keywords: searchModel.SearchProductName,
+                orderBy: ProductSortingEnum.NameAsc);
+
+            //prepare grid model
+            var model = await new ProductLookupListModel().PrepareToGridAsync(searchModel, products, () =>
+            {
+                return products.SelectAwait(async product => await PrepareProductLookupModelAsync(product, customer, store, currency));
+            });
+
+            if (searchModel.SearchInStockOnly)
+                model.Data = model.Data.Where(p => p.InStock).ToList();
+
+            return model;
+        });
+    }
+
+    /// <summary>
+    /// Prepare product configure model
+    /// </summary>
+    /// <param name="product">Product</param>
+    /// <param name="customer">Customer</param>
+    /// <param name="storeId">Store identifier</param>
+    /// <returns>
+    /// A task that represents the asynchronous operation
+    /// The task result contains the product configure model
+    /// </returns>
+    public async Task<ProductConfigureModel> PrepareProductConfigureModelAsync(Product product, Customer customer, int storeId)
+    {
+        ArgumentNullException.ThrowIfNull(product);
+        ArgumentNullException.ThrowIfNull(customer);
+
+        return await _customerContextSwitcher.RunAsAsync(customer, async () =>
+        {
+            var order = new Order { CustomerId = customer.Id, StoreId = storeId };
+            var productModel = await _orderModelFactory.PrepareAddProductToOrderModelAsync(new AddProductToOrderModel(), order, product);
+
+            //set the default values for some fields
+            productModel.Quantity = _phoneOrderProcessingService.GetMinimumQuantity(product);
+
+            var quantityHints = new List<string>();
+            if (product.OrderMinimumQuantity > 1)
+                quantityHints.Add(string.Format(await T(PhoneAndManualOrdersLocaleKeys.QuantityMinimumHint), product.OrderMinimumQuantity));
+
+            var allowedQuantities = _productService.ParseAllowedQuantities(product);
+            if (allowedQuantities.Any())
+                quantityHints.Add(string.Format(await T(PhoneAndManualOrdersLocaleKeys.QuantityAllowedHint), string.Join(", ", allowedQuantities)));
+
+            //prepare customer and enter prices
+            var (_, finalPrice, _, _) = await _priceCalculationService.GetFinalPriceAsync(product, customer, decimal.Zero, true, productModel.Quantity);
+
+            //prepare stock message
+            var (stockMessage, _) = await PrepareStockMessageAsync(product, null);
+
+            //format prices
+            var currency = await _phoneOrderProcessingService.GetOrderCurrencyAsync(customer, storeId);
+            if (currency is not null && currency.Id != (await GetWorkingCurrencyAsync())?.Id)
+            {
+                foreach (var attribute in productModel.ProductAttributes.SelectMany(attribute => attribute.Values))
+                {
+                    if (string.IsNullOrEmpty(attribute.PriceAdjustment) || attribute.PriceAdjustment.EndsWith('%'))
+                        continue;
+
+                    attribute.PriceAdjustment = attribute.PriceAdjustmentValue > decimal.Zero
+                        ? $"+{await FormatPriceAsync(attribute.PriceAdjustmentValue, currency)}"
+                        : $"-{await FormatPriceAsync(-attribute.PriceAdjustmentValue, currency)}";
+                }
+            }
+
+            var model = new ProductConfigureModel
+            {
+                CustomerId = customer.Id,
+                Product = productModel,
+                Sku = product.Sku,
+                PictureUrl = await GetProductPictureUrlAsync(product, null, 100),
+                Price = await FormatPriceAsync(finalPrice, currency),
+                StockMessage = stockMessage,
+                QuantityHint = string.Join(" ", quantityHints),
+                AllowPriceOverride = _phoneOrderSettings.AllowPriceOverride && !product.CustomerEntersPrice,
+                CustomerEntersPrice = product.CustomerEntersPrice,
+                CurrencyCode = await GetOrderCurrencyCodeAsync(storeId, currency)
+            };
+
+            model.Product.UnitPriceInclTax = finalPrice;
+
+            if (product.CustomerEntersPrice)
+            {
+                model.CustomerEnteredPrice = await PrepareCustomerEnteredPriceModelAsync(product.MinimumCustomerEnteredPrice, currency);
+                model.CustomerEnteredPriceRange = string.Format(await T(PhoneAndManualOrdersLocaleKeys.CustomerEntersPriceRange), await FormatPriceAsync(product.MinimumCustomerEnteredPrice, currency), await FormatPriceAsync(product.MaximumCustomerEnteredPrice, currency));
+            }
+
+            return model;
+        });
+    }
+
+    /// <summary>
+    /// Prepare the phone order search model
+    /// </summary>
+    /// <param name="searchModel">Phone order search model</param>
+    /// <returns>
+    /// A task that represents the asynchronous operation
+    /// The task result contains the order search model
+    /// </returns>
+    public async Task<PhoneOrderSearchModel> PreparePhoneOrderSearchModelAsync(PhoneOrderSearchModel searchModel)
+    {
+        ArgumentNullException.ThrowIfNull(searchModel);
+
+        //prepare available statuses
+        searchModel.AvailableStatuses.Add(new SelectListItem
+        {
+            Text = await T(PhoneAndManualOrdersLocaleKeys.All),
+            Value = "0"
+        });
+
+        foreach (var status in Enum.GetValues<PhoneOrderStatus>())
+        {
+            searchModel.AvailableStatuses.Add(new SelectListItem
+            {
+                Text = await T($"{PhoneAndManualOrdersLocaleKeys.PhoneOrderStatus}.{status}"),
+                Value = ((int)status).ToString()
+            });
+        }
+
+        //prepare grid
+        searchModel.SetGridPageSize();
+
+        return searchModel;
+    }
+
+    /// <summary>
+    /// Prepare paged order list model
+    /// </summary>
+    /// <param name="searchModel">Phone order search model</param>
+    /// <returns>
+    /// A task that represents the asynchronous operation
+    /// The task result contains the order list model
+    /// </returns>
+    public async Task<PhoneOrderListModel> PreparePhoneOrderListModelAsync(PhoneOrderSearchModel searchModel)
+    {
+        ArgumentNullException.ThrowIfNull(searchModel);
+
+        var customerId = 0;
+        if (!string.IsNullOrWhiteSpace(searchModel.SearchEmail))
+        {
+            customerId = (await _customerService.GetCustomerByEmailAsync(searchModel.SearchEmail.Trim()))?.Id ?? -1;
+        }
+        IPagedList<PhoneOrder> phoneOrders;
+        if (customerId < 0)
+        {
+            phoneOrders = new PagedList<PhoneOrder>(new List<PhoneOrder>(), searchModel.Page - 1, searchModel.PageSize);
+        }
+        else
+        {
+            phoneOrders = await _phoneOrderService.SearchPhoneOrdersAsync(0, customerId, 0,
+                searchModel.SearchStatusId > 0 ? (PhoneOrderStatus?)searchModel.SearchStatusId : null,
+                null, null, searchModel.Page - 1, searchModel.PageSize);
+        }
+
+        //prepare grid model
+        var model = await new PhoneOrderListModel().PrepareToGridAsync(searchModel, phoneOrders, () =>
+        {
+            return phoneOrders.SelectAwait(async phoneOrder =>
+            {
+                //fill in model values from the entity
+                var phoneOrderModel = phoneOrder.ToModel<PhoneOrderModel>();
+
+                //fill in additional values (aren't mapped automatically)
+                phoneOrderModel.PhoneOrderCustomUrl = await GetPaymentUrlAsync(phoneOrder);
+
+                phoneOrderModel.CreatedOn = phoneOrder.CreatedOnUtc.ToLocalTime();
+                phoneOrderModel.StatusName = await _localizationService.GetLocalizedEnumAsync(phoneOrder.PhoneOrderStatus);
+
+                var order = await _orderService.GetOrderByPhoneOrderGuidAsync(phoneOrder.PhoneOrderGuid);
+                phoneOrderModel.OrderId = order?.Id ?? 0;
+                phoneOrderModel.CanMarkAsOrdered = order is null;
+
+                return phoneOrderModel;
+            });
+        });
+
+        return model;
+    }
+
+    /// <summary>
+    /// Prepare the phone order track payment page model
+    /// </summary>
+    /// <param name="phoneOrder">Phone order</param>
+    /// <param name="customer">Customer</param>
+    /// <param name="openedByAdmin">Truth value determining whether the page is opened from admin area</param>
+    /// <returns>
+    /// A task that represents the asynchronous operation
+    /// The task result contains the phone order track payment page model
+    /// </returns>
+    public async Task<PaymentPageModel> PreparePaymentPageModelAsync(PhoneOrder phoneOrder, Customer customer, bool openedByAdmin)
+    {
+        ArgumentNullException.ThrowIfNull(phoneOrder);
+        ArgumentNullException.ThrowIfNull(customer);
+
+        return await _customerContextSwitcher.RunAsAsync(customer, async () =>
+        {
+            var model = new PaymentPageModel();
+
+            //create download model
+            var downloadGuid = Guid.Empty;
+            if (!phoneOrder.DownloadId.HasValue || await _downloadService.GetDownloadByIdAsync(phoneOrder.DownloadId.Value) is not { } download)
+                return model;
+
+            downloadGuid = download.DownloadGuid;
+            var url = await _downloadService.GetDownloadUrlAsync(download);
+            model.Download = new DownloadModel(phoneOrder, download.Filename, url);
+
+            //load an order to get the current payment state
+            var order = await _orderService.GetOrderByPhoneOrderGuidAsync(phoneOrder.PhoneOrderGuid);
+
+            //set an order total, if the order already exists
+            model.Payment.OrderTotal = order is null ? null : await _priceFormatter.FormatPriceAsync(order.OrderTotal);
+
+            //order has been already placed
+            if (order is not null && phoneOrder.PhoneOrderStatus == PhoneOrderStatus.Ordered)
+            {
+                //show the completed page
+                model.PaymentCompleted = await PreparePaymentCompletedModelAsync(order, openedByAdmin);
+
+                //insert a key for payment page reloading and payment provider synchronization
+                model.Payment.SynchronousPaymentStatus = (int)order.PaymentStatus;
+                model.Payment.PhoneOrderGuid = phoneOrder.PhoneOrderGuid;
+
+                return model;
+            }
+
+            //set payment data
+            model.Payment.OrderPaymentGuid = phoneOrder.OrderPaymentGuid;
+            model.Payment.PhoneOrderGuid = phoneOrder.PhoneOrderGuid;
+            model.Payment.TotalInCents = (int)Math.Round(phoneOrder.OrderTotal * 100);
+            model.Payment.Currency = (await _currencyService.GetCurrencyByIdAsync(phoneOrder.CurrencyId))?.CurrencyCode;
+            model.Payment.BillingFirstName = phoneOrder.BillingFirstName;
+            model.Payment.BillingLastName = phoneOrder.BillingLastName;
+            model.Payment.Email = phoneOrder.CustomerEmail;
+
+            model.Payment.OpenedByAdmin = openedByAdmin;
+            model.Payment.SynchronousPaymentStatus = order is null ? (int)PaymentState.Pending : (int)order.PaymentStatus;
+            model.Payment.CancelPageUrl = phoneOrder.CancelPageUrl;
+            model.Payment.LogoUrl = phoneOrder.LogoUrl;
+
+            //prepare store and download URLs
+            var store = await _storeService.GetStoreByIdAsync(phoneOrder.StoreId) ?? await _storeContext.GetCurrentStoreAsync();
+            model.Payment.StorePrivacyPolicyUrl = phoneOrder.StorePrivacyPolicyUrl ?? (
+                string.IsNullOrEmpty(store.Url) ? _webHelper.GetStoreLocation() : store.Url) + "privacyinfo";
+            model.Payment.StoreTermsOfServiceUrl = phoneOrder.StoreTermsOfServiceUrl ?? (
+                string.IsNullOrEmpty(store.Url) ? _webHelper.GetStoreLocation() : store.Url) + "conditionsofuse";
+            model.Payment.DownloadGuid = downloadGuid;
+
+            //get recalculation URL
+            model.UpdateSummaryUrl = _webHelper.GetStoreLocation() + string.Format(PhoneAndManualOrdersRoutes.UpdateShipping, phoneOrder.PhoneOrderGuid);
+
+            return model;
+        });
+    }
+
+    /// <summary>
+    /// Prepares a URL to be used for initiating an order payment
+    /// </summary>
+    /// <param name="phoneOrder">Phone order</param>
+    /// <returns>
+    /// A task that represents the asynchronous operation
+    /// The task result contains the payment URL
+    /// </returns>
+    public async Task<string> GetPaymentUrlAsync(PhoneOrder phoneOrder)
+    {
+        ArgumentNullException.ThrowIfNull(phoneOrder);
+
+        var store = await _storeService.GetStoreByIdAsync(phoneOrder.StoreId) ?? await _storeContext.GetCurrentStoreAsync();
+        var storeUrl = string.IsNullOrEmpty(store?.Url) ? _webHelper.GetStoreLocation() : store.Url;
+        if (!storeUrl.EndsWith('/'))
+            storeUrl += "/";
+
+        return $"{storeUrl}{PhoneAndManualOrdersRoutes.TrackPayment}/{phoneOrder.PhoneOrderGuid}";
+    }
+
+    /// <summary>
+    /// Get an customer shopping cart total
+    /// </summary>
+    /// <param name="customer">The target customer</param>
+    /// <param name="storeId">Store identifier</param>
+    /// <returns>
+    /// A task that represents the asynchronous operation
+    /// </returns>
+    public async Task<decimal?> GetOrderTotalAsync(Customer customer, int storeId)
+    {
+        ArgumentNullException.ThrowIfNull(customer);
+
+        return await _customerContextSwitcher.RunAsAsync(customer, async () =>
+        {
+            var shoppingCart = await _phoneOrderProcessingService.GetCartAsync(customer, storeId);
+            if (!shoppingCart.Any())
+                return null;
+
+            var (shoppingCartTotal, _, _, _, _, _) = await _orderTotalCalculationService.GetShoppingCartTotalAsync(shoppingCart);
+
+            return shoppingCartTotal;
+        });
+    }
+
+    internal static string Encode(string value) => WebUtility.HtmlEncode(value ?? string.Empty);
+
+    #endregion
+}

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Nop.Core;
+using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Common;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Directory;
+using Nop.Core.Domain.Orders;
+using Nop.Core.Domain.Payments;
+using Nop.Core.Domain.Security;
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Domain;
+using Nop.Core.Domain.Tax;
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Models;
+using Nop.Services.Catalog;
+using Nop.Services.Common;
+using Nop.Services.Configuration;
+using Nop.Services.Customers;
+using Nop.Services.Directory;
+using Nop.Services.Localization;
+using Nop.Services.Media;
+using Nop.Services.Messages;
+using Nop.Services.Security;
+using Nop.Services.Orders;
+using Nop.Web.Framework;
+using Nop.Web.Framework.Factories;
+using Nop.Web.Framework.Mvc.Models;
+
+namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
+{
+    public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
+    {
+        public async Task<IList<ProductLookupModel>> PrepareProductLookupModelsAsync(string term, Customer customer, int storeId)
+        {
+        	var result = new List<ProductLookupModel>();
+        	var store = await _storeService.GetStoreByIdAsync(storeId);
+            var currency = await _currencyService.GetOrderCurrencyAsync(customer, storeId);
+        	var products = new List<Product>();
+
+        	//Try finding product with the given SKU (search via product attribute combinations).
+        	ProductAttributeCombination pac = null;
+            if (!term.Contains(' '))
+            {
+	        	pac = await _productAttributeService.GetProductAttributeCombinationBySkuAsync(term);
+	        	if (pac != null)
+	        	{       
+		            var pr = await _productService.GetProductByIdAsync(pac.ProductId);
+		            if (pr != null && !pr.Deleted && pr.Published) products.Add(pr);
+	        		else pac = null;
+	        	}
+
+	            //additional search by barcode
+	            products.AddRange(await _productRepository.Table.Where(p => !p.Deleted && p.Published && (p.Sku == term || p.Gtin == term)).Take(5).ToListAsync());
+	        }
+
+        	//Perform a general search.
+        	var pageSize = _phoneOrderSettings.QuickSearchResults > 0 ? _phoneOrderSettings.QuickSearchResults : 15;
+        	var searchResults = await _productService.SearchProductsAsync(pageSize: pageSize, storeId: storeId, keywords: term, showHidden: false);
+	        products.AddRange(searchResults);
+
+	        foreach (var p in products.Where(p => p.ProductType == ProductType.SimpleProduct).DistinctBy(p => p.Id).Take(pageSize))
+	        {
+	            if (!await _storeMappingService.AuthorizeAsync(p, storeId)) continue;
+	            var pl = await PrepareProductLookupModelAsync(p, customer, store, currency);
+	           	if (pac != null && pac.ProductId == p.Id && !p.IsGiftCard && !p.IsRental && !p.CustomerEntersPrice)
+	           	{
+		            pl.CombinationId = pac.Id;
+		            pl.Sku = pac.Sku;
+		            pl.RequiresConfiguration = false;
+
+		            (string stockMessage, bool inStock) = await PrepareStockMessageAsync(p, pac.AttributesXml);
+		            pl.StockMessage = stockMessage;
+		            pl.InStock = inStock;
+	           	}
+	            result.Add(pl);
+	        }
+
+	        return result;
+        }        
+    }
+}

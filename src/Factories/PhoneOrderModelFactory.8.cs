@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Models;
+using Nop.Core;
+using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Directory;
+using Nop.Core.Domain.Orders;
+using Nop.Services.Catalog;
+using Nop.Services.Localization;
+using Nop.Services.Orders;
+
+namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
+{
+    public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
+    {
+        private async Task<IList<CartItemModel>> PreparePhoneCartItemModel(IList<ShoppingCartItem> cart, Customer customer,
+            int pictureSize, Currency currency, IDictionary<int, IList<string>>? itemWarnings = null)
+        {
+            var model = new List<CartItemModel>();
+
+            foreach (var sci in cart)
+            {
+                var product = await ProductService.GetProductByIdAsync(sci.ProductId);
+                if (product == null)
+                    continue;
+
+                //unit price, subtotal
+                var (unitPrice, _, _) =
+                    await ShoppingCartService.GetUnitPriceAsync(sci, true);
+                var (subTotal, _, _, _) =
+                    await ShoppingCartService.GetSubTotalAsync(sci, true);
+
+                //stock
+                var (stockMessage, inStock) = await GetStockMessageAsync(product, sci.AttributesXml);
+
+                //attributes
+                var attributeInfo = await _productAttributeFormatter.FormatAttributesAsync(product, sci.AttributesXml, customer,
+                    "<br />", true, true, true, true, true);
+
+                //rental
+                if (product.IsRental && sci.RentalStartDateUtc.HasValue && sci.RentalEndDateUtc.HasValue)
+                {
+                    var rentalInfoString = await GetResourceAsync("ShoppingCart.Rental.FormattedDate");
+                    var rentalInfo = string.Format(rentalInfoString,
+                        ProductService.FormatRentalDate(product, sci.RentalStartDateUtc.Value),
+                        ProductService.FormatRentalDate(product, sci.RentalEndDateUtc.Value));
+                    attributeInfo = string.IsNullOrEmpty(attributeInfo) ? rentalInfo : $"{attributeInfo}<br />{rentalInfo}";
+                }
+
+                var cartItemModel =
+                    new CartItemModel
+                    {
+                        Id = sci.Id,
+                        ProductId = product.Id,
+                        ProductName = await LocalizationService.GetLocalizedAsync(product, x => x.Name),
+                        Sku = await ProductService.FormatSkuAsync(product, sci.AttributesXml),
+                        PictureUrl = await PrepareProductPictureUrlAsync(product, sci.AttributesXml, pictureSize),
+                        AttributeInfo = attributeInfo,
+                        Quantity = sci.Quantity,
+                        UnitPriceValue = await ConvertToCurrencyAsync(unitPrice, currency),
+                        UnitPrice = await FormatPriceAsync(unitPrice, currency),
+                        SubTotal = await FormatPriceAsync(subTotal, currency),
+                        IsPriceOverridden = (await _priceOverrideService.GetPriceOverrideAsync(sci)).HasValue,
+                        StockMessage = stockMessage,
+                        InStock = inStock
+                    };
+
+                if (cartItemModel.IsPriceOverridden)
+                {
+                    var (catalogUnitPrice, _, _) = await ShoppingCartService.GetUnitPriceAsync(product, customer, sci.ShoppingCartType, sci.Quantity,
+                        sci.AttributesXml, sci.CustomerEnteredPrice, sci.RentalStartDateUtc, sci.RentalEndDateUtc, true);
+
+                    cartItemModel.CatalogUnitPrice = await FormatPriceAsync(catalogUnitPrice, currency);
+                }
+
+                if (itemWarnings != null && itemWarnings.TryGetValue(sci.Id, out var value))
+                {
+                    cartItemModel.Warnings = value;
+                }
+
+                model.Add(cartItemModel);
+            }
+
+            return model;
+        }
+    }
+}

@@ -1,0 +1,184 @@
+using System.Collections;
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Services;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Nop.Core;
+using Nop.Core.Domain.Common;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Orders;
+using Nop.Core.Domain.Payments;
+using Nop.Core.Domain.Shipping;
+using Nop.Core.Domain.Tax;
+using Nop.Services.Common;
+using Nop.Services.Customers;
+using Nop.Services.Directory;
+using Nop.Services.Localization;
+using Nop.Services.Logging;
+using Nop.Services.Messages;
+using Nop.Services.Orders;
+using Nop.Services.Payments;
+using Nop.Services.Shipping;
+using Nop.Services.Stores;
+
+namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
+{ 
+    /// <summary>
+    /// Represents the life way of the phone order processing
+    /// </summary>
+    public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
+    {
+        #region Methods
+
+        /// <summary>
+        /// Applies the giftcard for a specified customer and store
+        /// </summary>
+        /// <param name="customer">Customer</param>
+        /// <param name="storeId">Store identifier</param>
+        /// <param name="giftCardCouponCode">Giftcard coupon code</param>
+        /// <returns>If not error so returns true and empty string, and if error returns false and error message</returns>
+        public async Task<(bool Success, string Message)> ApplyGiftCardAsync(Customer customer, int storeId,
+            string giftCardCouponCode)
+        {
+            ArgumentNullException.ThrowIfNull(customer);
+
+            giftCardCouponCode = giftCardCouponCode?.Trim();
+
+            if (string.IsNullOrEmpty(giftCardCouponCode))
+            {
+                var resultMessage = await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.ApplyGiftCardCoupon.EnterCode");
+                return (false, resultMessage);
+            }
+
+            var cart = await GetCartAsync(customer, storeId);
+            if (await ae.ShoppingCartIsRecurringAsync(cart))
+            {
+                var resultMessage =
+                    await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.ApplyGiftCardCoupon.DontWorkWithAutoship");
+                return (false, resultMessage);
+            }
+
+            var giftCard = (await aau.GetAllGiftCardsAsync(giftCardCouponCode: giftCardCouponCode, pageIndex: 0, pageSize: 1))
+                .FirstOrDefault();
+
+            if (giftCard is null || !await aau.IsGiftCardValidAsync(giftCard))
+            {
+                var resultMessage = await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.ApplyGiftCardCoupon.EnterCode");
+                return (false, resultMessage);
+            }
+
+            await aap.ApplyGiftCardCouponCodeAsync(customer, giftCardCouponCode);
+            await UpdateCartIfNeededAsync(customer, storeId);
+
+            var message = await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.ApplyGiftCardCoupon.MessageSuccess");
+            return (true, message);
+        }
+
+        public async Task RemoveGiftCardAsync(Customer customer, int storeId, int giftCardId)
+        {
+            ArgumentNullException.ThrowIfNull(customer);
+
+            var giftCard = await aau.GetGiftCardByIdAsync(giftCardId);
+            if (giftCard is null)
+                return;
+
+            await aap.RemoveGiftCardCouponCodeAsync(customer, giftCard.GiftCardCouponCode);
+            await UpdateCartIfNeededAsync(customer, storeId);
+        }
+
+        /// <summary>
+        /// Sets whether to use reward points during checkout process
+        /// </summary>
+        /// <param name="customer">Customer</param>
+        /// <param name="storeId">Store identifier</param>
+        /// <param name="useRewardPoints">Whether to use reward points</param>
+        public async Task SetUseRewardPointsAsync(Customer customer, int storeId, bool useRewardPoints)
+        {
+            ArgumentNullException.ThrowIfNull(customer);
+
+            await aat.SaveAttributeAsync(customer, NopCustomerDefaults.UseRewardPointsDuringCheckoutAttribute, useRewardPoints, storeId);
+            await UpdateCartIfNeededAsync(customer, storeId);
+        }
+
+        /// <summary>
+        /// Validate the manual order for a specified customer and store
+        /// </summary>
+        /// <param name="customer">Customer</param>
+        /// <param name="storeId">Store identifier</param>
+        /// <param name="paymentMethodRequired">Set to false to "skip" validation of required payment method; otherwise, set to true</param>
+        /// <returns>List of validation warnings</returns>
+        public async Task<IList<string>> ValidateOrderAsync(Customer customer, int storeId, bool paymentMethodRequired = true)
+        {
+            ArgumentNullException.ThrowIfNull(customer);
+
+            return await aan.RunAsAsync<IList<string>>(customer, async () =>
+            {
+                //result warnings array
+                var errors = new List<string>();
+
+                if (await aap.IsGuestAsync(customer, true) && !an.AnonymousCheckoutAllowed)
+                    errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.AnonymousCheckoutNotAllowed"));
+
+                //cart
+                var cart = await GetCartAsync(customer, storeId);
+
+                if (!cart.Any())
+                {
+                    errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.CartIsEmpty"));
+                    return errors;
+                }
+
+                var (warningsErrors, cartWarnings) = await GetCartWarningsAsync(customer, storeId, cart);
+
+                errors.AddRange(warningsErrors);
+                errors.AddRange(cartWarnings.SelectMany(w => w.Value));
+
+                // Add Billing address warning
+                var customerBillingAddress = await aap.GetCustomerBillingAddressAsync(customer);
+                if (customerBillingAddress is null)
+                    errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.Billing.NoAddress"));
+                else if (!CommonHelper.IsValidEmail(customerBillingAddress.Email))
+                {
+                    errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.Billing.InvalidEmail"));
+                }
+
+                if (await ae.ShoppingCartRequiresShippingAsync(cart))
+                {
+                    //check whether selected shipping method active
+                    if (await GetSelectedShippingOptionAsync(customer, storeId) is null)
+                        errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.NoShippingOptionSelected"));
+
+                    //shipping address is checked unless a pickup point is selected and pickup in store is allowed
+                    if (await aat.GetAttributeAsync<PickupPoint>(customer,
+                            NopCustomerDefaults.SelectedPickupPointAttribute, storeId) is null ||
+                        !ap.AllowPickupInStore)
+                    {
+                    
+                        // Add Shipping address warning
+                        var customerShippingAddress = await aap.GetCustomerShippingAddressAsync(customer);
+                        if (customerShippingAddress is null)
+                            errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.Shipping.NoAddress"));
+                        else if (!CommonHelper.IsValidEmail(customerShippingAddress.Email))
+                        {
+                            errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.Shipping.InvalidEmail"));
+                        }
+                    }
+                }
+
+                //payment
+                if (paymentMethodRequired && await aaz.IsPaymentWorkflowRequiredAsync(cart))
+                {
+                    var paymentMethodSystemName = await GetSelectedPaymentMethodAsync(customer, storeId);
+                    if (string.IsNullOrEmpty(paymentMethodSystemName) ||
+                        !await w.IsPluginActiveAsync(paymentMethodSystemName, customer, storeId))
+                        errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.NoPaymentMethodSelected"));
+                }
+
+                //distinct non-empty errors
+                return errors.Where(e => !string.IsNullOrWhiteSpace(e)).Distinct().ToList();
+            });
+        }
+        #endregion
+    }
+}

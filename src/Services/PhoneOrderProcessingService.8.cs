@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Nop.Core;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Directory;
+using Nop.Core.Domain.Localization;
+using Nop.Core.Domain.Orders;
+using Nop.Services.Common;
+using Nop.Services.Customers;
+using Nop.Services.Directory;
+using Nop.Services.Localization;
+using Nop.Services.Orders;
+using Nop.Services.Payments;
+using Nop.Services.Stores;
+
+namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
+{
+    public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
+    {
+        private async Task<int?> GetCustomerCurrencyIdAsync(Customer customer, int storeId)
+        {
+            return await _genericAttributeService.GetCustomerCurrencyIdAsync(customer, storeId);
+        }
+
+        private async Task<int?> GetCustomerLanguageIdAsync(Customer customer, int storeId)
+        {
+            return await _genericAttributeService.GetCustomerLanguageIdAsync(customer, storeId);
+        }
+
+        private async Task<int?> GetLanguageIdAsync(int storeId)
+        {
+            var store = await _storeService.GetStoreByIdAsync(storeId);
+            var languages = await _languageService.GetAllLanguagesAsync(storeId: storeId);
+
+            return (languages.FirstOrDefault(l => l.Id == store.DefaultLanguageId)
+                   ?? languages.FirstOrDefault())?.Id;
+        }
+
+        private async Task<int?> GetAdminLanguageIdAsync(int storeId)
+        {
+            var adminLanguage = await _workContext.GetWorkingLanguageAsync();
+
+            if (adminLanguage != null &&
+                (await GetAvailableLanguagesAsync(storeId)).Any(p => p.Id == adminLanguage.Id))
+                return adminLanguage.Id;
+
+            return await GetLanguageIdAsync(storeId);
+        }
+
+        private async Task<ProcessPaymentRequest> GetPaymentRequestFromAttributesAsync(Customer customer, int storeId)
+        {
+            var processPaymentRequestModel = await _genericAttributeService.GetAttributeAsync<string>(customer, PhoneAndManualOrdersDefaults.ProcessPaymentRequestAttribute, storeId);
+
+            if (string.IsNullOrEmpty(processPaymentRequestModel))
+                return null;
+
+            try
+            {
+                var paymentRequest = JsonConvert.DeserializeObject<ProcessPaymentRequest>(processPaymentRequestModel);
+
+                return paymentRequest;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        private async Task<(decimal, string)> AdjustShippingAsync(IList<ShoppingCartItem> cart, bool isPickupInStore,
+                                                                    decimal shippingTotal, Customer customer, int storeId)
+        {
+            if (shippingTotal < decimal.Zero)
+                shippingTotal = decimal.Zero;
+
+            var shippingAdjusment = (await _orderTotalCalculationService.AdjustShippingRateAsync(decimal.Zero, cart, isPickupInStore)).Item1;
+
+            var subtotalShippingAdjusting = Math.Max(shippingTotal - shippingAdjusment, decimal.Zero);
+
+            var (adjustedShippingTotal, _) = await _orderTotalCalculationService.AdjustShippingRateAsync(subtotalShippingAdjusting, cart, isPickupInStore);
+
+            if (Math.Abs(adjustedShippingTotal - shippingTotal) > 0.01M)
+            {
+                var adjustmentSubtotal = subtotalShippingAdjusting;
+
+                var template = await GetLocaleResourceAsync("melvevo.plugin.misc.manualcreateorder.cost.shipping.hint");
+                var formattedValue = await FormatPriceForCustomerAsync(customer, storeId, adjustedShippingTotal);
+                var decription = string.Format(template, formattedValue);
+
+                return (adjustmentSubtotal, decription);
+            }
+
+            return (subtotalShippingAdjusting, null);
+        }
+
+        public async Task<Currency> GetPrimaryStoreCurrencyAsync()
+        {
+            var currency = await _currencyService.GetCurrencyByIdAsync(_currencySettings.PrimaryStoreCurrencyId);
+
+            return currency;
+        }
+
+        protected async Task<T> GetCustomerSelectedAttributes<T>(Customer customer, int storeId, Func<Task<T>> action)
+        {
+            var paymentMethodSystemName = await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.SelectedPaymentMethodAttribute, storeId);
+
+            var result = await action();
+
+            if (!string.IsNullOrEmpty(paymentMethodSystemName))
+                await _genericAttributeService.SaveAttributeAsync(customer, NopCustomerDefaults.SelectedPaymentMethodAttribute, paymentMethodSystemName, storeId);
+
+            return result;
+        }
+    }
+}
