@@ -80,7 +80,7 @@ public static class PhoneAndManualOrdersDefaults
     /// <summary>
     /// Gets the admin route prefix used when building admin URLs.
     /// </summary>
-    public static string AdminPathPrefix => "Admin";
+    public static string AdminPathPrefix => "/Admin";
 
     /// <summary>
     /// Gets the query parameter name that carries the selected store scope.
@@ -136,4 +136,29 @@ public static class PhoneAndManualOrdersDefaults
     /// Gets the generic attribute name flagging who is placing a phone order.
     /// </summary>
     public static string OrderPlacedByStaffItemName => "PhoneAndManualOrders.OrderPlacedByStaff";
+
+    public static string ConfigurationRouteName => "Admin/PhoneOrder/Configure";
+
+    public static string CreateUpdateMenuPath => "/Admin/PhoneOrder/Create";
+
+    public static string OrderListMenuPath => "/Admin/PhoneOrder/List";
+
+    public static string MenuConfigurationPath => "/Admin/PhoneOrder/Configure";
+
+    public static string EditOrderWidgetViewComponentName => "MelveVoPhoneOrderButtons";
+
+    public static string RouteAreaKeyName => "area";
+
+    public static string PhoneOrderAdminAreaName => "Admin";
+
+    public static class Menu
+    {
+        public const string CreateUpdateText = "MelveVo.CreateOrder.Manual.Create";
+        public const string CreateUpdateSystemName = "MelveVo.PhoneAndManualOrders.Create";
+        public const string CreateUpdateIcon = "far fa-dot-circle";
+        public const string OrderListRootText = "MelveVo.Orders.Manual.Search";
+        public const string OrderListSystemName = "MelveVo.PhoneAndManualOrders.List";
+        public const string PluginSettingsText = "MelveVo.PhoneAndManualOrders.Settings";
+        public const string PluginSettingsSystemName = "MelveVo.PhoneAndManualOrders.Settings";
+    }
 }

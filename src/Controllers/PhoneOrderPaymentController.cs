@@ -25,6 +25,7 @@ using MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Logger;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Models;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Services;
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Security;
 
 namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers;
 
@@ -539,7 +540,7 @@ public class PhoneOrderPaymentController : BasePublicController
         var visitor = await _workContext.GetCurrentCustomerAsync();
 
         var isAdmin = await _customerService.IsRegisteredAsync(visitor, true)
-            && await _permissionService.AuthorizeAsync("ManagePhoneOrders", visitor)
+            && await _permissionService.AuthorizeAsync(PhoneAndManualOrdersPermissionProvider.CreateOrders, visitor)
             && await _permissionService.AuthorizeAsync(StandardPermissionProvider.AccessAdminPanel, visitor)
             && await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageOrders, visitor);
 

@@ -17,7 +17,7 @@ public class SchemaMigration : Migration
 
         Create.Index("IX_PhoneOrder_OrderId").OnTable(nameof(PhoneOrder)).OnColumn(nameof(PhoneOrder.OrderId)).Ascending().WithOptions().Unique();
         Create.Index("IX_PhoneOrder_StoreId").OnTable(nameof(PhoneOrder)).OnColumn(nameof(PhoneOrder.StoreId)).Ascending();
-        Create.Index("IX_PhoneOrderItemPrice_CompositeKey").OnTable(nameof(PhoneOrderItemPrice)).OnColumn(nameof(PhoneOrderItemPrice.OrderItemId)).Ascending();
+        Create.Index("IX_PhoneOrderItemPrice_CompositeKey").OnTable(nameof(PhoneOrderItemPrice)).OnColumn(nameof(PhoneOrderItemPrice.ShoppingCartItemId)).Ascending();
     }
 
     public override void Down()

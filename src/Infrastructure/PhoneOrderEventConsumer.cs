@@ -192,6 +192,13 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Infrastructure
             if (eventMessage?.Entity is not { } shoppingCartItem)
                 return;
 
+            if (_httpContextAccessor.HttpContext is { } httpContext)
+            {
+                if (httpContext.Items[PhoneAndManualOrdersDefaults.ClearedCartsItemName] is not HashSet<int> clearedCarts)
+                    httpContext.Items[PhoneAndManualOrdersDefaults.ClearedCartsItemName] = clearedCarts = new HashSet<int>();
+                clearedCarts.Add(shoppingCartItem.CustomerId);
+            }
+
             var priceOverrides = await _phoneOrderService.GetAllPriceOverridesAsync();
             if (priceOverrides.ContainsKey(shoppingCartItem.Id))
                 await _phoneOrderService.RemovePriceOverrideAsync(shoppingCartItem.Id);
@@ -263,7 +270,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Infrastructure
         public async Task HandleEventAsync(EntityDeletedEvent<GenericAttribute> eventMessage)
         {
             if (eventMessage?.Entity is not { } attribute
-                || attribute.KeyGroup != nameof(ShippingOption)
+                || attribute.KeyGroup != nameof(Customer)
                 || !string.Equals(attribute.Key, NopCustomerDefaults.OfferedShippingOptionsAttribute, StringComparison.InvariantCultureIgnoreCase))
                 return;
 

@@ -1,8 +1,12 @@
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Filters;
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Logger;
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Services;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Nop.Core;
 using Nop.Core.Infrastructure;
 
 namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Infrastructure
@@ -20,6 +24,13 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Infrastructure
         public void ConfigureServices(IServiceCollection services, IConfiguration configuration)
         {
             services.Configure<MvcOptions>(options => options.Filters.Add<PhoneOrderPaymentContextFilter>(int.MaxValue - 100));
+            services.AddScoped<IPhoneOrderService, PhoneOrderService>();
+            services.AddScoped<IPhoneOrderProcessingService, PhoneOrderProcessingService>();
+            services.AddScoped<IPhoneOrderModelFactory, PhoneOrderModelFactory>();
+            services.AddScoped<ICustomerContextSwitcher, CustomerContextSwitcher>();
+            services.AddScoped<TestDataPlugin>();
+            services.AddScoped(sp => new ZENDATRALogger(sp.GetRequiredService<PhoneAndManualOrdersSettings>().showDebugInfo));
+            services.AddScoped<IStoreContext, PhoneOrderStoreContext>();
         }
 
         /// <summary>

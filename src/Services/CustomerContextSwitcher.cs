@@ -55,7 +55,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
 
         private static void StripSwitchedCookies(HttpResponse response, HashSet<string> switchedGuids)
         {
-            var cookiePrefix = NopCookieDefaults.Prefix + NopCookieDefaults.CustomerCookie + ".";
+            var cookiePrefix = NopCookieDefaults.Prefix + NopCookieDefaults.CustomerCookie + "=";
 
             var setCookies = response.Headers.SetCookie.ToArray();
             if (!setCookies.Any(value => value != null && value.StartsWith(cookiePrefix, StringComparison.OrdinalIgnoreCase)))

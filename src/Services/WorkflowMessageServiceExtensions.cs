@@ -118,7 +118,7 @@ public static class WorkflowMessageServiceExtensions
             linkExpiresOnFormatted = string.Format(expiresLabel, linkExpiresOnLocal.ToString("g"));
         }
 
-        tokens.Add(new Token("PaymentLink", paymentUrl, true));
+        tokens.Add(new Token("PaymentUrl", paymentUrl, true));
         tokens.Add(new Token("CustomerName", customerName));
         tokens.Add(new Token("OrderTotal", orderPanelsModel.Totals.OrderTotal ?? string.Empty));
         tokens.Add(new Token("CartItems", cartItemsHtml.ToString(), true));
