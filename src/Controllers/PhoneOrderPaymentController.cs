@@ -384,7 +384,7 @@ public class PhoneOrderPaymentController : BasePublicController
                     && !paymentLink.AdminOnBehalf
                     && string.IsNullOrEmpty(form["termsofservice"]))
                 {
-                    warnings.Add(await GetLocalizedResourceAsync("Checkout.AcceptThirdPartyEmailHandOver"));
+                    warnings.Add(await GetLocalizedResourceAsync("Checkout.TermsOfService.PleaseAccept"));
                 }
                 ProcessPaymentRequest paymentInfo = null;
                 IPaymentMethod paymentMethod = null;
