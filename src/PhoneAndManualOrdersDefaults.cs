@@ -50,7 +50,7 @@ public static class PhoneAndManualOrdersDefaults
     /// <summary>
     /// Gets the generic attribute name that stores the checkout order lock.
     /// </summary>
-    public static string OrderLockKey => "MelveVo.PMO.OrderPlacementLock"; 
+    public static string OrderLockKey => "MelveVo.PMO.OrderPlacementLock-{0}-{1}"; 
 
     /// <summary>
     /// Gets the generic attribute item name used for cleared cart snapshots.

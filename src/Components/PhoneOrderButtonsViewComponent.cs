@@ -29,7 +29,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Components
                 return Content(string.Empty);
             }
 
-            if (!await _permissionService.AuthorizeAsync(PhoneAndManualOrdersPermissions.ManagePhoneOrders))
+            if (!await _permissionService.AuthorizeAsync(Security.PhoneAndManualOrdersPermissionProvider.CreateOrders))
             {
                 return Content(string.Empty);
             }

@@ -21,7 +21,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
         [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
         public async Task<IActionResult> ProductSearch(int customerId, string term)
         {
-            var customer = await GetCustomerForCatalogAsync(customerId);
+            var customer = await GetCustomerByIdAsync(customerId);
             if (customer == null || string.IsNullOrWhiteSpace(term) || term.Trim().Length < 2)
                 return Json(Array.Empty<object>());
 
@@ -47,7 +47,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
         [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
         public async Task<IActionResult> ProductBrowseList(ProductLookupSearchModel searchModel)
         {
-            var customer = await GetCustomerForCatalogAsync(searchModel.CustomerId);
+            var customer = await GetCustomerByIdAsync(searchModel.CustomerId);
             if (customer == null)
                 return Json(new ProductLookupListModel());
 
@@ -59,11 +59,11 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
         [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
         public async Task<IActionResult> ProductConfigure(int customerId, int productId)
         {
-            var customer = await GetCustomerForCatalogAsync(customerId);
+            var customer = await GetCustomerByIdAsync(customerId);
             var product = await _productService.GetProductByIdAsync(productId);
             if (customer == null || product == null || product.Deleted)
             {
-                var message = await LocalizeAsync("MelveVo.PhoneAndManualOrders.Products.ProductNotFound");
+                var message = await GetResourceStringAsync("MelveVo.PhoneAndManualOrders.Products.ProductNotFound");
                 return Content(message);
             }
 
@@ -76,20 +76,20 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
         [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
         public async Task<IActionResult> AddProduct(int customerId, int productId, int quantity, string unitPrice, string customerEnteredPrice, int combinationId, IFormCollection form)
         {
-            if (!TryParseOptionalDecimal(unitPrice, out var unitPriceValue) || !TryParseOptionalDecimal(customerEnteredPrice, out var customerEnteredPriceValue))
+            if (!TryParseNullableDecimal(unitPrice, out var unitPriceValue) || !TryParseNullableDecimal(customerEnteredPrice, out var customerEnteredPriceValue))
             {
-                var message = await LocalizeAsync("MelveVo.PhoneAndManualOrders.Products.InvalidPrice");
-                return CartMutationResponse(message);
+                var message = await GetResourceStringAsync("MelveVo.PhoneAndManualOrders.Products.InvalidPrice");
+                return ErrorJson(message);
             }
 
-            return await ExecuteCartMutationAsync(customerId, async (customer, storeId) =>
+            return await EditAsync(customerId, async (customer, storeId) =>
             {
                 var product = await _productService.GetProductByIdAsync(productId);
                 if (product == null || product.Deleted)
                 {
                     var errors = new List<string>
                     {
-                        await LocalizeAsync("MelveVo.PhoneAndManualOrders.Products.ProductNotFound")
+                        await GetResourceStringAsync("MelveVo.PhoneAndManualOrders.Products.ProductNotFound")
                     };
                     return (errors, new List<string>());
                 }
@@ -106,7 +106,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
                     {
                         var errors = new List<string>
                         {
-                            await LocalizeAsync("MelveVo.PhoneAndManualOrders.Products.ProductNotFound")
+                            await GetResourceStringAsync("MelveVo.PhoneAndManualOrders.Products.ProductNotFound")
                         };
                         return (errors, new List<string>());
                     }
@@ -145,20 +145,20 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
 
                     if (quantity > 1)
                     {
-                        messages.Add(string.Format(await LocalizeAsync("MelveVo.PhoneAndManualOrders.Products.AlreadyInCart"), itemQuantity));
+                        messages.Add(string.Format(await GetResourceStringAsync("MelveVo.PhoneAndManualOrders.Products.AlreadyInCart"), itemQuantity));
                         if (product.OrderMinimumQuantity > 1)
-                            messages.Add(string.Format(await LocalizeAsync("MelveVo.PhoneAndManualOrders.Products.MinimumQuantity"), product.OrderMinimumQuantity));
+                            messages.Add(string.Format(await GetResourceStringAsync("MelveVo.PhoneAndManualOrders.Products.MinimumQuantity"), product.OrderMinimumQuantity));
 
                         var allowedQuantities = _productService.ParseAllowedQuantities(product);
                         if (allowedQuantities.Any())
-                            messages.Add(string.Format(await LocalizeAsync("MelveVo.PhoneAndManualOrders.Products.AllowedQuantities"), string.Join(", ", allowedQuantities)));
+                            messages.Add(string.Format(await GetResourceStringAsync("MelveVo.PhoneAndManualOrders.Products.AllowedQuantities"), string.Join(", ", allowedQuantities)));
                     }
                 }
 
                 var addWarnings = await _phoneOrderProcessingService.AddProductAsync(customer, storeId, product, attributesXml,
                     enteredPrice, rentalStartDate, rentalEndDate, quantity, unitPricePrimary);
 
-                await CreateActivityAsync($"PhoneOrder.AddProduct: CustomerId={customerId}, ProductId={productId}, CombinationId={combinationId}, Quantity={quantity}, UnitPrice={unitPriceValue}, UnitPricePrimary={unitPricePrimary}, Warnings={string.Join(" | ", addWarnings)}");
+                await LogAiErrorIfNeededAsync($"PhoneOrder.AddProduct: CustomerId={customerId}, ProductId={productId}, CombinationId={combinationId}, Quantity={quantity}, UnitPrice={unitPriceValue}, UnitPricePrimary={unitPricePrimary}, Warnings={string.Join(" | ", addWarnings)}");
                 return (addWarnings, addWarnings.Any() ? new List<string>() : messages);
             }, false, false);
         }
@@ -167,13 +167,13 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
         [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
         public async Task<IActionResult> UpdateCartItem(int customerId, int itemId, int quantity, string unitPrice, bool resetUnitPrice)
         {
-            if (!TryParseOptionalDecimal(unitPrice, out var unitPriceValue))
+            if (!TryParseNullableDecimal(unitPrice, out var unitPriceValue))
             {
-                var message = await LocalizeAsync("MelveVo.PhoneAndManualOrders.Products.InvalidPrice");
-                return CartMutationResponse(message);
+                var message = await GetResourceStringAsync("MelveVo.PhoneAndManualOrders.Products.InvalidPrice");
+                return ErrorJson(message);
             }
 
-            return await ExecuteCartMutationAsync(customerId, async (customer, storeId) =>
+            return await EditAsync(customerId, async (customer, storeId) =>
             {
                 var unitPricePrimary = await _phoneOrderProcessingService.ConvertToPrimaryAsync(customer, storeId, unitPriceValue);
                 var warnings = await _phoneOrderProcessingService.UpdateCartItemAsync(customer, storeId, itemId, quantity, unitPricePrimary, resetUnitPrice);
@@ -185,10 +185,10 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
         [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
         public async Task<IActionResult> RemoveCartItem(int customerId, int itemId)
         {
-            return await ExecuteCartMutationAsync(customerId, async (customer, storeId) =>
+            return await EditAsync(customerId, async (customer, storeId) =>
             {
                 await _phoneOrderProcessingService.RemoveCartItemAsync(customer, storeId, itemId);
-                return EmptyMutationResult();
+                return NoMessages();
             }, true, false);
         }
 
@@ -196,27 +196,27 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
         [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
         public async Task<IActionResult> Refresh(int customerId)
         {
-            var token = await EnsureCanManageActiveOrdersAsync();
+            var token = await CheckAccessAsync();
             if (!string.IsNullOrEmpty(token))
-                return CartMutationResponse(token);
+                return ErrorJson(token);
 
-            var (customer, error) = await GetActiveOrderCustomerAsync(customerId);
+            var (customer, error) = await ValidateCustomerAsync(customerId);
             if (customer == null)
             {
-                var message = error ?? await LocalizeAsync("MelveVo.PhoneAndManualOrders.PhoneOrders.Customer.Required");
-                return CartMutationResponse(message);
+                var message = error ?? await GetResourceStringAsync("MelveVo.PhoneAndManualOrders.PhoneOrders.Customer.Required");
+                return ErrorJson(message);
             }
 
-            return await BuildCartMutationResponseAsync(customer, null, null, null, true, false);
+            return await GetUpdatedContentOpenPhoneOrder(customer, null, true, false, null, null);
         }
 
         [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
         public async Task<IActionResult> AddressEdit(int customerId, int addressId, string addressType)
         {
-            var customer = await GetCustomerForCatalogAsync(customerId);
+            var customer = await GetCustomerByIdAsync(customerId);
             if (customer == null)
             {
-                var message = await LocalizeAsync("MelveVo.PhoneAndManualOrders.PhoneOrders.Customer.Required");
+                var message = await GetResourceStringAsync("MelveVo.PhoneAndManualOrders.PhoneOrders.Customer.Required");
                 return Content(message);
             }
 

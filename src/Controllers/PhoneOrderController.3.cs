@@ -50,19 +50,19 @@ public partial class PhoneOrderController : BaseAdminController
     {
         var errors = new List<string>();
 
-        var validationResult = await cwo.ValidateAsync(model.Address);
+        var validationResult = await _addressValidator.ValidateAsync(model.Address);
         errors.AddRange(validationResult.Errors.Select(e => e.ErrorMessage));
 
-        var customAttributes = await cvy.ParseCustomAddressAttributesAsync(form);
+        var customAttributes = await _addressAttributeParser.ParseCustomAddressAttributesAsync(form);
 
-        errors.AddRange(await cvy.GetAttributeWarningsAsync(customAttributes));
+        errors.AddRange(await _addressAttributeParser.GetAttributeWarningsAsync(customAttributes));
 
         if (errors.Any())
             return ErrorJson(errors.Distinct().ToArray());
 
-        return await WithCheckoutAsync(model.CustomerId, async (customer, storeId) =>
+        return await EditAsync(model.CustomerId, async (customer, storeId) =>
         {
-            var address = model.Address.Id > 0 ? await cvz.GetCustomerAddressAsync(customer.Id, model.Address.Id) : null;
+            var address = model.Address.Id > 0 ? await _customerService.GetCustomerAddressAsync(customer.Id, model.Address.Id) : null;
             if (address == null)
             {
                 address = model.Address.ToEntity<Address>();
@@ -76,8 +76,8 @@ public partial class PhoneOrderController : BaseAdminController
                 if (address.StateProvinceId == 0)
                     address.StateProvinceId = null;
 
-                await cvx.InsertAddressAsync(address);
-                await cvz.InsertCustomerAddressAsync(customer, address);
+                await _addressService.InsertAddressAsync(address);
+                await _customerService.InsertCustomerAddressAsync(customer, address);
             }
             else
             {
@@ -90,31 +90,31 @@ public partial class PhoneOrderController : BaseAdminController
                 if (address.StateProvinceId == 0)
                     address.StateProvinceId = null;
 
-                await cvx.UpdateAddressAsync(address);
+                await _addressService.UpdateAddressAsync(address);
 
-                await cwh.MarkOrderChangedAsync(customer, storeId);
+                await _phoneOrderProcessingService.MarkOrderChangedAsync(customer, storeId);
             }
 
-            var hasFirstName = !await cvz.IsGuestAsync(customer) || !string.IsNullOrEmpty(await cwb.GetCustomerFirstNameAsync(customer));
-            var hasLastName = hasFirstName || !string.IsNullOrEmpty(await cwb.GetCustomerLastNameAsync(customer));
+            var hasFirstName = !await _customerService.IsGuestAsync(customer) || !string.IsNullOrEmpty(await _genericAttributeService.GetCustomerFirstNameAsync(customer));
+            var hasLastName = hasFirstName || !string.IsNullOrEmpty(await _genericAttributeService.GetCustomerLastNameAsync(customer));
 
             if (!hasLastName)
             {
-                await cwb.SaveAttributeAsync(customer, NopCustomerDefaults.FirstNameAttribute, address.FirstName);
-                await cwb.SaveAttributeAsync(customer, NopCustomerDefaults.LastNameAttribute, address.LastName);
+                await _genericAttributeService.SaveAttributeAsync(customer, NopCustomerDefaults.FirstNameAttribute, address.FirstName);
+                await _genericAttributeService.SaveAttributeAsync(customer, NopCustomerDefaults.LastNameAttribute, address.LastName);
             }
 
             if (string.Equals(model.AddressType, "shipping", StringComparison.InvariantCultureIgnoreCase))
             {
-                await UpdateCustomerShippingAddressAsync(customer, storeId, address.Id, true);
+                await SaveShippingAddressAsync(customer, storeId, address.Id, true);
             }
             else
             {
                 var shipToSameAddress = !customer.ShippingAddressId.HasValue || customer.ShippingAddressId == customer.BillingAddressId;
-                await cwh.SetBillingAddressAsync(customer, storeId, address.Id);
+                await _phoneOrderProcessingService.SetBillingAddressAsync(customer, storeId, address.Id);
 
                 if (shipToSameAddress)
-                    await UpdateCustomerShippingAddressAsync(customer, storeId, address.Id, true);
+                    await SaveShippingAddressAsync(customer, storeId, address.Id, true);
             }
 
             return NoMessages();
@@ -125,14 +125,14 @@ public partial class PhoneOrderController : BaseAdminController
     public virtual async Task<IActionResult> GetStates(int countryId)
     {
         var states = countryId > 0 ?
-            await cwm.GetStateProvincesByCountryIdAsync(countryId) :
+            await _stateProvinceService.GetStateProvincesByCountryIdAsync(countryId) :
             new List<StateProvince>();
         var result = states
             .Select(s => new { id = s.Id, name = s.Name, abbreviation = s.Abbreviation })
             .ToList();
 
         if (!result.Any())
-            result.Add(new { id = 0, name = await GetResourceAsync("Admin.Address.OtherNonUS"), abbreviation = (string)null });
+            result.Add(new { id = 0, name = await GetResourceStringAsync("Admin.Address.OtherNonUS"), abbreviation = (string)null });
 
         return Json(result);
     }
@@ -141,17 +141,17 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public virtual async Task<IActionResult> SelectAddress(int customerId, string addressType, int addressId, bool shipToSameAddress)
     {
-        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        return await EditAsync(customerId, async (customer, storeId) =>
         {
             if (string.Equals(addressType, "shipping", StringComparison.InvariantCultureIgnoreCase))
             {
-                await cwh.SetShippingAddressAsync(customer, storeId, addressId);
+                await _phoneOrderProcessingService.SetShippingAddressAsync(customer, storeId, addressId);
             }
             else
             {
-                await cwh.SetBillingAddressAsync(customer, storeId, addressId);
+                await _phoneOrderProcessingService.SetBillingAddressAsync(customer, storeId, addressId);
                 if (shipToSameAddress)
-                    await cwh.SetShippingAddressAsync(customer, storeId, addressId);
+                    await _phoneOrderProcessingService.SetShippingAddressAsync(customer, storeId, addressId);
             }
 
             return NoMessages();
@@ -162,10 +162,10 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public virtual async Task<IActionResult> ShipToSameAddress(int customerId)
     {
-        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        return await EditAsync(customerId, async (customer, storeId) =>
         {
             if (customer.BillingAddressId.HasValue)
-                await cwh.SetShippingAddressAsync(customer, storeId, customer.BillingAddressId.Value);
+                await _phoneOrderProcessingService.SetShippingAddressAsync(customer, storeId, customer.BillingAddressId.Value);
 
             return NoMessages();
         }, true, false);
@@ -175,50 +175,50 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public virtual async Task<IActionResult> SaveCheckoutAttributes(int customerId)
     {
-        return await WithCheckoutAsync(customerId, (customer, storeId) => Task.FromResult(NoMessages()), false, false);
+        return await EditAsync(customerId, (customer, storeId) => Task.FromResult(NoMessages()), false, false);
     }
 
     [HttpPost]
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public virtual async Task<IActionResult> CalculateShipping(int customerId)
     {
-        var result = await GetResultAsync();
+        var result = await CheckAccessAsync();
         if (!string.IsNullOrEmpty(result))
             return ErrorJson(new[] { result });
 
-        var (customer, error) = await GetCustomerToOrderAsync(customerId);
+        var (customer, error) = await ValidateCustomerAsync(customerId);
         if (customer == null)
-            return ErrorJson(new[] { error ?? await GetResourceAsync("Admin.Orders.Draft.ErrorMessage.InvalidSession") });
+            return ErrorJson(new[] { error ?? await GetResourceStringAsync("Admin.Orders.Draft.ErrorMessage.InvalidSession") });
 
-        var store = await cwn.GetCurrentStoreAsync();
+        var store = await _storeContext.GetCurrentStoreAsync();
 
         try
         {
             var shippingMessages = new List<string>();
-            var canContinue = await cwh.RunExclusiveAsync(customer.Id, store.Id, async () =>
+            var canContinue = await _phoneOrderProcessingService.RunExclusiveAsync(customer.Id, store.Id, async () =>
             {
-                await cwh.GetOrCreatePhoneOrderAsync(customer, store.Id);
+                await _phoneOrderProcessingService.GetOrCreatePhoneOrderAsync(customer, store.Id);
 
                 await ResetAddressesAsync(customer, store.Id);
 
-                var (options, pickupPoints, errors) = await cwh.CalculateShippingAsync(customer, store.Id);
+                var (options, pickupPoints, errors) = await _phoneOrderProcessingService.CalculateShippingAsync(customer, store.Id);
 
-                await LogAsync($"Customer {customerId}: Loaded {options.Count} shipping options and {pickupPoints.Count} pickup points. Errors: {string.Join("\r\n", errors)}");
+                await LogAiErrorIfNeededAsync($"Customer {customerId}: Loaded {options.Count} shipping options and {pickupPoints.Count} pickup points. Errors: {string.Join("\r\n", errors)}");
 
                 shippingMessages.AddRange(errors);
 
                 if (!options.Any() && !pickupPoints.Any() && !errors.Any())
-                    shippingMessages.Add(await GetResourceAsync("Plugins.MelveVo.PhoneAndManualOrders.Shipping.UnableMethod"));
+                    shippingMessages.Add(await GetResourceStringAsync("Plugins.MelveVo.PhoneAndManualOrders.Shipping.UnableMethod"));
             });
 
             return canContinue ?
-                await ResponseJsonAsync(customer, null, null, shippingMessages, false, false) :
-                await ResponseJsonAsync(customer, new List<string> { await GetResourceAsync("Plugins.MelveVo.PhoneAndManualOrders.PhoneOrders.Busy") }, null, null, false, false);
+                await GetUpdatedContentOpenPhoneOrder(customer, shippingMessages, false, false, null, null) :
+                await GetUpdatedContentOpenPhoneOrder(customer, null, false, false, new List<string> { await GetResourceStringAsync("Plugins.MelveVo.PhoneAndManualOrders.PhoneOrders.Busy") }, null);
 
         }
         catch (Exception exc)
         {
-            await cwd.ErrorAsync("MelveVo.PhoneAndManualOrders: CalculateShipping has errors: " + exc.Message, exc);
+            await _logger.ErrorAsync("MelveVo.PhoneAndManualOrders: CalculateShipping has errors: " + exc.Message, exc);
             return ErrorJson(new[] { exc.Message });
         }
     }
@@ -227,18 +227,18 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public virtual async Task<IActionResult> SelectShippingOption(int customerId, string name, string systemName, bool isPickupPoint, string pickupPointId, string customRate)
     {
-        if (!TryParseRate(customRate, out var customRateValue))
+        if (!TryParseNullableDecimal(customRate, out var customRateValue))
         {
-            var errorMessage = await GetResourceAsync("Plugins.MelveVo.PhoneAndManualOrders.Shipping.WrongCustomRate");
+            var errorMessage = await GetResourceStringAsync("Plugins.MelveVo.PhoneAndManualOrders.Shipping.WrongCustomRate");
 
             return ErrorJson(new[] { errorMessage });
         }
 
-        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        return await EditAsync(customerId, async (customer, storeId) =>
         {
             var shippingWarnings = isPickupPoint
-                ? await cwh.SelectPickupPointAsync(customer, storeId, pickupPointId, systemName)
-                : await cwh.SelectShippingOptionAsync(customer, storeId, name, systemName, await cwh.ConvertToPrimaryAsync(customer, storeId, customRateValue));
+                ? await _phoneOrderProcessingService.SelectPickupPointAsync(customer, storeId, pickupPointId, systemName)
+                : await _phoneOrderProcessingService.SelectShippingOptionAsync(customer, storeId, name, systemName, await _phoneOrderProcessingService.ConvertToPrimaryAsync(customer, storeId, customRateValue));
 
             return (new List<string>(), shippingWarnings);
         }, false, false);
@@ -248,18 +248,18 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public virtual async Task<IActionResult> SelectCustomShippingOption(int customerId, string name, string rate)
     {
-        if (!TryParseRate(rate, out var rateValue) || !rateValue.HasValue)
+        if (!TryParseNullableDecimal(rate, out var rateValue) || !rateValue.HasValue)
         {
-            var errorMessage = await GetResourceAsync("Plugins.MelveVo.PhoneAndManualOrders.Shipping.WrongCustomRate");
+            var errorMessage = await GetResourceStringAsync("Plugins.MelveVo.PhoneAndManualOrders.Shipping.WrongCustomRate");
 
             return ErrorJson(new[] { errorMessage });
         }
 
-        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        return await EditAsync(customerId, async (customer, storeId) =>
         {
-            var rateInPrimary = await cwh.ConvertToPrimaryAsync(customer, storeId, rateValue);
+            var rateInPrimary = await _phoneOrderProcessingService.ConvertToPrimaryAsync(customer, storeId, rateValue);
 
-            var shippingWarnings = await cwh.SelectCustomShippingOptionAsync(customer, storeId, name, rateInPrimary.Value);
+            var shippingWarnings = await _phoneOrderProcessingService.SelectCustomShippingOptionAsync(customer, storeId, name, rateInPrimary.Value);
 
             return (new List<string>(), shippingWarnings);
         }, false, false);
@@ -269,9 +269,9 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public virtual async Task<IActionResult> SelectPaymentMethod(int customerId, string systemName)
     {
-        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        return await EditAsync(customerId, async (customer, storeId) =>
         {
-            var paymentWarnings = await cwh.SelectPaymentMethodAsync(customer, storeId, systemName);
+            var paymentWarnings = await _phoneOrderProcessingService.SelectPaymentMethodAsync(customer, storeId, systemName);
 
             return (paymentWarnings, new List<string>());
         }, false, false);
@@ -281,9 +281,9 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public virtual async Task<IActionResult> ApplyDiscountCoupon(int customerId, string couponCode)
     {
-        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        return await EditAsync(customerId, async (customer, storeId) =>
         {
-            var (success, errors) = await cwh.ApplyDiscountCouponAsync(customer, storeId, couponCode);
+            var (success, errors) = await _phoneOrderProcessingService.ApplyDiscountCouponAsync(customer, storeId, couponCode);
 
             return success
                 ? (new List<string>(), errors)
@@ -295,9 +295,9 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public virtual async Task<IActionResult> RemoveDiscountCoupon(int customerId, string couponCode)
     {
-        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        return await EditAsync(customerId, async (customer, storeId) =>
         {
-            await cwh.RemoveDiscountCouponAsync(customer, storeId, couponCode);
+            await _phoneOrderProcessingService.RemoveDiscountCouponAsync(customer, storeId, couponCode);
 
             return NoMessages();
         }, false, false);
@@ -307,9 +307,9 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public virtual async Task<IActionResult> ApplyGiftCard(int customerId, string giftCardCouponCode)
     {
-        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        return await EditAsync(customerId, async (customer, storeId) =>
         {
-            var (success, error) = await cwh.ApplyGiftCardAsync(customer, storeId, giftCardCouponCode);
+            var (success, error) = await _phoneOrderProcessingService.ApplyGiftCardAsync(customer, storeId, giftCardCouponCode);
 
             (List<string> errors, List<string> successes) = success
                 ? (new List<string> { }, new List<string> { error })
@@ -323,9 +323,9 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public virtual async Task<IActionResult> RemoveGiftCard(int customerId, int giftCardId)
     {
-        return await WithCheckoutAsync(customerId, async (customer, storeId) =>
+        return await EditAsync(customerId, async (customer, storeId) =>
         {
-            await cwh.RemoveGiftCardAsync(customer, storeId, giftCardId);
+            await _phoneOrderProcessingService.RemoveGiftCardAsync(customer, storeId, giftCardId);
 
             return NoMessages();
         }, false, false);

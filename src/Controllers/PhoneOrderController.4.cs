@@ -24,11 +24,11 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public async Task<IActionResult> UseRewardPoints(int customerId, bool useRewardPoints)
     {
-        return await Change(customerId, async (customer, storeId) =>
+        return await EditAsync(customerId, async (customer, storeId) =>
         {
-            await cwh.SetUseRewardPointsAsync(customer, storeId, useRewardPoints);
+            await _phoneOrderProcessingService.SetUseRewardPointsAsync(customer, storeId, useRewardPoints);
 
-            return Free();
+            return NoMessages();
         }, false, false);
     }
 
@@ -36,40 +36,40 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public async Task<IActionResult> PlaceOrder(int customerId, string adminComment, bool markAsPaid, string orderDate)
     {
-        var (createdOnUtc, error) = await DetectCreatedOnAsync(orderDate);
+        var (createdOnUtc, error) = await GetOrderDateAsync(orderDate);
 
         if (!String.IsNullOrEmpty(error))
-            return Error(error);
+            return ErrorJson(error);
 
-        return await Workflow(customerId, null, async (customer, storeId) =>
+        return await Finish(customerId, null, async (customer, storeId) =>
         {
-            var (orderTotal, errors) = await Payment(customer, storeId);
+            var (orderTotal, errors) = await GetOrderTotalAsync(customer, storeId);
 
             if (errors.Any())
-                return Error(errors.ToArray());
+                return ErrorJson(errors.ToArray());
 
-            var (paymentRequest, messages) = await cwh.PrepareOfflinePaymentRequestAsync(customer, storeId);
+            var (paymentRequest, messages) = await _phoneOrderProcessingService.PrepareOfflinePaymentRequestAsync(customer, storeId);
 
             if (messages.Any())
-                return Error(messages.ToArray());
+                return ErrorJson(messages.ToArray());
 
-            markAsPaid = markAsPaid && u.AllowMarkAsPaid;
+            markAsPaid = markAsPaid && _pluginSettings.AllowMarkAsPaid;
 
-            var (phoneOrder, _) = await GetOrderAsync(customer, storeId, adminComment, PhoneOrderPaymentMode.PlaceOrder, markAsPaid, orderTotal);
+            var (phoneOrder, _) = await SavePaymentModeAsync(customer, storeId, PhoneOrderPaymentMode.PlaceOrder, adminComment, markAsPaid, orderTotal);
 
-            var result = await cwh.PlaceOrderAsync(phoneOrder, customer, paymentRequest, false, markAsPaid, createdOnUtc);
+            var result = await _phoneOrderProcessingService.PlaceOrderAsync(phoneOrder, customer, paymentRequest, false, markAsPaid, createdOnUtc);
 
-            await LogAsync($"Customer: {customerId}; Phone order: {phoneOrder.Id}; Created on: {createdOnUtc}; Success: {result.Success}; Errors: {String.Join("; ", result.Errors)}");
+            await LogAiErrorIfNeededAsync($"Customer: {customerId}; Phone order: {phoneOrder.Id}; Created on: {createdOnUtc}; Success: {result.Success}; Errors: {String.Join("; ", result.Errors)}");
 
             if (!result.Success)
-                return Error(result.Errors.ToArray());
+                return ErrorJson(result.Errors.ToArray());
 
-            cwe.SuccessNotification(String.Format(await Message("PlaceOrder.Success.Created"), result.PlacedOrder.CustomOrderNumber), true);
+            _notificationService.SuccessNotification(String.Format(await GetLocalizedAsync("PlaceOrder.Success.Created"), result.PlacedOrder.CustomOrderNumber), true);
 
-            var pageUrl = await cwf.CanOpenOrderPageAsync() ? Url.Action(nameof(Nop.Web.Areas.Admin.Controllers.OrderController.Edit), typeof(Nop.Web.Areas.Admin.Controllers.OrderController).ControllerName(), new
+            var pageUrl = await _permissionService.CanOpenOrderPageAsync() ? Url.Action(nameof(Nop.Web.Areas.Admin.Controllers.OrderController.Edit), typeof(Nop.Web.Areas.Admin.Controllers.OrderController).ControllerName(), new
             {
                 id = result.PlacedOrder.Id
-            }) : Url.Action(action: null);
+            }) : Url.Action("Create");
 
 
             return Json(new
@@ -84,24 +84,24 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public async Task<IActionResult> SendPaymentLink(int customerId, string adminComment)
     {
-        return await Workflow(customerId, null, async (customer, storeId) =>
+        return await Finish(customerId, null, async (customer, storeId) =>
         {
-            var (orderTotal, errors) = await Payment(customer, storeId);
+            var (orderTotal, errors) = await GetOrderTotalAsync(customer, storeId);
 
             if (errors.Any())
-                return Error(errors.ToArray());
+                return ErrorJson(errors.ToArray());
 
-            var (phoneOrder, isNew) = await GetOrderAsync(customer, storeId, adminComment, PhoneOrderPaymentMode.PaymentLink, false, orderTotal);
+            var (phoneOrder, isNew) = await SavePaymentModeAsync(customer, storeId, PhoneOrderPaymentMode.PaymentLink, adminComment, false, orderTotal);
 
-            await Cart(phoneOrder, isNew);
+            await MarkPaymentLinkSentAsync(phoneOrder, isNew);
 
-            var paymentUrl = await cwg.GetPaymentUrlAsync(phoneOrder);
+            var paymentUrl = await _phoneOrderModelFactory.GetPaymentUrlAsync(phoneOrder);
 
-            var (queuedEmailId, toEmail) = await t.SendPhoneOrderPaymentLinkAsync(phoneOrder, customer, paymentUrl);
+            var (queuedEmailId, toEmail) = await _workflowMessageService.SendPhoneOrderPaymentLinkAsync(phoneOrder, customer, paymentUrl);
 
-            await LogAsync($"Customer: {customerId}; Phone order: {phoneOrder.Id}; Queued Email Id: {queuedEmailId}; Email: {toEmail}");
+            await LogAiErrorIfNeededAsync($"Customer: {customerId}; Phone order: {phoneOrder.Id}; Queued Email Id: {queuedEmailId}; Email: {toEmail}");
 
-            var message = queuedEmailId.HasValue ? String.Format(await Message("SendPaymentLink.Success"), toEmail) : await Message("SendPaymentLink.Success.BrowserUrl");
+            var message = queuedEmailId.HasValue ? String.Format(await GetLocalizedAsync("SendPaymentLink.Success"), toEmail) : await GetLocalizedAsync("SendPaymentLink.Success.BrowserUrl");
 
             return Json(new
             {
@@ -117,32 +117,32 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public async Task<IActionResult> PayByAdmin(int customerId, string adminComment)
     {
-        if (!u.AllowPayByAdmin)
+        if (!_pluginSettings.AllowPayByAdmin)
         {
-            var message = await Message("Payment.FormConfig.PayByAdmin.Deactivated");
+            var message = await GetLocalizedAsync("Payment.FormConfig.PayByAdmin.Deactivated");
 
-            return Error(message);
+            return ErrorJson(message);
         }
 
-        return await Workflow(customerId, null, async (customer, storeId) =>
+        return await Finish(customerId, null, async (customer, storeId) =>
         {
-            var (orderTotal, errors) = await Payment(customer, storeId);
+            var (orderTotal, errors) = await GetOrderTotalAsync(customer, storeId);
 
             if (errors.Any())
-                return Error(errors.ToArray());
+                return ErrorJson(errors.ToArray());
 
-            var messages = await cwh.ValidatePayByAdminAsync(customer, storeId);
+            var messages = await _phoneOrderProcessingService.ValidatePayByAdminAsync(customer, storeId);
 
             if (messages.Any())
-                return Error(messages.ToArray());
+                return ErrorJson(messages.ToArray());
 
-            var (phoneOrder, isNew) = await GetOrderAsync(customer, storeId, adminComment, PhoneOrderPaymentMode.PayByAdmin, false, orderTotal);
+            var (phoneOrder, isNew) = await SavePaymentModeAsync(customer, storeId, PhoneOrderPaymentMode.PayByAdmin, adminComment, false, orderTotal);
 
-            await Cart(phoneOrder, isNew);
+            await MarkPaymentLinkSentAsync(phoneOrder, isNew);
 
-            await LogAsync($"Customer: {customerId}; Phone order: {phoneOrder.Id}");
+            await LogAiErrorIfNeededAsync($"Customer: {customerId}; Phone order: {phoneOrder.Id}");
 
-            var store = await cwh.GetStoreOfCurrentAddressAsync();
+            var store = await _phoneOrderProcessingService.GetStoreOfCurrentAddressAsync();
 
             var framePath = store?.Id == storeId ? Url.RouteUrl(PhoneAndManualOrdersDefaults.PaymentRouteName, new
             {
@@ -150,7 +150,7 @@ public partial class PhoneOrderController : BaseAdminController
                     .PhoneOrderGuid.ToString("D")
             }) : null;
 
-            var url = await cwg.GetPaymentUrlAsync(phoneOrder);
+            var url = await _phoneOrderModelFactory.GetPaymentUrlAsync(phoneOrder);
 
             return Json(new
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Models;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Services;
-using MelveVo.Plugin.Misc.PhoneAndManualOrders.Validators;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
@@ -17,7 +16,6 @@ using Nop.Services.Common;
 using Nop.Services.Customers;
 using Nop.Services.Directory;
 using Nop.Services.Discounts;
-using Nop.Services.ExportImport;
 using Nop.Services.Localization;
 using Nop.Services.Logging;
 using Nop.Services.Messages;
@@ -34,22 +32,21 @@ using Nop.Web.Framework.Controllers;
 
 namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers;
 
-[AutoValidateAntiforgeryToken]
 public partial class PhoneOrderController : BaseAdminController
 {
     #region Methods
 
     protected virtual async Task<IActionResult> EditAsync(int customerId,
         Func<Customer, int, Task<(IList<string>, IList<string>)>> change,
-        bool withAddresses, bool withCheckoutAttributes)
+        bool withAddresses, bool withCheckoutAttributes = false)
     {
         var checkPermission = await CheckAccessAsync();
         if (!string.IsNullOrEmpty(checkPermission))
-            return ErrorDataTableJson(new[] { checkPermission });
+            return ErrorJson(new[] { checkPermission });
 
-        var (customer, error) = await GetCustomerAsync(customerId);
+        var (customer, error) = await ValidateCustomerAsync(customerId);
         if (customer is null)
-            return ErrorDataTableJson(new[] { error ?? await GetResourceAsync("Не удалось получить данные клиента") });
+            return ErrorJson(new[] { error ?? await GetResourceStringAsync("Не удалось получить данные клиента") });
 
         var store = await _storeContext.GetCurrentStoreAsync();
 
@@ -57,62 +54,63 @@ public partial class PhoneOrderController : BaseAdminController
         {
             IList<string> errors = null;
             IList<string> messages = null;
-            if (!await _operationHandler.RunExclusiveAsync(customer.Id, store.Id, async () =>
+            if (!await _phoneOrderProcessingService.RunExclusiveAsync(customer.Id, store.Id, async () =>
                 {
+                    await SaveCheckoutAttributesAsync(customer, store.Id);
                     (errors, messages) = await change(customer, store.Id);
                 }))
             {
                 errors = new List<string>
                 {
-                    await GetResourceAsync("MelveVo.PhoneAndManualOrders.BusyManager")
+                    await GetResourceStringAsync("MelveVo.PhoneAndManualOrders.BusyManager")
                 };
             }
 
-            return await EditOrderJson(customer, errors, messages, null, withAddresses, withCheckoutAttributes);
+            return await GetUpdatedContentOpenPhoneOrder(customer, null, withAddresses, withCheckoutAttributes, errors, messages);
         }
         catch (Exception ex)
         {
             await _logger.ErrorAsync($"Ошибка изменения клиента: {ex.Message}", ex);
-            return ErrorDataTableJson(new[] { ex.Message });
+            return ErrorJson(new[] { ex.Message });
         }
     }
 
-    protected virtual async Task<IActionResult> Finish(int customerId, Func<Customer, int, Task<IActionResult>> finish,
-        string operation)
+    protected virtual async Task<IActionResult> Finish(int customerId, string operation,
+        Func<Customer, int, Task<IActionResult>> finish)
     {
         var checkPermission = await CheckAccessAsync();
         if (!string.IsNullOrEmpty(checkPermission))
-            return ErrorDataTableJson(new[] { checkPermission });
+            return ErrorJson(new[] { checkPermission });
 
-        var (customer, error) = await GetCustomerAsync(customerId);
+        var (customer, error) = await ValidateCustomerAsync(customerId);
         if (customer is null)
-            return ErrorDataTableJson(new[] { error ?? await GetResourceAsync("Не удалось получить данные клиента") });
+            return ErrorJson(new[] { error ?? await GetResourceStringAsync("Не удалось получить данные клиента") });
 
         var store = await _storeContext.GetCurrentStoreAsync();
 
         try
         {
             IActionResult result = null;
-            if (await _operationHandler.RunExclusiveAsync(customer.Id, store.Id, async () =>
+            if (await _phoneOrderProcessingService.RunExclusiveAsync(customer.Id, store.Id, async () =>
                 {
-                    await PrepareCustomerAsync(customer, store.Id);
+                    await SaveCheckoutAttributesAsync(customer, store.Id);
                     result = await finish(customer, store.Id);
                 }) && result != null)
                 return result;
 
-            var busyMessage = await GetResourceAsync("MelveVo.PhoneAndManualOrders.BusyManager");
-            return ErrorDataTableJson(new[] { busyMessage });
+            var busyMessage = await GetResourceStringAsync("MelveVo.PhoneAndManualOrders.BusyManager");
+            return ErrorJson(new[] { busyMessage });
         }
         catch (Exception ex)
         {
             await _logger.ErrorAsync($"Ошибка при выполнении {operation}: {ex.Message}", ex);
-            return ErrorDataTableJson(new[] { ex.Message });
+            return ErrorJson(new[] { ex.Message });
         }
     }
 
     protected virtual async Task<Customer> GetCustomerByIdAsync(int customerId)
     {
-        return (await GetCustomerAsync(customerId)).Item1;
+        return (await ValidateCustomerAsync(customerId)).Item1;
     }
 
     #endregion

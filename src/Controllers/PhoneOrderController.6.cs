@@ -1,7 +1,6 @@
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Constants;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Domain;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories;
-using MelveVo.Plugin.Misc.PhoneAndManualOrders.Models.Admin;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Services;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
@@ -34,17 +33,17 @@ public partial class PhoneOrderController : BaseAdminController
 {
     private async Task<string> CheckAccessAsync()
     {
-        if (!_exportSettings.Enabled)
-            return await LocalizeAsync(PluginKeys.AccessDeniedMessage);
+        if (!_pluginSettings.Enabled)
+            return await GetResourceStringAsync(PluginKeys.AccessDeniedMessage);
 
         if (!(await _workContext.GetCurrentVendorAsync() is null))
-            return await LocalizeAsync(PluginKeys.VendorAdminForbiddenMessage);
+            return await GetResourceStringAsync(PluginKeys.VendorAdminForbiddenMessage);
 
         try
         {
-            var licenseStatus = await _licenseService.GetLicenseStatusAsync();
+            var licenseStatus = await _testDataPlugin.GetLicenseStatusAsync();
             if (licenseStatus is LicenseStatus.Expired or LicenseStatus.TrialExpired)
-                return await _licenseService.GetMessageAboutLicenceAsync();
+                return await _testDataPlugin.GetMessageAboutLicenceAsync();
         }
         catch { }
 
@@ -54,7 +53,7 @@ public partial class PhoneOrderController : BaseAdminController
     private async Task LogAiErrorIfNeededAsync(string message)
     {
         if (_showDebugInfo)
-            await _logger.LogMessageAsync(message);
+            await _zendatraLogger.LogMessageAsync(message);
     }
 
     private async Task<(Customer Customer, string Error)> ValidateCustomerAsync(int customerId)
@@ -64,11 +63,11 @@ public partial class PhoneOrderController : BaseAdminController
 
         var c = await _customerService.GetCustomerByIdAsync(customerId);
         if (c == null || c.Deleted || !c.Active || c.IsSystemAccount)
-            return (null, await LocalizeAsync(PluginKeys.CustomerNotFoundByIdMessage));
+            return (null, await GetResourceStringAsync(PluginKeys.CustomerNotFoundByIdMessage));
 
         if (await _customerService.IsAdminAsync(c, true)
             && !await _customerService.IsAdminAsync(await _workContext.GetCurrentCustomerAsync(), true))
-            return (null, string.Format(await LocalizeAsync(PluginKeys.CustomerNotAdminMessage),
+            return (null, string.Format(await GetResourceStringAsync(PluginKeys.CustomerNotAdminMessage),
                 string.IsNullOrEmpty(c.Email) ? c.Id.ToString() : c.Email));
 
         return (c, null);
@@ -81,9 +80,9 @@ public partial class PhoneOrderController : BaseAdminController
 
         phoneOrder.Status = PhoneOrderStatus.AwaitingPayment;
         phoneOrder.LinkSentOnUtc = DateTime.UtcNow;
-        phoneOrder.LinkExpiresOnUtc = _exportSettings.PaymentLinkLifetimeHours <= 0
+        phoneOrder.LinkExpiresOnUtc = _pluginSettings.PaymentLinkLifetimeHours <= 0
             ? null
-            : DateTime.UtcNow.AddHours(_exportSettings.PaymentLinkLifetimeHours);
+            : DateTime.UtcNow.AddHours(_pluginSettings.PaymentLinkLifetimeHours);
 
         await _phoneOrderService.UpdatePhoneOrderAsync(phoneOrder);
     }

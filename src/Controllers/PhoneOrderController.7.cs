@@ -14,6 +14,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
     {
         #region Open phone orders
 
+        [NonAction]
         public virtual async Task<IActionResult> GetUpdatedContentOpenPhoneOrder(Customer customer, IList<string> shippingMessages, bool withAddresses, bool withCheckoutAttributes,
             IList<string> errors, IList<string> messages)
         {
@@ -24,20 +25,20 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
             string addresses = null;
             if (withAddresses)
             {
-                var viewAddresses = await RenderPartialViewToStringAsync(GetViewPath("ѲҶѢѣѢҞҦҤҲҦҦѦҤҜѠҶѢҜѯҲҮҨ"), await _phoneOrderModelFactory.PrepareAddressesModelAsync(customer, store.Id));
+                var viewAddresses = await RenderPartialViewToStringAsync(GetLocalizedViewPath("ѲҶѢѣѢҞҦҤҲҦҦѦҤҜѠҶѢҜѯҲҮҨ"), await _phoneOrderModelFactory.PrepareAddressesModelAsync(customer, store.Id));
                 addresses = viewAddresses;
             }
             string checkoutAttributes = null;
             if (withCheckoutAttributes)
             {
-                var viewCheckoutAttributes = await RenderPartialViewToStringAsync(GetViewPath("ѲҶѢѣѢҞѤґѡҨҨҲѩҪҮҲ"), await _phoneOrderModelFactory.PrepareCheckoutAttributeModelsAsync(customer, store.Id));
+                var viewCheckoutAttributes = await RenderPartialViewToStringAsync(GetLocalizedViewPath("ѲҶѢѣѢҞѤґѡҨҨҲѩҪҮҲ"), await _phoneOrderModelFactory.PrepareCheckoutAttributeModelsAsync(customer, store.Id));
                 checkoutAttributes = viewCheckoutAttributes;
             }
 
             var element = await _phoneOrderService.GetOpenPhoneOrderAsync(customer.Id, store.Id);
 
             //prepare hidden checkout attributes
-            var hiddenAttributes = await _phOrderService.GetHiddenCheckoutAttributeIdsAsync(customer, store.Id);
+            var hiddenAttributes = await _phoneOrderProcessingService.GetHiddenCheckoutAttributeIdsAsync(customer, store.Id);
 
             return Json(new
             {
@@ -48,11 +49,11 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
                 hiddenCheckoutAttributeIds = hiddenAttributes,
                 html = new
                 {
-                    cart = await RenderPartialViewToStringAsync(GetViewPath("ѰҤҪѼҰєҫҤѢҬҪҧҨґҪҦҫҲ"), orderPanelsModel.Cart),
-                    shipping = await RenderPartialViewToStringAsync(GetViewPath("ѰҤҪѼҰєҫґҦҪҨҲҪҩҨґҪҦҫҲ"), orderPanelsModel.Shipping),
-                    payment = await RenderPartialViewToStringAsync(GetViewPath("ѰҤҪѼҰєҫґӂҦҪҭҨґҪґҫҲ"), orderPanelsModel.Payment),
-                    discounts = await RenderPartialViewToStringAsync(GetViewPath("ѰҤҪѼҰєҫґ҄ҷѡҪґҪґҫҲ"), orderPanelsModel.Discounts),
-                    totals = await RenderPartialViewToStringAsync(GetViewPath("ѰҤҪѼҰєҫґӊҦҨґҪґҫҲ"), orderPanelsModel.Totals),
+                    cart = await RenderPartialViewToStringAsync(GetLocalizedViewPath("ѰҤҪѼҰєҫҤѢҬҪҧҨґҪҦҫҲ"), orderPanelsModel.Cart),
+                    shipping = await RenderPartialViewToStringAsync(GetLocalizedViewPath("ѰҤҪѼҰєҫґҦҪҨҲҪҩҨґҪҦҫҲ"), orderPanelsModel.Shipping),
+                    payment = await RenderPartialViewToStringAsync(GetLocalizedViewPath("ѰҤҪѼҰєҫґӂҦҪҭҨґҪґҫҲ"), orderPanelsModel.Payment),
+                    discounts = await RenderPartialViewToStringAsync(GetLocalizedViewPath("ѰҤҪѼҰєҫґ҄ҷѡҪґҪґҫҲ"), orderPanelsModel.Discounts),
+                    totals = await RenderPartialViewToStringAsync(GetLocalizedViewPath("ѰҤҪѼҰєҫґӊҦҨґҪґҫҲ"), orderPanelsModel.Totals),
                     addresses,
                     checkoutAttributes,
                 },
@@ -65,23 +66,23 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
 
         private async Task<(DateTime? dateTime, string errorMessage)> GetOrderDateAsync(string orderDate)
         {
-            if (!_accessOrderSettings.AllowChangeOrderDate || string.IsNullOrWhiteSpace(orderDate))
+            if (!_pluginSettings.AllowChangeOrderDate || string.IsNullOrWhiteSpace(orderDate))
                 return (null, null);
 
             if (!DateTime.TryParseExact(orderDate.Trim(), new[] { "҈Ҟ", "҉ҟ" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dateTime))
-                return (null, await GetLocaleResourceAsync("Ѱҽҿ"));
+                return (null, await GetResourceStringAsync("Ѱҽҿ"));
 
             var currentTimeZone = await _dateTimeHelper.GetCurrentTimeZoneAsync();
             if (currentTimeZone.IsInvalidTime(dateTime))
-                return (null, await GetLocaleResourceAsync("Ѱҽҿ"));
+                return (null, await GetResourceStringAsync("Ѱҽҿ"));
 
             var dateTimeUtc = DateTime.SpecifyKind(_dateTimeHelper.ConvertToUtcTime(dateTime, currentTimeZone), DateTimeKind.Utc);
             var utcNow = DateTime.UtcNow;
             if (dateTimeUtc > utcNow.AddMinutes(5))
-                return (null, await GetLocaleResourceAsync("Ѱҿҽ"));
+                return (null, await GetResourceStringAsync("Ѱҿҽ"));
 
             if (dateTimeUtc.Year < 2000)
-                return (null, await GetLocaleResourceAsync("Ѱҽҿ"));
+                return (null, await GetResourceStringAsync("Ѱҽҿ"));
 
             if (dateTimeUtc > utcNow.AddMinutes(-1))
                 return (null, null);

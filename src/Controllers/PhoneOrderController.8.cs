@@ -9,7 +9,6 @@ using Nop.Web.Areas.Admin.Controllers;
 
 namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers;
 
-[AutoValidateAntiforgeryToken]
 public partial class PhoneOrderController : BaseAdminController
 {
     #region Utilities
@@ -17,11 +16,11 @@ public partial class PhoneOrderController : BaseAdminController
     protected virtual async Task<(PhoneOrder PhoneOrder, bool IsChanged)> SavePaymentModeAsync(Customer customer, int storeId,
     PhoneOrderPaymentMode paymentMode, string adminComment, bool markAsPaid, decimal orderTotal)
     {
-        await _phoneOrderService.EnsureCustomerLanguageAsync(customer, storeId);
-        if (paymentMode != PhoneOrderPaymentMode.None)
-            await _phoneOrderService.EnsureCustomerCurrencyAsync(customer, storeId);
+        await _phoneOrderProcessingService.EnsureCustomerLanguageAsync(customer, storeId);
+        if (paymentMode != PhoneOrderPaymentMode.PlaceOrder)
+            await _phoneOrderProcessingService.EnsureCustomerCurrencyAsync(customer, storeId);
 
-        var phoneOrder = await _phoneOrderService.GetOrCreatePhoneOrderAsync(customer, storeId);
+        var phoneOrder = await _phoneOrderProcessingService.GetOrCreatePhoneOrderAsync(customer, storeId);
 
         var isChanged = phoneOrder.PaymentMode != paymentMode;
 
@@ -29,16 +28,16 @@ public partial class PhoneOrderController : BaseAdminController
         phoneOrder.PaymentMode = paymentMode;
         phoneOrder.MarkAsPaid = markAsPaid;
 
-        phoneOrder.PaymentMethodSystemName = await _phoneOrderService.GetSelectedPaymentMethodAsync(customer, storeId);
+        phoneOrder.PaymentMethodSystemName = await _phoneOrderProcessingService.GetSelectedPaymentMethodAsync(customer, storeId);
         phoneOrder.OrderTotal = orderTotal;
         phoneOrder.CreatedByCustomerId = (await _workContext.GetCurrentCustomerAsync()).Id;
 
-        if (paymentMode == PhoneOrderPaymentMode.None)
+        if (paymentMode == PhoneOrderPaymentMode.PlaceOrder)
         {
             phoneOrder.Status = PhoneOrderStatus.Draft;
         }
 
-        await _phoneOrderDataService.UpdatePhoneOrderAsync(phoneOrder);
+        await _phoneOrderService.UpdatePhoneOrderAsync(phoneOrder);
 
         return (phoneOrder, isChanged);
     }
@@ -51,13 +50,19 @@ public partial class PhoneOrderController : BaseAdminController
             await _customerService.UpdateCustomerAsync(customer);
         }
 
-        await _phoneOrderService.SetShippingAddressAsync(customer, storeId, addressId);
+        await _phoneOrderProcessingService.SetShippingAddressAsync(customer, storeId, addressId);
+    }
+
+    protected virtual async Task ResetAddressesAsync(Customer customer, int storeId)
+    {
+        if (!customer.ShippingAddressId.HasValue && customer.BillingAddressId.HasValue)
+            await SaveShippingAddressAsync(customer, storeId, customer.BillingAddressId.Value, false);
     }
 
     protected virtual async Task SaveCheckoutAttributesAsync(Customer customer, int storeId)
     {
         if (Request.HasFormContentType && Request.Form.ContainsKey(PhoneAndManualOrdersDefaults.CheckoutAttributesFormKey))
-            await _phoneOrderService.SaveCheckoutAttributesAsync(customer, storeId, Request.Form);
+            await _phoneOrderProcessingService.SaveCheckoutAttributesAsync(customer, storeId, Request.Form);
     }
 
     protected virtual async Task<string> GetResourceStringAsync(string resourceName)
@@ -67,11 +72,11 @@ public partial class PhoneOrderController : BaseAdminController
 
     protected virtual async Task<ValueTuple<decimal, IList<string>>> GetOrderTotalAsync(Customer customer, int storeId)
     {
-        var warnings = await _phoneOrderService.ValidateOrderAsync(customer, storeId, true);
+        var warnings = await _phoneOrderProcessingService.ValidateOrderAsync(customer, storeId, true);
         if (warnings.Any())
             return new ValueTuple<decimal, IList<string>>(decimal.Zero, warnings);
 
-        var orderTotal = await _orderProcessingService.GetOrderTotalAsync(customer, storeId);
+        var orderTotal = await _phoneOrderModelFactory.GetOrderTotalAsync(customer, storeId);
 
         if (orderTotal == null)
         {

@@ -139,12 +139,12 @@ public partial class PhoneOrderController : BaseAdminController
     private async Task DebugInfoMessageAsync(string message)
     {
         if (_showDebugInfo)
-            _notificationService.ErrorNotification(await StringLocalizerExtensions.GetLocalizedAsync(_localizationService, message), true);
+            _notificationService.ErrorNotification(await GetResourceStringAsync(message), true);
     }
 
     private async Task<string> GetLocalizedAsync(string resourceName)
     {
-        return await GetSafeLocalizationValueAsync(_localizationService, "PhoneAndManualOrders." + resourceName);
+        return await GetResourceStringAsync("PhoneAndManualOrders." + resourceName);
     }
 
     private static bool TryParseNullableDecimal(string? value, out decimal? result)
@@ -167,7 +167,7 @@ public partial class PhoneOrderController : BaseAdminController
     /// <summary>Returns an error message (localized) when the plugin settings are not configured, otherwise null.</summary>
     private async Task<string?> GetSettingsErrorAsync()
     {
-        return _pluginSettings.EnablePhoneOrders && _pluginSettings.TryGetStoreOwnerContact(out _) ? null : await GetLocalizedAsync("Fields.Missing");
+        return _pluginSettings.Enabled ? null : await GetLocalizedAsync("Fields.Missing");
     }
 
     /// <summary>Resolves the customer for the current session and validates that they are not a vendor-bound account.</summary>
@@ -229,20 +229,22 @@ public partial class PhoneOrderController : BaseAdminController
         if (order == null)
             return ErrorJson("Order not found");
         PhoneOrder? phoneOrder = order;
+        var done = false;
         var canceled = await _phoneOrderProcessingService.RunExclusiveAsync(phoneOrder.CustomerId, phoneOrder.StoreId, async () =>
         {
             // re-check under the per-customer lock, state could have changed concurrently
             phoneOrder = await _phoneOrderService.GetPhoneOrderByIdAsync(id);
-            if (phoneOrder.Status != PhoneOrderStatus.Draft && phoneOrder.Status != PhoneOrderStatus.AwaitingPayment)
+            if (phoneOrder?.Status != PhoneOrderStatus.Draft && phoneOrder?.Status != PhoneOrderStatus.AwaitingPayment)
                 return;
 
             phoneOrder.Status = PhoneOrderStatus.Cancelled;
             await _phoneOrderService.UpdatePhoneOrderAsync(phoneOrder);
 
             await _phoneOrderService.RemovePriceOverridesByCustomerAsync(phoneOrder.CustomerId, phoneOrder.StoreId);
+            done = true;
         });
 
-        return canceled ? new JsonResult(new { success = true }) : ErrorJson(await GetLocalizedAsync("Service.CannotUpdateState"));
+        return canceled && done ? new JsonResult(new { success = true }) : ErrorJson(await GetLocalizedAsync("Service.CannotUpdateState"));
     }
 
     #endregion
@@ -326,7 +328,7 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public async Task<IActionResult> SetLanguage(int customerId, int languageId)
     {
-        return await WithPhoneOrderAsync(customerId, change: async (customer, storeId) =>
+        return await EditAsync(customerId, change: async (customer, storeId) =>
         {
             var errors = await _phoneOrderProcessingService.SetCustomerLanguageAsync(customer, storeId, languageId);
             await DebugInfoMessageAsync($"{customerId} {languageId} {string.Join("\n", errors)}");
@@ -338,7 +340,7 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public async Task<IActionResult> SetCurrency(int customerId, int currencyId)
     {
-        return await WithPhoneOrderAsync(customerId, change: async (customer, storeId) =>
+        return await EditAsync(customerId, change: async (customer, storeId) =>
         {
             var errors = await _phoneOrderProcessingService.SetCustomerCurrencyAsync(customer, storeId, currencyId);
             await DebugInfoMessageAsync($"{customerId} {currencyId} {string.Join("\n", errors)}");

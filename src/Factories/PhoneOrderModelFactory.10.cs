@@ -25,7 +25,6 @@ using Nop.Services.Shipping;
 using Nop.Services.Shipping.Pickup;
 using Nop.Services.Stores;
 using Nop.Services.Tax;
-using Nop.Services.Vendors;
 using Nop.Web.Areas.Admin.Factories;
 using Nop.Web.Areas.Admin.Models.Orders;
 using System;
@@ -108,11 +107,11 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
         /// <returns>A task that represents the asynchronous operation</returns>
         public virtual async Task PrepareCurrencyOptionsAsync(CreateOrderModel model, Customer customer, int storeId)
         {
-            var orderLanguageId = await _phoneOrderService.GetOrderLanguageIdAsync(customer, storeId);
+            var orderLanguageId = await _phoneOrderProcessingService.GetOrderLanguageIdAsync(customer, storeId);
 
             model.LanguageId = orderLanguageId ?? 0;
 
-            foreach (var language in await _phoneOrderService.GetAvailableLanguagesAsync(storeId))
+            foreach (var language in await _phoneOrderProcessingService.GetAvailableLanguagesAsync(storeId))
             {
                 model.AvailableLanguages.Add(new SelectListItem
                 {
@@ -122,12 +121,12 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                 });
             }
 
-            var primaryCurrency = await GetPrimaryCurrencyAsync();
-            var orderCurrency = await _phoneOrderService.GetOrderCurrencyAsync(customer, storeId);
+            var primaryCurrency = await GetPrimaryStoreCurrencyAsync();
+            var orderCurrency = await _phoneOrderProcessingService.GetOrderCurrencyAsync(customer, storeId);
             model.CurrencyId = orderCurrency?.Id ?? 0;
 
             var availableCurrencies =
-                (await _phoneOrderService.GetAvailableCurrenciesAsync(storeId)).ToList();
+                (await _phoneOrderProcessingService.GetAvailableCurrenciesAsync(storeId)).ToList();
 
             if (availableCurrencies.Count < 2 || primaryCurrency == null)
                 return;
@@ -146,10 +145,10 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                         $"{curr.CurrencyCode} - {currCode}",
                     Hint = curr.Id == primaryCurrency.Id
                         ? string.Format(
-                            await GetLocaleResourceAsync("Plugins.Misc.PhoneAndManualOrders.Fields.NotAvailable"),
+                            await GetResourceAsync("Plugins.Misc.PhoneAndManualOrders.Fields.NotAvailable"),
                             curr.CurrencyCode)
                         : string.Format(
-                            await GetLocaleResourceAsync("Plugins.Misc.PhoneAndManualOrders.Fields.Rate"),
+                            await GetResourceAsync("Plugins.Misc.PhoneAndManualOrders.Fields.Rate"),
                             curr.CurrencyCode, primaryCurrency.CurrencyCode,
                             (primaryCurrency.Rate == decimal.Zero ? curr.Rate : curr.Rate / primaryCurrency.Rate)
                                 .ToString("#.00")),

@@ -11,7 +11,6 @@ using Nop.Services.Orders;
 using Nop.Services.Payments;
 using Nop.Services.Plugins;
 using Nop.Services.Stores;
-using Nop.Web.Factories;
 using System;
 using System.Collections.Concurrent;
 using Nop.Core.Domain.Customers;
@@ -26,17 +25,14 @@ using Nop.Services.Plugins;
 using Nop.Services.Stores;
 using Nop.Web.Areas.Admin.Factories;
 using Nop.Web.Areas.Admin.Models.Orders;
-using Nop.Web.Framework.Extensions;
-using Nop.Web.Framework.Factories;
 using Nop.Web.Framework.Models.Extensions;
-using Nop.Web.Framework.Models.DataTables;
 using Nop.Web.Framework.Models.Extensions;
 
 namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 {
     public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
     {
-        public async Task<PaymentCompletedModel> PreparePrintablePaymentCompleteModelAsync(Order order, bool openedByAdmin)
+        public async Task<PaymentCompletedModel> PreparePaymentCompletedModelAsync(Order order, bool openedByAdmin)
         {
 
             ArgumentNullException.ThrowIfNull(order);
@@ -51,12 +47,12 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 
             model.CustomOrderNumber = order.CustomOrderNumber;
         model.OrderDate = (await _dateTimeHelper.ConvertToUserTimeAsync(order.CreatedOnUtc, DateTimeKind.Utc)).ToString("D");
-        model.OrderTotal = await _priceFormatter.FormatPriceAsync(_priceCalculationService.ConvertCurrency(order.OrderTotal, order.CurrencyRate), true, order.CustomerCurrencyCode, false, (await _workContext.GetWorkingLanguageAsync()).Id);
+        model.OrderTotal = await _priceFormatter.FormatPriceAsync(_currencyService.ConvertCurrency(order.OrderTotal, order.CurrencyRate), true, order.CustomerCurrencyCode, false, (await _workContext.GetWorkingLanguageAsync()).Id);
             model.OpenedByAdmin = openedByAdmin;
 
             if (!string.IsNullOrEmpty(order.PaymentMethodSystemName))
             {
-                var paymentMethod = await _pluginManager.LoadPluginBySystemNameAsync(order.PaymentMethodSystemName);
+                var paymentMethod = await _paymentPluginManager.LoadPluginBySystemNameAsync(order.PaymentMethodSystemName);
 
             model.PaymentMethodName = paymentMethod != null
                     ? await _localizationService.GetLocalizedFriendlyNameAsync(paymentMethod, (await _workContext.GetWorkingLanguageAsync()).Id, true)

@@ -29,8 +29,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
         /// <returns>Product lookup model</returns>
         public async Task<ProductLookupModel> PrepareProductLookupModelAsync(Product product, Customer customer, Currency currency)
         {
-            var (_, finalPrice, _, _) = await priceCalculationService.GetFinalPriceAsync(product, customer, decimal.Zero, true, phoneOrderService.GetMinimumQuantity(product));
-            var (stockMessage, inStock) = await GetStockStatusAsync(product, null);
+            var (_, finalPrice, _, _) = await _priceCalculationService.GetFinalPriceAsync(product, customer, decimal.Zero, true, _phoneOrderProcessingService.GetMinimumQuantity(product));
+            var (stockMessage, inStock) = await PrepareProductStockInfoAsync(product, null);
             var productAttributes = await _productAttributeService.GetProductAttributeMappingsByProductIdAsync(product.Id);
 
             var productModel = new ProductLookupModel
@@ -38,10 +38,10 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                 Id = product.Id,
                 Name = product.Name,
                 Sku = product.Sku,
-                PictureUrl = await GetProductPictureUrlAsync(product, null, 60),
-                PriceValue = await ConvertPriceAsync(finalPrice, currency),
-                Price = product.CallForPrice ? await GetLocaleStringAsync("Order.Product(s).CallForPrice") :
-                    await GetFormattedPriceAsync(finalPrice, currency),
+                PictureUrl = await GetProductThumbnailUrlAsync(product, null, 60),
+                PriceValue = await ConvertPriceToCurrencyAsync(finalPrice, currency),
+                Price = product.CallForPrice ? await GetResourceAsync("Order.Product(s).CallForPrice") :
+                    await FormatPriceAsync(finalPrice, currency),
                 StockMessage = stockMessage,
                 InStock = inStock,
                 Published = product.Published,
@@ -62,40 +62,40 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
         {
             var model = new PaymentModel
             {
-                PaymentRequired = cart.Any() && await shoppingCartService.IsPaymentWorkflowRequiredAsync(cart)
+                PaymentRequired = cart.Any() && await _orderProcessingService.IsPaymentWorkflowRequiredAsync(cart)
             };
 
-            var selectedPaymentSystemName = await phoneOrderService.GetSelectedPaymentMethodAsync(customer, storeId);
-            var language = await workContext.GetWorkingLanguageAsync();
-            var paymentMethods = await phoneOrderService.GetPaymentMethodsAsync(customer, storeId, cart);
+            var selectedPaymentSystemName = await _phoneOrderProcessingService.GetSelectedPaymentMethodAsync(customer, storeId);
+            var language = await _workContext.GetWorkingLanguageAsync();
+            var paymentMethods = await _phoneOrderProcessingService.GetPaymentMethodsAsync(customer, storeId, cart);
 
             foreach (var pm in paymentMethods)
             {
                 var pmModel = new PaymentMethodModel
                 {
                     SystemName = pm.PluginDescriptor.SystemName,
-                    Name = await localizationService.GetLocalizedFriendlyNameAsync(pm, language.Id),
-                    LogoUrl = await pluginManager.GetPluginLogoUrlAsync(pm),
+                    Name = await _localizationService.GetLocalizedFriendlyNameAsync(pm, language.Id),
+                    LogoUrl = await _paymentPluginManager.GetPluginLogoUrlAsync(pm),
                     IsRedirection = pm.PaymentMethodType == PaymentMethodType.Redirection,
-                    SkipPaymentInfo = pm.SkipPaymentInfo || pm.PaymentMethodType == PaymentMethodType.Redirection && paymentSettings.SkipPaymentInfoStepForRedirectionPaymentMethods,
-                    SupportsAdminPhoneOrderPayment = phoneOrderService.SupportsAdminPhoneOrderPayment(pm),
-                    PhoneOrderOnly = phoneOrderService.IsPhoneOrderOnlyPaymentMethod(pm.PluginDescriptor.SystemName),
+                    SkipPaymentInfo = pm.SkipPaymentInfo || pm.PaymentMethodType == PaymentMethodType.Redirection && _paymentSettings.SkipPaymentInfoStepForRedirectionPaymentMethods,
+                    SupportsAdminPhoneOrderPayment = _phoneOrderProcessingService.SupportsAdminPhoneOrderPayment(pm),
+                    PhoneOrderOnly = _phoneOrderProcessingService.IsPhoneOrderOnlyPaymentMethod(pm.PluginDescriptor.SystemName),
                     Selected = string.Equals(pm.PluginDescriptor.SystemName, selectedPaymentSystemName, StringComparison.InvariantCultureIgnoreCase)
                 };
                 try
                 {
-                    pmModel.Description = paymentSettings.ShowPaymentMethodDescriptions
+                    pmModel.Description = _paymentSettings.ShowPaymentMethodDescriptions
                         ? await pm.GetPaymentMethodDescriptionAsync()
                         : string.Empty;
 
                     //payment method additional fee
-                    var paymentMethodAdditionalFee = await paymentService.GetAdditionalHandlingFeeAsync(cart, pm.PluginDescriptor.SystemName);
+                    var paymentMethodAdditionalFee = await _paymentService.GetAdditionalHandlingFeeAsync(cart, pm.PluginDescriptor.SystemName);
 
                     if (paymentMethodAdditionalFee > decimal.Zero)
-                        pmModel.Fee = await GetFormattedPriceAsync(paymentMethodAdditionalFee, currency);
+                        pmModel.Fee = await FormatPriceAsync(paymentMethodAdditionalFee, currency);
 
                     if (pmModel.Selected)
-                        pmModel.RequiresOnlinePayment = await phoneOrderService.RequiresOnlinePaymentAsync(pm);
+                        pmModel.RequiresOnlinePayment = await _phoneOrderProcessingService.RequiresOnlinePaymentAsync(pm);
                 }
                 catch { }
                 model.Methods.Add(pmModel);

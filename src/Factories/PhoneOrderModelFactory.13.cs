@@ -7,7 +7,6 @@ using Nop.Core.Domain.Payments;
 using Nop.Core.Domain.Shipping;
 using Nop.Core.Domain.Stores;
 using Nop.Core.Events;
-using Nop.Core.Http.Extensions;
 using Nop.Services;
 using Nop.Services.Catalog;
 using Nop.Services.Common;
@@ -44,8 +43,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             var model = new ShippingModel()
             {
                 RequiresShipping = cart.Any() && await _shoppingCartService.ShoppingCartRequiresShippingAsync(cart),
-                AllowRateOverride = _shippingSettings.AllowShippingRateOverride,
-                AllowCustomOption = _shippingSettings.AllowCustomShippingOption,
+                AllowRateOverride = _phoneOrderSettings.AllowShippingRateOverride,
+                AllowCustomOption = _phoneOrderSettings.AllowCustomShippingOption,
                 AutoUpdateOrderTotalsOnEditing = _orderSettings.AutoUpdateOrderTotalsOnEditingOrder
             };
 
@@ -59,14 +58,14 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             model.HasShippingAddress = await _customerService.GetCustomerShippingAddressAsync(customer) is not null;
 
             //shipping options
-            var selectedShippingOption = await _shippingService.GetSelectedShippingOptionAsync(customer, storeId);
+            var selectedShippingOption = await _phoneOrderProcessingService.GetSelectedShippingOptionAsync(customer, storeId);
 
             var selectedPickupPoint = await _genericAttributeService
                 .GetAttributeAsync<PickupPoint>(customer, NopCustomerDefaults.SelectedPickupPointAttribute, storeId);
 
             var hadPreSelectedPickupPoint = false;
 
-            var pickupPoints = await _shippingService.GetOfferedPickupPointsAsync(customer, storeId);
+            var pickupPoints = await _phoneOrderProcessingService.GetOfferedPickupPointsAsync(customer, storeId);
 
             foreach (var pickupPoint in pickupPoints)
             {
@@ -83,8 +82,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                     Description = WebUtility.HtmlEncode(addr),
                     IsPickupPoint = true,
                     PickupPointId = pickupPoint.Id,
-                    RateValue = await ConvertShippingPriceAsync(rate, currency),
-                    Rate = await FormatShippingPriceAsync(rate, currency),
+                    RateValue = await ConvertPriceToCurrencyAsync(rate, currency),
+                    Rate = await FormatPriceAsync(rate, currency),
                 };
 
                 shippingOptionModel.Selected = isCurrent;
@@ -92,7 +91,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                 model.Options.Add(shippingOptionModel);
             }
 
-            var shippingOptions = await _shippingService.GetOfferedShippingOptionsAsync(customer, storeId);
+            var shippingOptions = await _phoneOrderProcessingService.GetOfferedShippingOptionsAsync(customer, storeId);
             foreach (var shippingOption in shippingOptions)
             {
                 var isCurrent = selectedShippingOption is not null && !selectedShippingOption.IsPickupInStore
@@ -112,8 +111,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                     Name = shippingOption.Name,
                     SystemName = shippingOption.ShippingRateComputationMethodSystemName,
                     Description = shippingOption.Description,
-                    RateValue = await ConvertShippingPriceAsync(rate, currency),
-                    Rate = await FormatShippingPriceAsync(rate, currency),
+                    RateValue = await ConvertPriceToCurrencyAsync(rate, currency),
+                    Rate = await FormatPriceAsync(rate, currency),
                     Selected = isCurrent,
                     IsRateOverridden = hasRateBeenOverridden
                 };
@@ -134,8 +133,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                     Name = selectedShippingOption.Name,
                     SystemName = selectedShippingOption.ShippingRateComputationMethodSystemName,
                     Description = WebUtility.HtmlEncode(selectedShippingOption.Description ?? string.Empty),
-                    RateValue = await ConvertShippingPriceAsync(rate, currency),
-                    Rate = await FormatShippingPriceAsync(rate, currency),
+                    RateValue = await ConvertPriceToCurrencyAsync(rate, currency),
+                    Rate = await FormatPriceAsync(rate, currency),
                     Selected = true
                 };
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using MelveVo.Plugin.Misc.PhoneAndManualOrders.Framework.Models;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Infrastructure;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Models;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Services;
@@ -30,18 +29,11 @@ using Nop.Services.Media;
 using Nop.Services.Orders;
 using Nop.Services.Payments;
 using Nop.Services.Shipping;
-using Nop.Services.Shipping.Date;
 using Nop.Services.Stores;
 using Nop.Services.Tax;
-using Nop.Web.Factories;
 using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Routing;
-using Nop.Web.Models.Checkout;
-using Nop.Web.Models.Common;
-using Nop.Web.Models.Payment;
-using Nop.Web.Models.Shipping;
-using Nop.Web.Models.ShoppingCart;
 
 namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories;
 
@@ -58,9 +50,9 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
             return model;
 
         //tax display type
-        TaxDisplayType taxDisplayType = await GetTaxDisplayTypeAsync(customer, storeId);
+        TaxDisplayType taxDisplayType = await GetCustomerTaxDisplayTypeAsync(customer, storeId);
         bool withTax = taxDisplayType == TaxDisplayType.IncludingTax;
-        model.TaxDisplayHint = await GetLocaleResourceAsync(withTax ? Localization.PricesIncludeTaxHintKey : Localization.PricesExcludeTaxHintKey);
+        model.TaxDisplayHint = await GetResourceAsync(withTax ? PhoneAndManualOrdersLocaleKeys.PricesIncludeTaxHintKey : PhoneAndManualOrdersLocaleKeys.PricesExcludeTaxHintKey);
 
         //subtotal
         (decimal subTotalDiscountAmount, _, decimal rawSubTotal, _, _) = await _orderTotalCalculationService.GetShoppingCartSubTotalAsync(cart, withTax && !_taxSettings.ForceTaxExclusionFromOrderSubtotal);
@@ -77,7 +69,7 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
 
         if (model.RequiresShipping)
         {
-            ShippingOption shippingOption = await _phoneOrderService.GetSelectedShippingOptionAsync(customer, storeId);
+            ShippingOption shippingOption = await _phoneOrderProcessingService.GetSelectedShippingOptionAsync(customer, storeId);
             if (shippingOption != null)
             {
                 (decimal? shipping, _, _) = await _orderTotalCalculationService.GetShoppingCartShippingTotalAsync(cart, withTax);
@@ -90,10 +82,10 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
         }
 
         //payment method additional fee
-        string paymentMethodName = await _phoneOrderService.GetSelectedPaymentMethodAsync(customer, storeId);
+        string paymentMethodName = await _phoneOrderProcessingService.GetSelectedPaymentMethodAsync(customer, storeId);
         decimal paymentAdditionalHandlingFee = await _paymentService.GetAdditionalHandlingFeeAsync(cart, paymentMethodName);
 
-        (decimal paymentMethodAdditionalFee, _) = await _phonePaymentService.GetPaymentMethodAdditionalFeeAsync(paymentAdditionalHandlingFee, withTax, customer);
+        (decimal paymentMethodAdditionalFee, _) = await _taxService.GetPaymentMethodAdditionalFeeAsync(paymentAdditionalHandlingFee, withTax, customer);
         if (paymentMethodAdditionalFee > decimal.Zero)
             model.PaymentMethodAdditionalFee = await FormatPriceAsync(paymentMethodAdditionalFee, currency);
 

@@ -9,6 +9,7 @@ using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Directory;
 using Nop.Core.Domain.Orders;
+using Nop.Core.Domain.Tax;
 using Nop.Services.Catalog;
 using Nop.Services.Common;
 using Nop.Services.Customers;
@@ -38,6 +39,14 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             var priceCalculationService = _priceCalculationService;
             var convertedPrice = await _currencyService.ConvertFromPrimaryStoreCurrencyAsync(price, currency);
             return await priceCalculationService.RoundPriceAsync(convertedPrice, currency);
+        }
+
+        private Task<Currency> GetWorkingCurrencyAsync() => _workContext.GetWorkingCurrencyAsync();
+
+        private async Task<TaxDisplayType?> GetCustomerDefaultTaxDisplayTypeAsync(Customer customer)
+        {
+            var role = (await _customerService.GetCustomerRolesAsync(customer)).FirstOrDefault(r => r.OverrideTaxDisplayType);
+            return role is null ? null : (TaxDisplayType)role.DefaultTaxDisplayTypeId;
         }
     }
 }

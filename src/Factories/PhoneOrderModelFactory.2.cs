@@ -13,7 +13,6 @@ using Nop.Services.Customers;
 using Nop.Services.Directory;
 using Nop.Services.Orders;
 using Nop.Services.Stores;
-using Nop.Web.Areas.Admin.Extensions;
 using Nop.Web.Areas.Admin.Factories;
 using Nop.Web.Areas.Admin.Models.Orders;
 using Nop.Web.Framework.Models.Extensions;
@@ -100,7 +99,7 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
             //prepare grid model
             var model = await new ProductLookupListModel().PrepareToGridAsync(searchModel, products, () =>
             {
-                return products.SelectAwait(async product => await PrepareProductLookupModelAsync(product, customer, store, currency));
+                return products.SelectAwait(async product => await PrepareProductLookupModelAsync(product, customer, currency));
             });
 
             if (searchModel.SearchInStockOnly)
@@ -135,17 +134,17 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
 
             var quantityHints = new List<string>();
             if (product.OrderMinimumQuantity > 1)
-                quantityHints.Add(string.Format(await T(PhoneAndManualOrdersLocaleKeys.QuantityMinimumHint), product.OrderMinimumQuantity));
+                quantityHints.Add(string.Format(await GetResourceAsync(PhoneAndManualOrdersLocaleKeys.QuantityMinimumHint), product.OrderMinimumQuantity));
 
             var allowedQuantities = _productService.ParseAllowedQuantities(product);
             if (allowedQuantities.Any())
-                quantityHints.Add(string.Format(await T(PhoneAndManualOrdersLocaleKeys.QuantityAllowedHint), string.Join(", ", allowedQuantities)));
+                quantityHints.Add(string.Format(await GetResourceAsync(PhoneAndManualOrdersLocaleKeys.QuantityAllowedHint), string.Join(", ", allowedQuantities)));
 
             //prepare customer and enter prices
             var (_, finalPrice, _, _) = await _priceCalculationService.GetFinalPriceAsync(product, customer, decimal.Zero, true, productModel.Quantity);
 
             //prepare stock message
-            var (stockMessage, _) = await PrepareStockMessageAsync(product, null);
+            var (stockMessage, _) = await PrepareProductStockInfoAsync(product, null);
 
             //format prices
             var currency = await _phoneOrderProcessingService.GetOrderCurrencyAsync(customer, storeId);
@@ -167,21 +166,21 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
                 CustomerId = customer.Id,
                 Product = productModel,
                 Sku = product.Sku,
-                PictureUrl = await GetProductPictureUrlAsync(product, null, 100),
+                PictureUrl = await GetProductThumbnailUrlAsync(product, null, 100),
                 Price = await FormatPriceAsync(finalPrice, currency),
                 StockMessage = stockMessage,
                 QuantityHint = string.Join(" ", quantityHints),
                 AllowPriceOverride = _phoneOrderSettings.AllowPriceOverride && !product.CustomerEntersPrice,
                 CustomerEntersPrice = product.CustomerEntersPrice,
-                CurrencyCode = await GetOrderCurrencyCodeAsync(storeId, currency)
+                CurrencyCode = await GetCurrencyCodeAsync(currency, storeId)
             };
 
             model.Product.UnitPriceInclTax = finalPrice;
 
             if (product.CustomerEntersPrice)
             {
-                model.CustomerEnteredPrice = await PrepareCustomerEnteredPriceModelAsync(product.MinimumCustomerEnteredPrice, currency);
-                model.CustomerEnteredPriceRange = string.Format(await T(PhoneAndManualOrdersLocaleKeys.CustomerEntersPriceRange), await FormatPriceAsync(product.MinimumCustomerEnteredPrice, currency), await FormatPriceAsync(product.MaximumCustomerEnteredPrice, currency));
+                model.CustomerEnteredPrice = await ConvertPriceToCurrencyAsync(product.MinimumCustomerEnteredPrice, currency);
+                model.CustomerEnteredPriceRange = string.Format(await GetResourceAsync(PhoneAndManualOrdersLocaleKeys.CustomerEntersPriceRange), await FormatPriceAsync(product.MinimumCustomerEnteredPrice, currency), await FormatPriceAsync(product.MaximumCustomerEnteredPrice, currency));
             }
 
             return model;
@@ -203,7 +202,7 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
         //prepare available statuses
         searchModel.AvailableStatuses.Add(new SelectListItem
         {
-            Text = await T(PhoneAndManualOrdersLocaleKeys.All),
+            Text = await GetResourceAsync(PhoneAndManualOrdersLocaleKeys.All),
             Value = "0"
         });
 
@@ -211,7 +210,7 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
         {
             searchModel.AvailableStatuses.Add(new SelectListItem
             {
-                Text = await T($"{PhoneAndManualOrdersLocaleKeys.PhoneOrderStatus}.{status}"),
+                Text = await GetResourceAsync($"{PhoneAndManualOrdersLocaleKeys.PhoneOrderStatus}.{status}"),
                 Value = ((int)status).ToString()
             });
         }
@@ -254,102 +253,10 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
         //prepare grid model
         var model = await new PhoneOrderListModel().PrepareToGridAsync(searchModel, phoneOrders, () =>
         {
-            return phoneOrders.SelectAwait(async phoneOrder =>
-            {
-                //fill in model values from the entity
-                var phoneOrderModel = phoneOrder.ToModel<PhoneOrderModel>();
-
-                //fill in additional values (aren't mapped automatically)
-                phoneOrderModel.PhoneOrderCustomUrl = await GetPaymentUrlAsync(phoneOrder);
-
-                phoneOrderModel.CreatedOn = phoneOrder.CreatedOnUtc.ToLocalTime();
-                phoneOrderModel.StatusName = await _localizationService.GetLocalizedEnumAsync(phoneOrder.PhoneOrderStatus);
-
-                var order = await _orderService.GetOrderByPhoneOrderGuidAsync(phoneOrder.PhoneOrderGuid);
-                phoneOrderModel.OrderId = order?.Id ?? 0;
-                phoneOrderModel.CanMarkAsOrdered = order is null;
-
-                return phoneOrderModel;
-            });
+            return phoneOrders.SelectAwait(async phoneOrder => await PreparePhoneOrderModelAsync(phoneOrder));
         });
 
         return model;
-    }
-
-    /// <summary>
-    /// Prepare the phone order track payment page model
-    /// </summary>
-    /// <param name="phoneOrder">Phone order</param>
-    /// <param name="customer">Customer</param>
-    /// <param name="openedByAdmin">Truth value determining whether the page is opened from admin area</param>
-    /// <returns>
-    /// A task that represents the asynchronous operation
-    /// The task result contains the phone order track payment page model
-    /// </returns>
-    public async Task<PaymentPageModel> PreparePaymentPageModelAsync(PhoneOrder phoneOrder, Customer customer, bool openedByAdmin)
-    {
-        ArgumentNullException.ThrowIfNull(phoneOrder);
-        ArgumentNullException.ThrowIfNull(customer);
-
-        return await _customerContextSwitcher.RunAsAsync(customer, async () =>
-        {
-            var model = new PaymentPageModel();
-
-            //create download model
-            var downloadGuid = Guid.Empty;
-            if (!phoneOrder.DownloadId.HasValue || await _downloadService.GetDownloadByIdAsync(phoneOrder.DownloadId.Value) is not { } download)
-                return model;
-
-            downloadGuid = download.DownloadGuid;
-            var url = await _downloadService.GetDownloadUrlAsync(download);
-            model.Download = new DownloadModel(phoneOrder, download.Filename, url);
-
-            //load an order to get the current payment state
-            var order = await _orderService.GetOrderByPhoneOrderGuidAsync(phoneOrder.PhoneOrderGuid);
-
-            //set an order total, if the order already exists
-            model.Payment.OrderTotal = order is null ? null : await _priceFormatter.FormatPriceAsync(order.OrderTotal);
-
-            //order has been already placed
-            if (order is not null && phoneOrder.PhoneOrderStatus == PhoneOrderStatus.Ordered)
-            {
-                //show the completed page
-                model.PaymentCompleted = await PreparePaymentCompletedModelAsync(order, openedByAdmin);
-
-                //insert a key for payment page reloading and payment provider synchronization
-                model.Payment.SynchronousPaymentStatus = (int)order.PaymentStatus;
-                model.Payment.PhoneOrderGuid = phoneOrder.PhoneOrderGuid;
-
-                return model;
-            }
-
-            //set payment data
-            model.Payment.OrderPaymentGuid = phoneOrder.OrderPaymentGuid;
-            model.Payment.PhoneOrderGuid = phoneOrder.PhoneOrderGuid;
-            model.Payment.TotalInCents = (int)Math.Round(phoneOrder.OrderTotal * 100);
-            model.Payment.Currency = (await _currencyService.GetCurrencyByIdAsync(phoneOrder.CurrencyId))?.CurrencyCode;
-            model.Payment.BillingFirstName = phoneOrder.BillingFirstName;
-            model.Payment.BillingLastName = phoneOrder.BillingLastName;
-            model.Payment.Email = phoneOrder.CustomerEmail;
-
-            model.Payment.OpenedByAdmin = openedByAdmin;
-            model.Payment.SynchronousPaymentStatus = order is null ? (int)PaymentState.Pending : (int)order.PaymentStatus;
-            model.Payment.CancelPageUrl = phoneOrder.CancelPageUrl;
-            model.Payment.LogoUrl = phoneOrder.LogoUrl;
-
-            //prepare store and download URLs
-            var store = await _storeService.GetStoreByIdAsync(phoneOrder.StoreId) ?? await _storeContext.GetCurrentStoreAsync();
-            model.Payment.StorePrivacyPolicyUrl = phoneOrder.StorePrivacyPolicyUrl ?? (
-                string.IsNullOrEmpty(store.Url) ? _webHelper.GetStoreLocation() : store.Url) + "privacyinfo";
-            model.Payment.StoreTermsOfServiceUrl = phoneOrder.StoreTermsOfServiceUrl ?? (
-                string.IsNullOrEmpty(store.Url) ? _webHelper.GetStoreLocation() : store.Url) + "conditionsofuse";
-            model.Payment.DownloadGuid = downloadGuid;
-
-            //get recalculation URL
-            model.UpdateSummaryUrl = _webHelper.GetStoreLocation() + string.Format(PhoneAndManualOrdersRoutes.UpdateShipping, phoneOrder.PhoneOrderGuid);
-
-            return model;
-        });
     }
 
     /// <summary>

@@ -24,8 +24,6 @@ using Nop.Services.Messages;
 using Nop.Services.Security;
 using Nop.Services.Orders;
 using Nop.Web.Framework;
-using Nop.Web.Framework.Factories;
-using Nop.Web.Framework.Mvc.Models;
 
 namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 {
@@ -35,7 +33,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
         {
         	var result = new List<ProductLookupModel>();
         	var store = await _storeService.GetStoreByIdAsync(storeId);
-            var currency = await _currencyService.GetOrderCurrencyAsync(customer, storeId);
+            var currency = await _phoneOrderProcessingService.GetOrderCurrencyAsync(customer, storeId);
         	var products = new List<Product>();
 
         	//Try finding product with the given SKU (search via product attribute combinations).
@@ -62,14 +60,14 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 	        foreach (var p in products.Where(p => p.ProductType == ProductType.SimpleProduct).DistinctBy(p => p.Id).Take(pageSize))
 	        {
 	            if (!await _storeMappingService.AuthorizeAsync(p, storeId)) continue;
-	            var pl = await PrepareProductLookupModelAsync(p, customer, store, currency);
+	            var pl = await PrepareProductLookupModelAsync(p, customer, currency);
 	           	if (pac != null && pac.ProductId == p.Id && !p.IsGiftCard && !p.IsRental && !p.CustomerEntersPrice)
 	           	{
 		            pl.CombinationId = pac.Id;
 		            pl.Sku = pac.Sku;
 		            pl.RequiresConfiguration = false;
 
-		            (string stockMessage, bool inStock) = await PrepareStockMessageAsync(p, pac.AttributesXml);
+		            (string stockMessage, bool inStock) = await PrepareProductStockInfoAsync(p, pac.AttributesXml);
 		            pl.StockMessage = stockMessage;
 		            pl.InStock = inStock;
 	           	}

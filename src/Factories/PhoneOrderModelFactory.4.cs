@@ -20,7 +20,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 
             var order = phoneOrder.OrderId.HasValue ? await _orderService.GetOrderByIdAsync(phoneOrder.OrderId.Value) : null;
             IPaymentMethod? paymentMethod = string.IsNullOrEmpty(phoneOrder.PaymentMethodSystemName) ? null :
-                await _pluginManager.LoadPluginBySystemNameAsync(phoneOrder.PaymentMethodSystemName, null, 0);
+                await _paymentPluginManager.LoadPluginBySystemNameAsync(phoneOrder.PaymentMethodSystemName, null, 0);
 
             var isOpen = phoneOrder.Status is PhoneOrderStatus.Draft
                 or PhoneOrderStatus.AwaitingPayment;

@@ -47,8 +47,8 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
     public async Task<PaymentPageModel> PreparePaymentPageModelAsync(PhoneOrder phoneOrder, Customer customer, bool openedByAdmin)
     {
         var store = await _storeService.GetStoreByIdAsync(phoneOrder.StoreId);
-        var cart = await _shoppingCartService.GetCartAsync(customer, phoneOrder.StoreId);
-        var currency = await _shoppingCartService.GetOrderCurrencyAsync(customer, phoneOrder.StoreId);
+        var cart = await _phoneOrderProcessingService.GetCartAsync(customer, phoneOrder.StoreId);
+        var currency = await _phoneOrderProcessingService.GetOrderCurrencyAsync(customer, phoneOrder.StoreId);
 
         var model = new PaymentPageModel
         {
@@ -56,8 +56,8 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
             StoreName = await _localizationService.GetLocalizedAsync(store, store => store.Name),
             OpenedByAdmin = openedByAdmin,
             CustomerFullName = await _customerService.GetCustomerFullNameAsync(customer),
-            Items = await PrepareShoppingCartItemModelsAsync(customer, store, cart, null, 80, currency),
-            Totals = await PrepareTotalsModelAsync(customer, phoneOrder.StoreId, cart, currency),
+            Items = await PreparePhoneCartItemModel(cart, customer, 80, currency),
+            Totals = await PrepareTotalsModelAsync(cart, customer, phoneOrder.StoreId, currency),
             TermsOfServiceEnabled = _orderSettings.TermsOfServiceOnOrderConfirmPage && !openedByAdmin
         };
 
@@ -66,13 +66,13 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
         model.CheckoutAttributeInfo = await _checkoutAttributeFormatter.FormatAttributesAsync(checkoutAttributesXml, customer, htmlEncode: true, renderPrices: true);
 
         //prepare billing info model
-        model.BillingAddressHtml = await PrepareAddressHtmlAsync(await _customerService.GetCustomerBillingAddressAsync(customer));
+        model.BillingAddressHtml = await FormatAddressAsStringAsync(await _customerService.GetCustomerBillingAddressAsync(customer));
 
         //prepare shipping info model
         model.RequiresShipping = model.Totals.RequiresShipping;
         if (model.RequiresShipping)
         {
-            var shippingOption = await _shoppingCartService.GetSelectedShippingOptionAsync(customer, phoneOrder.StoreId);
+            var shippingOption = await _phoneOrderProcessingService.GetSelectedShippingOptionAsync(customer, phoneOrder.StoreId);
             model.ShippingMethod = shippingOption?.Name;
             model.IsPickupInStore = shippingOption?.IsPickupInStore ?? false;
 
@@ -86,7 +86,7 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
             }
             else
             {
-                model.ShippingAddressHtml = await PrepareAddressHtmlAsync(await _customerService.GetCustomerShippingAddressAsync(customer));
+                model.ShippingAddressHtml = await FormatAddressAsStringAsync(await _customerService.GetCustomerShippingAddressAsync(customer));
             }
         }
 
@@ -94,7 +94,7 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
         model.PaymentRequired = cart.Any() && await _orderProcessingService.IsPaymentWorkflowRequiredAsync(cart);
         if (model.PaymentRequired)
         {
-            model.PaymentMethodSystemName = await _shoppingCartService.GetSelectedPaymentMethodAsync(customer, phoneOrder.StoreId);
+            model.PaymentMethodSystemName = await _phoneOrderProcessingService.GetSelectedPaymentMethodAsync(customer, phoneOrder.StoreId);
             var paymentMethod = string.IsNullOrEmpty(model.PaymentMethodSystemName)
                 ? null
                 : await _paymentPluginManager.LoadPluginBySystemNameAsync(model.PaymentMethodSystemName, customer, phoneOrder.StoreId);
@@ -106,7 +106,7 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
 
                 if (!paymentMethod.SkipPaymentInfo && !(paymentMethod.PaymentMethodType == PaymentMethodType.Redirection && _paymentSettings.SkipPaymentInfoStepForRedirectionPaymentMethods))
                     model.PaymentViewComponent = (openedByAdmin
-                        ? _shoppingCartService.GetAdminPhoneOrderViewComponent(paymentMethod)
+                        ? _phoneOrderProcessingService.GetAdminPhoneOrderViewComponent(paymentMethod)
                         : null) ?? paymentMethod.GetPublicViewComponentName();
 
                 var paymentMethodAssembly = paymentMethod.GetType().Assembly;

@@ -29,33 +29,33 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 
             var fullName = $"{address.FirstName} {address.LastName}".Trim();
             if (!string.IsNullOrEmpty(fullName))
-                values.Add($"{FormatAddressPart(fullName)},");
+                values.Add($"{Encode(fullName)},");
 
             if (_customerSettings.CompanyEnabled && !string.IsNullOrEmpty(address.Company))
-                values.Add(FormatAddressPart(address.Company));
+                values.Add(Encode(address.Company));
 
             if (!string.IsNullOrEmpty(address.Address1))
-                values.Add(FormatAddressPart(address.Address1));
+                values.Add(Encode(address.Address1));
 
             if (!string.IsNullOrEmpty(address.Address2))
-                values.Add(FormatAddressPart(address.Address2));
+                values.Add(Encode(address.Address2));
 
             var stateProvince = address.StateProvinceId.HasValue ? await _stateProvinceService.GetStateProvinceByIdAsync(address.StateProvinceId.Value) : null;
             var csvd = string.Join(", ", new[] { address.City, address.County, stateProvince?.Name }.Where(s => !string.IsNullOrWhiteSpace(s)));
             csvd = $"{csvd} {address.ZipPostalCode}".Trim();
 
             if (!string.IsNullOrEmpty(csvd))
-                values.Add(FormatAddressPart(csvd));
+                values.Add(Encode(csvd));
 
             var country = address.CountryId.HasValue ? await _countryService.GetCountryByIdAsync(address.CountryId.Value) : null;
             if (country is not null)
-                values.Add(FormatAddressPart(country.Name));
+                values.Add(Encode(country.Name));
 
             if (!string.IsNullOrEmpty(address.PhoneNumber))
-                values.Add(FormatAddressPart(address.PhoneNumber));
+                values.Add(Encode(address.PhoneNumber));
 
             if (!string.IsNullOrEmpty(address.Email))
-                values.Add(FormatAddressPart(address.Email));
+                values.Add(Encode(address.Email));
 
             return string.Join(" ", values);
         }
@@ -89,12 +89,12 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
         /// <param name="storeId">The store identifier.</param>
         protected virtual async Task<TaxDisplayType> GetCustomerTaxDisplayTypeAsync(Customer customer, int storeId)
         {
-            var taxDisplayType = await _orderSettings.GetCustomerDefaultTaxDisplayTypeAsync(customer);
+            var taxDisplayType = await GetCustomerDefaultTaxDisplayTypeAsync(customer);
             if (!_taxSettings.AllowCustomersToSelectTaxDisplayType)
                 return taxDisplayType ?? _taxSettings.TaxDisplayType;
 
-            var selected = await _customerAttributeParser.GetCustomerTaxDisplayTypeIdAsync(customer, storeId);
-            return selected.HasValue ? (TaxDisplayType)selected.Value : taxDisplayType.GetValueOrDefault();
+            var selected = await _genericAttributeService.GetCustomerTaxDisplayTypeIdAsync(customer, storeId);
+            return selected.HasValue ? (TaxDisplayType)selected.Value : taxDisplayType ?? _taxSettings.TaxDisplayType;
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
         /// <param name="size">Size of the thumb picture</param>
         protected virtual async Task<string> GetProductThumbnailUrlAsync(Product product, string attributesXml, int size)
         {
-            if (!_catalogSettings.ShowProductPictures)
+            if (!_phoneOrderSettings.ShowProductPictures)
                 return null;
 
             var picture = await _pictureService.GetProductPictureAsync(product, attributesXml);
@@ -121,7 +121,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
         /// <returns>Currency code</returns>
         protected virtual async Task<string> GetCurrencyCodeAsync(Currency currency, int storeId)
         {
-            return currency is not null && (await _storeCurrencyService.GetAvailableCurrenciesAsync(storeId)).Count > 1 ? currency.CurrencyCode : null;
+            return currency is not null && (await _phoneOrderProcessingService.GetAvailableCurrenciesAsync(storeId)).Count > 1 ? currency.CurrencyCode : null;
         }
 
         /// <summary>

@@ -1,6 +1,4 @@
-using MelveVo.Plugin.Misc.PhoneAndManualOrders.Infrastructure.Cache;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Models;
-using MelveVo.Plugin.Misc.PhoneAndManualOrders.Services.Settings;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Common;
@@ -23,10 +21,7 @@ using Nop.Services.Tax;
 using Nop.Web.Areas.Admin.Models.Common;
 using Nop.Web.Areas.Admin.Models.Customers;
 using Nop.Web.Areas.Admin.Models.Orders;
-using Nop.Web.Areas.Admin.Models.Vendors;
-using Nop.Web.Framework.Factories;
 using Nop.Web.Framework.Models.Extensions;
-using Nop.Web.Framework.Security.Captcha;
 
 namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 {
@@ -77,7 +72,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                         var availableQuantity = combinations.Sum(c => Math.Max(c.StockQuantity, 0));
                         if (!combinations.Any())
                         {
-                            return (await _localizationService.GetResourceAsync("Plugins.Misc.PhoneAndManualOrders.Products.StockGraterQuantity.Available"), true);
+                            return (string.Format(await _localizationService.GetResourceAsync("Plugins.Misc.PhoneAndManualOrders.Products.StockGraterQuantity.Available"), availableQuantity), true);
                         }
                         else if (availableQuantity > 0)
                             return (string.Format(await _localizationService.GetResourceAsync("Plugins.Misc.PhoneAndManualOrders.Products.StockGraterQuantity.Available"), availableQuantity), true);
@@ -96,7 +91,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 
                 default:
                     // not support
-                    return (await _localizationService.GetResourceAsync("Plugins.Misc.PhoneAndManualOrders.Products.StockGraterQuantity.Available"), true);
+                    return (string.Format(await _localizationService.GetResourceAsync("Plugins.Misc.PhoneAndManualOrders.Products.StockGraterQuantity.Available"), await _productService.GetTotalStockQuantityAsync(product)), true);
             }
         }
         #endregion

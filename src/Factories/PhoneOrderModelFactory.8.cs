@@ -22,18 +22,18 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 
             foreach (var sci in cart)
             {
-                var product = await ProductService.GetProductByIdAsync(sci.ProductId);
+                var product = await _productService.GetProductByIdAsync(sci.ProductId);
                 if (product == null)
                     continue;
 
                 //unit price, subtotal
                 var (unitPrice, _, _) =
-                    await ShoppingCartService.GetUnitPriceAsync(sci, true);
+                    await _shoppingCartService.GetUnitPriceAsync(sci, true);
                 var (subTotal, _, _, _) =
-                    await ShoppingCartService.GetSubTotalAsync(sci, true);
+                    await _shoppingCartService.GetSubTotalAsync(sci, true);
 
                 //stock
-                var (stockMessage, inStock) = await GetStockMessageAsync(product, sci.AttributesXml);
+                var (stockMessage, inStock) = await PrepareProductStockInfoAsync(product, sci.AttributesXml);
 
                 //attributes
                 var attributeInfo = await _productAttributeFormatter.FormatAttributesAsync(product, sci.AttributesXml, customer,
@@ -44,8 +44,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                 {
                     var rentalInfoString = await GetResourceAsync("ShoppingCart.Rental.FormattedDate");
                     var rentalInfo = string.Format(rentalInfoString,
-                        ProductService.FormatRentalDate(product, sci.RentalStartDateUtc.Value),
-                        ProductService.FormatRentalDate(product, sci.RentalEndDateUtc.Value));
+                        _productService.FormatRentalDate(product, sci.RentalStartDateUtc.Value),
+                        _productService.FormatRentalDate(product, sci.RentalEndDateUtc.Value));
                     attributeInfo = string.IsNullOrEmpty(attributeInfo) ? rentalInfo : $"{attributeInfo}<br />{rentalInfo}";
                 }
 
@@ -54,22 +54,22 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                     {
                         Id = sci.Id,
                         ProductId = product.Id,
-                        ProductName = await LocalizationService.GetLocalizedAsync(product, x => x.Name),
-                        Sku = await ProductService.FormatSkuAsync(product, sci.AttributesXml),
-                        PictureUrl = await PrepareProductPictureUrlAsync(product, sci.AttributesXml, pictureSize),
+                        ProductName = await _localizationService.GetLocalizedAsync(product, x => x.Name),
+                        Sku = await _productService.FormatSkuAsync(product, sci.AttributesXml),
+                        PictureUrl = await GetProductThumbnailUrlAsync(product, sci.AttributesXml, pictureSize),
                         AttributeInfo = attributeInfo,
                         Quantity = sci.Quantity,
-                        UnitPriceValue = await ConvertToCurrencyAsync(unitPrice, currency),
+                        UnitPriceValue = await ConvertPriceToCurrencyAsync(unitPrice, currency),
                         UnitPrice = await FormatPriceAsync(unitPrice, currency),
                         SubTotal = await FormatPriceAsync(subTotal, currency),
-                        IsPriceOverridden = (await _priceOverrideService.GetPriceOverrideAsync(sci)).HasValue,
+                        IsPriceOverridden = (await _phoneOrderService.GetPriceOverrideAsync(sci)).HasValue,
                         StockMessage = stockMessage,
                         InStock = inStock
                     };
 
                 if (cartItemModel.IsPriceOverridden)
                 {
-                    var (catalogUnitPrice, _, _) = await ShoppingCartService.GetUnitPriceAsync(product, customer, sci.ShoppingCartType, sci.Quantity,
+                    var (catalogUnitPrice, _, _) = await _shoppingCartService.GetUnitPriceAsync(product, customer, sci.ShoppingCartType, sci.Quantity,
                         sci.AttributesXml, sci.CustomerEnteredPrice, sci.RentalStartDateUtc, sci.RentalEndDateUtc, true);
 
                     cartItemModel.CatalogUnitPrice = await FormatPriceAsync(catalogUnitPrice, currency);

@@ -45,14 +45,14 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
 
         var model = new List<PhoneOrderCheckoutAttributeModel>();
 
-        var shoppingCart = await _phoneOrderService.GetCartAsync(customer, storeId);
+        var shoppingCart = await _phoneOrderProcessingService.GetCartAsync(customer, storeId);
         var checkoutAttributes = await _checkoutAttributeService
             .GetAllCheckoutAttributesAsync(storeId, shoppingCart.Any() && !await _shoppingCartService.ShoppingCartRequiresShippingAsync(shoppingCart));
         if (!checkoutAttributes.Any())
             return model;
 
         var attributesParser = await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.CheckoutAttributes, storeId);
-        var selectedCurrency = await _phoneOrderService.GetOrderCurrencyAsync(customer, storeId);
+        var selectedCurrency = await _phoneOrderProcessingService.GetOrderCurrencyAsync(customer, storeId);
         var selectedValues = new HashSet<int>();
 
         if (!string.IsNullOrEmpty(attributesParser))

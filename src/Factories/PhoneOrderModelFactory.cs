@@ -21,7 +21,6 @@ using Nop.Core.Domain.Shipping;
 using Nop.Core.Domain.Stores;
 using Nop.Core.Domain.Tax;
 using Nop.Core.Http;
-using Nop.Core.Http.Extensions;
 using Nop.Services.Common;
 using Nop.Services.Customers;
 using Nop.Services.Directory;
@@ -36,6 +35,14 @@ using NopCustomerDefaults = Nop.Core.Domain.Customers.NopCustomerDefaults;
 using AddressModel = Nop.Web.Areas.Admin.Models.Common.AddressModel;
 using AddressSettings = Nop.Core.Domain.Common.AddressSettings;
 using Nop.Services.Stores;
+using Nop.Data;
+using Nop.Services.Catalog;
+using Nop.Services.Cms;
+using Nop.Services.Discounts;
+using Nop.Services.Localization;
+using Nop.Services.Media;
+using Nop.Services.Payments;
+using Nop.Services.Tax;
 
 namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 {
@@ -44,6 +51,170 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
     /// </summary>
     public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
     {
+        #region Fields
+
+        private readonly IAddressModelFactory _addressModelFactory;
+        private readonly AddressSettings _addressSettings;
+        private readonly IBaseAdminModelFactory _baseAdminModelFactory;
+        private readonly ICategoryService _categoryService;
+        private readonly ICheckoutAttributeFormatter _checkoutAttributeFormatter;
+        private readonly ICheckoutAttributeParser _checkoutAttributeParser;
+        private readonly ICheckoutAttributeService _checkoutAttributeService;
+        private readonly ICountryService _countryService;
+        private readonly ICurrencyService _currencyService;
+        private readonly CurrencySettings _currencySettings;
+        private readonly ICustomerContextSwitcher _customerContextSwitcher;
+        private readonly ICustomerService _customerService;
+        private readonly CustomerSettings _customerSettings;
+        private readonly IDateTimeHelper _dateTimeHelper;
+        private readonly IDiscountService _discountService;
+        private readonly IGenericAttributeService _genericAttributeService;
+        private readonly IGiftCardService _giftCardService;
+        private readonly ILocalizationService _localizationService;
+        private readonly IOrderModelFactory _orderModelFactory;
+        private readonly IOrderProcessingService _orderProcessingService;
+        private readonly IOrderService _orderService;
+        private readonly OrderSettings _orderSettings;
+        private readonly IOrderTotalCalculationService _orderTotalCalculationService;
+        private readonly IPaymentPluginManager _paymentPluginManager;
+        private readonly IPaymentService _paymentService;
+        private readonly PaymentSettings _paymentSettings;
+        private readonly IPhoneOrderProcessingService _phoneOrderProcessingService;
+        private readonly IPhoneOrderService _phoneOrderService;
+        private readonly PhoneAndManualOrdersSettings _phoneOrderSettings;
+        private readonly IPictureService _pictureService;
+        private readonly IPriceCalculationService _priceCalculationService;
+        private readonly IPriceFormatter _priceFormatter;
+        private readonly IProductAttributeFormatter _productAttributeFormatter;
+        private readonly IProductAttributeParser _productAttributeParser;
+        private readonly IProductAttributeService _productAttributeService;
+        private readonly IRepository<Product> _productRepository;
+        private readonly IProductService _productService;
+        private readonly IRewardPointService _rewardPointService;
+        private readonly RewardPointsSettings _rewardPointsSettings;
+        private readonly IShoppingCartService _shoppingCartService;
+        private readonly IStateProvinceService _stateProvinceService;
+        private readonly IStoreContext _storeContext;
+        private readonly IStoreMappingService _storeMappingService;
+        private readonly IStoreService _storeService;
+        private readonly ITaxService _taxService;
+        private readonly TaxSettings _taxSettings;
+        private readonly TestDataPlugin _testDataPlugin;
+        private readonly IWebHelper _webHelper;
+        private readonly IWidgetPluginManager _widgetPluginManager;
+        private readonly IWorkContext _workContext;
+        private Currency _primaryStoreCurrency;
+        private int? _currentLanguageId;
+
+        #endregion
+
+        #region Ctor
+
+        public PhoneOrderModelFactory(IAddressModelFactory addressModelFactory,
+            AddressSettings addressSettings,
+            IBaseAdminModelFactory baseAdminModelFactory,
+            ICategoryService categoryService,
+            ICheckoutAttributeFormatter checkoutAttributeFormatter,
+            ICheckoutAttributeParser checkoutAttributeParser,
+            ICheckoutAttributeService checkoutAttributeService,
+            ICountryService countryService,
+            ICurrencyService currencyService,
+            CurrencySettings currencySettings,
+            ICustomerContextSwitcher customerContextSwitcher,
+            ICustomerService customerService,
+            CustomerSettings customerSettings,
+            IDateTimeHelper dateTimeHelper,
+            IDiscountService discountService,
+            IGenericAttributeService genericAttributeService,
+            IGiftCardService giftCardService,
+            ILocalizationService localizationService,
+            IOrderModelFactory orderModelFactory,
+            IOrderProcessingService orderProcessingService,
+            IOrderService orderService,
+            OrderSettings orderSettings,
+            IOrderTotalCalculationService orderTotalCalculationService,
+            IPaymentPluginManager paymentPluginManager,
+            IPaymentService paymentService,
+            PaymentSettings paymentSettings,
+            IPhoneOrderProcessingService phoneOrderProcessingService,
+            IPhoneOrderService phoneOrderService,
+            PhoneAndManualOrdersSettings phoneOrderSettings,
+            IPictureService pictureService,
+            IPriceCalculationService priceCalculationService,
+            IPriceFormatter priceFormatter,
+            IProductAttributeFormatter productAttributeFormatter,
+            IProductAttributeParser productAttributeParser,
+            IProductAttributeService productAttributeService,
+            IRepository<Product> productRepository,
+            IProductService productService,
+            IRewardPointService rewardPointService,
+            RewardPointsSettings rewardPointsSettings,
+            IShoppingCartService shoppingCartService,
+            IStateProvinceService stateProvinceService,
+            IStoreContext storeContext,
+            IStoreMappingService storeMappingService,
+            IStoreService storeService,
+            ITaxService taxService,
+            TaxSettings taxSettings,
+            TestDataPlugin testDataPlugin,
+            IWebHelper webHelper,
+            IWidgetPluginManager widgetPluginManager,
+            IWorkContext workContext)
+        {
+            _addressModelFactory = addressModelFactory;
+            _addressSettings = addressSettings;
+            _baseAdminModelFactory = baseAdminModelFactory;
+            _categoryService = categoryService;
+            _checkoutAttributeFormatter = checkoutAttributeFormatter;
+            _checkoutAttributeParser = checkoutAttributeParser;
+            _checkoutAttributeService = checkoutAttributeService;
+            _countryService = countryService;
+            _currencyService = currencyService;
+            _currencySettings = currencySettings;
+            _customerContextSwitcher = customerContextSwitcher;
+            _customerService = customerService;
+            _customerSettings = customerSettings;
+            _dateTimeHelper = dateTimeHelper;
+            _discountService = discountService;
+            _genericAttributeService = genericAttributeService;
+            _giftCardService = giftCardService;
+            _localizationService = localizationService;
+            _orderModelFactory = orderModelFactory;
+            _orderProcessingService = orderProcessingService;
+            _orderService = orderService;
+            _orderSettings = orderSettings;
+            _orderTotalCalculationService = orderTotalCalculationService;
+            _paymentPluginManager = paymentPluginManager;
+            _paymentService = paymentService;
+            _paymentSettings = paymentSettings;
+            _phoneOrderProcessingService = phoneOrderProcessingService;
+            _phoneOrderService = phoneOrderService;
+            _phoneOrderSettings = phoneOrderSettings;
+            _pictureService = pictureService;
+            _priceCalculationService = priceCalculationService;
+            _priceFormatter = priceFormatter;
+            _productAttributeFormatter = productAttributeFormatter;
+            _productAttributeParser = productAttributeParser;
+            _productAttributeService = productAttributeService;
+            _productRepository = productRepository;
+            _productService = productService;
+            _rewardPointService = rewardPointService;
+            _rewardPointsSettings = rewardPointsSettings;
+            _shoppingCartService = shoppingCartService;
+            _stateProvinceService = stateProvinceService;
+            _storeContext = storeContext;
+            _storeMappingService = storeMappingService;
+            _storeService = storeService;
+            _taxService = taxService;
+            _taxSettings = taxSettings;
+            _testDataPlugin = testDataPlugin;
+            _webHelper = webHelper;
+            _widgetPluginManager = widgetPluginManager;
+            _workContext = workContext;
+        }
+
+        #endregion
+
         #region Methods
 
         /// <summary>
@@ -54,35 +225,35 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
         /// <returns>Create order model</returns>
         public async Task<CreateOrderModel> PrepareCreateOrderModelAsync(Customer customer, PhoneOrder phoneOrder)
         {
-            var store = await aj.GetCurrentStoreAsync();
+            var store = await _storeContext.GetCurrentStoreAsync();
 
             var model = new CreateOrderModel
             {
-                AllowPriceOverride = ax.AllowPriceOverride,
-                AllowMarkAsPaid = ax.AllowMarkAsPaid,
-                AllowPayByAdmin = ax.AllowPayByAdmin,
-                AllowChangeOrderDate = ax.AllowChangeOrderDate,
-                ShowProductPictures = ax.ShowProductPictures,
-                AnonymousCheckoutAllowed = @as.AnonymousCheckoutAllowed,
-                GoogleMapsApiKey = ax.GoogleMapsApiKey,
-                GoogleMapsCountryRestriction = ax.GoogleMapsCountryRestriction
+                AllowPriceOverride = _phoneOrderSettings.AllowPriceOverride,
+                AllowMarkAsPaid = _phoneOrderSettings.AllowMarkAsPaid,
+                AllowPayByAdmin = _phoneOrderSettings.AllowPayByAdmin,
+                AllowChangeOrderDate = _phoneOrderSettings.AllowChangeOrderDate,
+                ShowProductPictures = _phoneOrderSettings.ShowProductPictures,
+                AnonymousCheckoutAllowed = _orderSettings.AnonymousCheckoutAllowed,
+                GoogleMapsApiKey = _phoneOrderSettings.GoogleMapsApiKey,
+                GoogleMapsCountryRestriction = _phoneOrderSettings.GoogleMapsCountryRestriction
             };
 
             try
             {
-                var licenceStatus = await ay.GetLicenseStatusAsync();
+                var licenceStatus = await _testDataPlugin.GetLicenseStatusAsync();
                 if (licenceStatus == LicenseStatus.Expired || licenceStatus == LicenseStatus.TrialExpired)
                 {
-                    model.Warnings.Add(await ay.GetMessageAboutLicenceAsync());
+                    model.Warnings.Add(await _testDataPlugin.GetMessageAboutLicenceAsync());
                 }
             }
             catch { }
 
-            if (!ax.Enabled)
-                model.Warnings.Add(await GetLocaleResourceAsync("PhoneOrders.Fields.Warning"));
+            if (!_phoneOrderSettings.Enabled)
+                model.Warnings.Add(await GetResourceAsync("PhoneOrders.Fields.Warning"));
 
             model.StoreId = store.Id;
-            model.AvailableStores = await PrepareStoreModelsAsync(store);
+            model.AvailableStores = await PrepareApplicationUrlsAsync(store);
 
             model.StoreInUrl = model.AvailableStores.Any();
 
@@ -91,7 +262,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 
 
             model.PayByAdminInWindow = model.StoreInUrl && model.AllowPayByAdmin &&
-                                       (await v.GetStoreOfCurrentAddressAsync())?.Id != store.Id;
+                                       (await _phoneOrderProcessingService.GetStoreOfCurrentAddressAsync())?.Id != store.Id;
 
             if (model.PayByAdminInWindow)
                 model.PaymentHost = Uri.TryCreate(store.Url, UriKind.Absolute, out var host) ? host.Authority : store.Url;
@@ -102,13 +273,13 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             model.Customer = await PrepareCustomerInfoModelAsync(customer);
 
             //prepare model for the current active tab
-            await PreparePhoneOrderTabModelAsync(model, customer, store.Id);
+            await PrepareCurrencyOptionsAsync(model, customer, store.Id);
 
             //prepare default order date
             if (model.AllowChangeOrderDate)
             {
-                model.DefaultOrderDate = (await byh.ConvertToUserTimeAsync(DateTime.UtcNow, DateTimeKind.Utc)).ToString("g", CultureInfo.InvariantCulture);
-                model.TimeZoneName = (await byh.GetCurrentTimeZoneAsync())?.DisplayName;
+                model.DefaultOrderDate = (await _dateTimeHelper.ConvertToUserTimeAsync(DateTime.UtcNow, DateTimeKind.Utc)).ToString("g", CultureInfo.InvariantCulture);
+                model.TimeZoneName = (await _dateTimeHelper.GetCurrentTimeZoneAsync())?.DisplayName;
             }
 
             //prepare phone order model
@@ -122,9 +293,9 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             }
 
             //prepare countries grouping model
-            if (!String.IsNullOrEmpty(ax.GoogleMapsApiKey))
+            if (!String.IsNullOrEmpty(_phoneOrderSettings.GoogleMapsApiKey))
             {
-                var countries = await byd.GetAllCountriesAsync(showHidden: true);
+                var countries = await _countryService.GetAllCountriesAsync(showHidden: true);
                 model.Countries = countries.Select(c => new CountryLookupModel { Id = c.Id, IsoCode = c.TwoLetterIsoCode }).ToList();
             }
 
@@ -137,7 +308,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             //prepare checkout attributes model
             model.CheckoutAttributes = await PrepareCheckoutAttributeModelsAsync(customer, store.Id);
             model.SaveCheckoutAttributesOnLoad = model.CheckoutAttributes.Any() && model.Panels.Cart.Items.Any() &&
-                                                 string.IsNullOrEmpty(await byj.GetAttributeAsync<string>(customer, NopCustomerDefaults.CheckoutAttributes, store.Id));
+                                                 string.IsNullOrEmpty(await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.CheckoutAttributes, store.Id));
 
             //prepare product search model
             model.ProductSearch = await PrepareProductSearchModelAsync(new ProductLookupSearchModel(), customer);
@@ -156,24 +327,24 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             ArgumentNullException.ThrowIfNull(customer);
 
             //get customer orders
-            var orders = await byo.SearchOrdersAsync(customerId: customer.Id, pageIndex: 0, pageSize: 1);
+            var orders = await _orderService.SearchOrdersAsync(customerId: customer.Id, pageIndex: 0, pageSize: 1);
             var lastOrder = orders.FirstOrDefault();
 
             //get customer roles
-            var roles = await byg.GetCustomerRolesAsync(customer);
+            var roles = await _customerService.GetCustomerRolesAsync(customer);
 
             return new CustomerInfoModel
             {
                 Id = customer.Id,
-                FullName = await byg.GetCustomerFullNameAsync(customer),
+                FullName = await _customerService.GetCustomerFullNameAsync(customer),
                 Email = customer.Email,
-                Phone = await byj.GetCustomerPhoneAsync(customer),
-                Company = await byj.GetCustomerCompanyAsync(customer),
-                IsGuest = await byg.IsGuestAsync(customer),
+                Phone = await _genericAttributeService.GetCustomerPhoneAsync(customer),
+                Company = await _genericAttributeService.GetCustomerCompanyAsync(customer),
+                IsGuest = await _customerService.IsGuestAsync(customer),
                 CustomerRoles = string.Join(", ", roles.Select(r => r.Name)),
                 OrderCount = orders.TotalCount,
-                LastOrderDate = lastOrder != null ? (await byh.ConvertToUserTimeAsync(lastOrder.CreatedOnUtc, DateTimeKind.Utc)).ToString("f") : null,
-                RegisteredOn = (await byh.ConvertToUserTimeAsync(customer.CreatedOnUtc, DateTimeKind.Utc)).ToString("f"),
+                LastOrderDate = lastOrder != null ? (await _dateTimeHelper.ConvertToUserTimeAsync(lastOrder.CreatedOnUtc, DateTimeKind.Utc)).ToString("f") : null,
+                RegisteredOn = (await _dateTimeHelper.ConvertToUserTimeAsync(customer.CreatedOnUtc, DateTimeKind.Utc)).ToString("f"),
             };
         }
 
@@ -186,35 +357,35 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
         {
             ArgumentNullException.ThrowIfNull(customer);
 
-            return await byf.RunAsAsync(customer, async () =>
+            return await _customerContextSwitcher.RunAsAsync(customer, async () =>
             {
-                var store = await al.GetStoreByIdAsync(storeId);
+                var store = await _storeService.GetStoreByIdAsync(storeId);
 
                 //get current cart and check it
-                var cart = await v.GetCartAsync(customer, storeId);
-                var (cartWarnings, itemWarnings) = await v.GetCartWarningsAsync(customer, storeId, cart);
+                var cart = await _phoneOrderProcessingService.GetCartAsync(customer, storeId);
+                var (cartWarnings, itemWarnings) = await _phoneOrderProcessingService.GetCartWarningsAsync(customer, storeId, cart);
 
                 //get currency
-                var currency = await v.GetOrderCurrencyAsync(customer, storeId);
-                var inputCurrencyCode = await PrepareCurrencyCodeForTranslate(storeId, currency);
+                var currency = await _phoneOrderProcessingService.GetOrderCurrencyAsync(customer, storeId);
+                var inputCurrencyCode = await GetCurrencyCodeAsync(currency, storeId);
 
                 var model = new OrderPanelsModel
                 {
                     CustomerId = customer.Id,
                     Cart = new CartModel
                     {
-                        Items = await PrepareCartItemModelsAsync(customer, store, cart, itemWarnings, 60, currency),
+                        Items = await PreparePhoneCartItemModel(cart, customer, 60, currency, itemWarnings),
                         Warnings = cartWarnings,
-                        AllowPriceOverride = ax.AllowPriceOverride,
-                        ShowProductPictures = ax.ShowProductPictures,
-                        PriceHint = await GetLocaleResourceAsync(aw.PricesIncludeTax ?
+                        AllowPriceOverride = _phoneOrderSettings.AllowPriceOverride,
+                        ShowProductPictures = _phoneOrderSettings.ShowProductPictures,
+                        PriceHint = await GetResourceAsync(_taxSettings.PricesIncludeTax ?
                             "PhoneOrders.Products.Price.Incl" : "PhoneOrders.Products.Price.Excl"),
                         CurrencyCode = inputCurrencyCode
                     },
-                    Shipping = await PrepareShippingModelAsync(customer, storeId, cart, shippingMessages, currency),
-                    Payment = await PreparePaymentModelAsync(customer, storeId, cart, currency),
-                    Discounts = await PrepareDiscountsModelAsync(customer, storeId, currency),
-                    Totals = await PrepareTotalsModelAsync(customer, storeId, cart, currency)
+                    Shipping = await PrepareShippingModelAsync(cart, customer, storeId, shippingMessages, currency),
+                    Payment = await PreparePaymentModelAsync(cart, customer, storeId, currency),
+                    Discounts = await PrepareAppliedDiscountsAsync(customer, currency, storeId),
+                    Totals = await PrepareTotalsModelAsync(cart, customer, storeId, currency)
                 };
                 model.Shipping.CurrencyCode = inputCurrencyCode;
 
@@ -233,34 +404,34 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             ArgumentNullException.ThrowIfNull(customer);
 
             //check whether the cart contains any items that need delivery
-            var cart = await v.GetCartAsync(customer, storeId);
+            var cart = await _phoneOrderProcessingService.GetCartAsync(customer, storeId);
 
             var model = new AddressesModel
             {
                 CustomerId = customer.Id,
-                RequiresShipping = cart.Any() && await ag.ShoppingCartRequiresShippingAsync(cart)
+                RequiresShipping = cart.Any() && await _shoppingCartService.ShoppingCartRequiresShippingAsync(cart)
             };
 
             //existing address
-            var addresses = await byg.GetAddressesByCustomerIdAsync(customer.Id);
+            var addresses = await _customerService.GetAddressesByCustomerIdAsync(customer.Id);
             foreach (var address in addresses.OrderByDescending(a => a.Id))
             {
                 model.AvailableAddresses.Add(new SelectListItem
                 {
                     Value = address.Id.ToString(),
-                    Text = await FormatAddressTextAsync(address)
+                    Text = await FormatAddressAsync(address)
                 });
             }
 
             //form fields
-            var billingAddress = await byg.GetCustomerBillingAddressAsync(customer);
-            var shippingAddress = await byg.GetCustomerShippingAddressAsync(customer);
+            var billingAddress = await _customerService.GetCustomerBillingAddressAsync(customer);
+            var shippingAddress = await _customerService.GetCustomerShippingAddressAsync(customer);
 
             model.BillingAddressId = billingAddress?.Id ?? 0;
-            model.BillingAddressHtml = await FormatAddressHtmlAsync(billingAddress);
+            model.BillingAddressHtml = await FormatAddressAsStringAsync(billingAddress);
 
             model.ShippingAddressId = shippingAddress?.Id ?? 0;
-            model.ShippingAddressHtml = await FormatAddressHtmlAsync(shippingAddress);
+            model.ShippingAddressHtml = await FormatAddressAsStringAsync(shippingAddress);
 
             model.ShipToSameAddress = model.ShippingAddressId == 0 || model.ShippingAddressId == model.BillingAddressId;
 
@@ -293,42 +464,42 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                 else
                 {
                     //fill in some of address values from the customer's fields
-                    var knownAddress = await byg.GetCustomerBillingAddressAsync(customer);
-                    model.Address.FirstName = await byj.GetCustomerFirstNameAsync(customer) ?? knownAddress?.FirstName;
-                    model.Address.LastName = await byj.GetCustomerLastNameAsync(customer) ?? knownAddress?.LastName;
+                    var knownAddress = await _customerService.GetCustomerBillingAddressAsync(customer);
+                    model.Address.FirstName = await _genericAttributeService.GetCustomerFirstNameAsync(customer) ?? knownAddress?.FirstName;
+                    model.Address.LastName = await _genericAttributeService.GetCustomerLastNameAsync(customer) ?? knownAddress?.LastName;
                     model.Address.Email = customer.Email ?? knownAddress?.Email;
-                    model.Address.PhoneNumber = await byj.GetCustomerPhoneAsync(customer) ?? knownAddress?.PhoneNumber;
-                    model.Address.Company = await byj.GetCustomerCompanyAsync(customer) ?? knownAddress?.Company;
+                    model.Address.PhoneNumber = await _genericAttributeService.GetCustomerPhoneAsync(customer) ?? knownAddress?.PhoneNumber;
+                    model.Address.Company = await _genericAttributeService.GetCustomerCompanyAsync(customer) ?? knownAddress?.Company;
                     model.Address.CountryId = knownAddress?.CountryId ??
-                                              (ax.DefaultCountryId <= 0 ? null : ax.DefaultCountryId);
+                                              (_phoneOrderSettings.DefaultCountryId <= 0 ? null : _phoneOrderSettings.DefaultCountryId);
                 }
             }
 
-            await bxx.PrepareAddressModelAsync(model.Address, address);
+            await _addressModelFactory.PrepareAddressModelAsync(model.Address, address);
 
             model.Address.FirstNameRequired = true;
             model.Address.LastNameRequired = true;
             model.Address.EmailRequired = true;
-            model.Address.CompanyRequired = aq.CompanyRequired;
-            model.Address.CountryRequired = aq.CountryEnabled;
-            model.Address.CountyRequired = aq.CountyRequired;
-            model.Address.CityRequired = aq.CityRequired;
-            model.Address.StreetAddressRequired = aq.StreetAddressRequired;
-            model.Address.StreetAddress2Required = aq.StreetAddress2Required;
-            model.Address.ZipPostalCodeRequired = aq.ZipPostalCodeRequired;
-            model.Address.PhoneRequired = aq.PhoneRequired;
-            model.Address.FaxRequired = aq.FaxRequired;
+            model.Address.CompanyRequired = _addressSettings.CompanyRequired;
+            model.Address.CountryRequired = _addressSettings.CountryEnabled;
+            model.Address.CountyRequired = _addressSettings.CountyRequired;
+            model.Address.CityRequired = _addressSettings.CityRequired;
+            model.Address.StreetAddressRequired = _addressSettings.StreetAddressRequired;
+            model.Address.StreetAddress2Required = _addressSettings.StreetAddress2Required;
+            model.Address.ZipPostalCodeRequired = _addressSettings.ZipPostalCodeRequired;
+            model.Address.PhoneRequired = _addressSettings.PhoneRequired;
+            model.Address.FaxRequired = _addressSettings.FaxRequired;
 
-            model.CompanyEnabled = aq.CompanyEnabled;
-            model.CountryEnabled = aq.CountryEnabled;
-            model.StateProvinceEnabled = aq.StateProvinceEnabled;
-            model.CountyEnabled = aq.CountyEnabled;
-            model.CityEnabled = aq.CityEnabled;
-            model.StreetAddressEnabled = aq.StreetAddressEnabled;
-            model.StreetAddress2Enabled = aq.StreetAddress2Enabled;
-            model.ZipPostalCodeEnabled = aq.ZipPostalCodeEnabled;
-            model.PhoneEnabled = aq.PhoneEnabled;
-            model.FaxEnabled = aq.FaxEnabled;
+            model.CompanyEnabled = _addressSettings.CompanyEnabled;
+            model.CountryEnabled = _addressSettings.CountryEnabled;
+            model.StateProvinceEnabled = _addressSettings.StateProvinceEnabled;
+            model.CountyEnabled = _addressSettings.CountyEnabled;
+            model.CityEnabled = _addressSettings.CityEnabled;
+            model.StreetAddressEnabled = _addressSettings.StreetAddressEnabled;
+            model.StreetAddress2Enabled = _addressSettings.StreetAddress2Enabled;
+            model.ZipPostalCodeEnabled = _addressSettings.ZipPostalCodeEnabled;
+            model.PhoneEnabled = _addressSettings.PhoneEnabled;
+            model.FaxEnabled = _addressSettings.FaxEnabled;
 
             return model;
         }
@@ -350,7 +521,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             if (string.IsNullOrEmpty(term))
                 return result;
 
-            return await byf.RunAsAsync(customer, async () => await SearchProductLookupModelsAsync(term, customer, storeId));
+            return await _customerContextSwitcher.RunAsAsync(customer, async () => await PrepareProductLookupModelsAsync(term, customer, storeId));
         }
         #endregion
     }

@@ -86,8 +86,6 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Filters
                 return null;
             }
 
-            phoneOrderProcessingService.UsePhoneOrderOnlyPaymentMethods();
-
             var customerService = services.GetRequiredService<ICustomerService>();
             var phoneOrderCustomer = await customerService.GetCustomerByIdAsync(phoneOrder.CustomerId);
             var currentCustomer = await services.GetRequiredService<IWorkContext>().GetCurrentCustomerAsync();
@@ -96,18 +94,21 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Filters
 
             if (currentCustomer.Id == phoneOrderCustomer.Id)
             {
+                phoneOrderProcessingService.UsePhoneOrderOnlyPaymentMethods();
                 context.HttpContext.Items[PhoneAndManualOrdersDefaults.PhoneOrderCustomValueName] = phoneOrder.Id;
                 return null;
             }
 
             var isCurrentCustomerRegistered = await customerService.IsRegisteredAsync(currentCustomer, true);
-            var canManageAnyPhoneOrder = isCurrentCustomerRegistered && await services.GetRequiredService<IPermissionService>().AuthorizeAsync(PhoneAndManualOrdersPermissionProvider.ManagePhoneOrders.SystemName, currentCustomer);
+            var canManageAnyPhoneOrder = isCurrentCustomerRegistered && await services.GetRequiredService<IPermissionService>().AuthorizeAsync(Security.PhoneAndManualOrdersPermissionProvider.CreateOrders.SystemName, currentCustomer);
             var authorized = phoneOrder.PaymentMode == PhoneOrderPaymentMode.PayByAdmin
                     ? canManageAnyPhoneOrder && phoneOrderSettings.AllowPayByAdmin
                     : (phoneOrder.LinkExpiresOnUtc == null || phoneOrder.LinkExpiresOnUtc >= DateTime.UtcNow) &&
                       (canManageAnyPhoneOrder || !phoneOrderSettings.PaymentLinkRequireLogin || !await customerService.IsRegisteredAsync(phoneOrderCustomer, true));
             if (!authorized)
                 return null;
+
+            phoneOrderProcessingService.UsePhoneOrderOnlyPaymentMethods();
 
             context.HttpContext.Items[PhoneAndManualOrdersDefaults.PhoneOrderCustomValueName] = phoneOrder.Id;
             context.HttpContext.Items[PhoneAndManualOrdersDefaults.OnBehalfItemName] = true;

@@ -7,6 +7,11 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
 {
     public static class CustomerAttributeExtensions
     {
+        public static Task<bool> GetCustomerCanBeAssignedToOrderAsync(this IGenericAttributeService genericAttributeService, Customer customer)
+        {
+            return Task.FromResult(customer.VendorId == 0);
+        }
+
         public static async Task<string> GetCustomerFirstNameAsync(this IGenericAttributeService genericAttributeService,
        Customer customer)
         {

@@ -34,12 +34,12 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     #region Shopping cart
 
     /// <inheritdoc />
-    public async Task<IList<string>> UpdateCartItemAsync(Customer customer, int storeId, int shoppingCartItemId,
+    public async Task<IList<string>> EditCartItemAsync(Customer customer, int storeId, int shoppingCartItemId,
         int quantity, decimal? unitPrice, bool resetUnitPrice)
     {
         ArgumentNullException.ThrowIfNull(customer);
 
-        return await aan.RunAsAsync(customer, async () =>
+        return await _customerContextSwitcher.RunAsAsync(customer, async () =>
         {
             var cart = await GetCartAsync(customer, storeId);
             var cartItem = cart.FirstOrDefault(item => item.Id == shoppingCartItemId);
@@ -49,20 +49,20 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             {
                 //remove the cart item
                 if (cartItem is not null && customer.Id > 0)
-                    await ae.DeleteShoppingCartItemAsync(cartItem, ensureOnlyActiveCheckoutAttributes: true);
+                    await _shoppingCartService.DeleteShoppingCartItemAsync(cartItem, ensureOnlyActiveCheckoutAttributes: true);
 
                 return errors;
             }
 
             if (cartItem is not null)
             {
-                var product = await aa.GetProductByIdAsync(cartItem.ProductId);
+                var product = await _productService.GetProductByIdAsync(cartItem.ProductId);
                 if (product is null)
                     return errors;
 
                 if (customer.Id > 0)
                 {
-                    errors.AddRange(await ae.UpdateShoppingCartItemAsync(customer,
+                    errors.AddRange(await _shoppingCartService.UpdateShoppingCartItemAsync(customer,
                         cartItem.Id,
                         cartItem.AttributesXml ?? string.Empty,
                         resetUnitPrice ? decimal.Zero : unitPrice ?? cartItem.CustomerEnteredPrice,
@@ -75,11 +75,11 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             else
             {
                 //the product is not yet in the cart: add it
-                var product = await aa.GetProductByIdAsync(shoppingCartItemId);
+                var product = await _productService.GetProductByIdAsync(shoppingCartItemId);
                 if (product is null)
                     return errors;
 
-                var addToCartWarnings = await ae.AddToCartAsync(customer,
+                var addToCartWarnings = await _shoppingCartService.AddToCartAsync(customer,
                     product, ShoppingCartType.ShoppingCart,
                     storeId, quantity: quantity);
 
@@ -97,29 +97,29 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     }
 
     /// <inheritdoc />
-    public async Task<(IList<string> CartWarnings, IDictionary<int, IList<string>> ItemWarnings)> GetCartWarningsAsync(
+    public async Task<(IList<string> Errors, IDictionary<int, IList<string>> Warnings)> GetCartWarningsAsync(
         Customer customer, int storeId, IList<ShoppingCartItem> cart)
     {
         var itemWarnings = new Dictionary<int, IList<string>>();
         if (cart is null || !cart.Any())
             return (new List<string>(), itemWarnings);
 
-        return await aan.RunAsAsync(customer, async () =>
+        return await _customerContextSwitcher.RunAsAsync(customer, async () =>
         {
-            var checkoutAttributesXml = await aat
+            var checkoutAttributesXml = await _genericAttributeService
                 .GetAttributeAsync<string>(customer, NopCustomerDefaults.CheckoutAttributes, storeId);
 
             //cart level warnings (rental issues, attribute conditions, attributes completeness)
-            var cartWarnings = await ae.GetShoppingCartWarningsAsync(cart, checkoutAttributesXml, true);
+            var cartWarnings = await _shoppingCartService.GetShoppingCartWarningsAsync(cart, checkoutAttributesXml, true);
 
             //item level warnings
             foreach (var sci in cart)
             {
-                var product = await aa.GetProductByIdAsync(sci.ProductId);
+                var product = await _productService.GetProductByIdAsync(sci.ProductId);
                 if (product is null)
                     continue;
 
-                var warnings = await ae.GetShoppingCartItemWarningsAsync(customer,
+                var warnings = await _shoppingCartService.GetShoppingCartItemWarningsAsync(customer,
                     sci.ShoppingCartType,
                     product,
                     storeId,
@@ -153,14 +153,14 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     {
         ArgumentNullException.ThrowIfNull(customer);
 
-        var address = await aap.GetCustomerAddressAsync(customer.Id, addressId);
+        var address = await _customerService.GetCustomerAddressAsync(customer.Id, addressId);
         if (address is null || customer.BillingAddressId == address.Id)
             return;
 
         customer.BillingAddressId = address.Id;
-        await aap.UpdateCustomerAsync(customer);
+        await _customerService.UpdateCustomerAsync(customer);
 
-        await RecalculateTotalAsync(customer, storeId);
+        await ResetPhoneOrderAsync(customer, storeId);
     }
 
     /// <inheritdoc />
@@ -168,19 +168,19 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     {
         ArgumentNullException.ThrowIfNull(customer);
 
-        var address = await aap.GetCustomerAddressAsync(customer.Id, addressId);
+        var address = await _customerService.GetCustomerAddressAsync(customer.Id, addressId);
         if (address is null || customer.ShippingAddressId == address.Id)
             return;
 
         customer.ShippingAddressId = address.Id;
-        await aap.UpdateCustomerAsync(customer);
+        await _customerService.UpdateCustomerAsync(customer);
 
         //the previously offered/selected shipping options and pickup points are no longer valid
-        await aap.ResetCheckoutDataAsync(customer, storeId, false, false, false, true, false);
-        await aat.SaveAttributeAsync<string>(customer, PhoneAndManualOrdersDefaults.OfferedPickupPointsAttribute,
+        await _customerService.ResetCheckoutDataAsync(customer, storeId, false, false, false, true, false);
+        await _genericAttributeService.SaveAttributeAsync<string>(customer, PhoneAndManualOrdersDefaults.OfferedPickupPointsAttribute,
             null, storeId);
 
-        await RecalculateTotalAsync(customer, storeId);
+        await ResetPhoneOrderAsync(customer, storeId);
     }
 
     #endregion
@@ -196,8 +196,8 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         var cart = await GetCartAsync(customer, storeId);
         var attributesXml = string.Empty;
 
-        var excludeShippableAttributes = cart.Any() && !await ae.ShoppingCartRequiresShippingAsync(cart);
-        var checkoutAttributes = await aal
+        var excludeShippableAttributes = cart.Any() && !await _shoppingCartService.ShoppingCartRequiresShippingAsync(cart);
+        var checkoutAttributes = await _checkoutAttributeService
             .GetAllCheckoutAttributesAsync(storeId, excludeShippableAttributes);
 
         //gather the attributes from the submitted form
@@ -212,7 +212,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
                 case AttributeControlType.ImageSquares:
                     if (!StringValues.IsNullOrEmpty(form[controlId]) &&
                         int.TryParse(form[controlId], out var selectedValueId) && selectedValueId > 0)
-                        attributesXml = aak.AddCheckoutAttribute(attributesXml,
+                        attributesXml = _checkoutAttributeParser.AddCheckoutAttribute(attributesXml,
                             attribute, selectedValueId.ToString());
 
                     break;
@@ -224,7 +224,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
                         foreach (var item in cblAttributes.ToString().Split(aag, StringSplitOptions.RemoveEmptyEntries))
                         {
                             if (int.TryParse(item, out var selectedAttributeId) && selectedAttributeId > 0)
-                                attributesXml = aak.AddCheckoutAttribute(attributesXml,
+                                attributesXml = _checkoutAttributeParser.AddCheckoutAttribute(attributesXml,
                                     attribute, selectedAttributeId.ToString());
                         }
                     }
@@ -233,13 +233,13 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
                 case AttributeControlType.ReadonlyCheckboxes:
                     //load read-only (already server-side selected) values
-                    var attributeValues = await aal.GetCheckoutAttributeValuesAsync(attribute.Id);
+                    var attributeValues = await _checkoutAttributeService.GetCheckoutAttributeValuesAsync(attribute.Id);
                     foreach (var selectedAttributeId in attributeValues
                         .Where(v => v.IsPreSelected)
                         .Select(v => v.Id)
                         .ToList())
                     {
-                        attributesXml = aak.AddCheckoutAttribute(attributesXml,
+                        attributesXml = _checkoutAttributeParser.AddCheckoutAttribute(attributesXml,
                             attribute, selectedAttributeId.ToString());
                     }
 
@@ -251,7 +251,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
                     {
                         var enteredText = form[controlId].ToString().Trim();
                         if (!string.IsNullOrEmpty(enteredText))
-                            attributesXml = aak.AddCheckoutAttribute(attributesXml,
+                            attributesXml = _checkoutAttributeParser.AddCheckoutAttribute(attributesXml,
                                 attribute, enteredText);
                     }
 
@@ -270,15 +270,15 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
                     }
 
                     if (selectedDate.HasValue)
-                        attributesXml = aak.AddCheckoutAttribute(attributesXml,
+                        attributesXml = _checkoutAttributeParser.AddCheckoutAttribute(attributesXml,
                             attribute, selectedDate.Value.ToString("D"));
 
                     break;
                 case AttributeControlType.FileUpload:
                     Guid.TryParse(form[controlId], out var downloadGuid);
-                    var download = await aas.GetDownloadByGuidAsync(downloadGuid);
+                    var download = await _downloadService.GetDownloadByGuidAsync(downloadGuid);
                     if (download is not null)
-                        attributesXml = aak.AddCheckoutAttribute(attributesXml,
+                        attributesXml = _checkoutAttributeParser.AddCheckoutAttribute(attributesXml,
                             attribute, download.DownloadGuid.ToString());
 
                     break;
@@ -288,23 +288,23 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         //validate conditional attributes (only the visible ones are valid)
         foreach (var attribute in checkoutAttributes)
         {
-            var conditionMet = await aak.IsConditionMetAsync(attribute, attributesXml);
+            var conditionMet = await _checkoutAttributeParser.IsConditionMetAsync(attribute, attributesXml);
             if (conditionMet.HasValue && !conditionMet.Value)
-                attributesXml = aak.RemoveCheckoutAttribute(attributesXml, attribute);
+                attributesXml = _checkoutAttributeParser.RemoveCheckoutAttribute(attributesXml, attribute);
         }
 
-        var existingAttributesXml = await aat
+        var existingAttributesXml = await _genericAttributeService
             .GetAttributeAsync<string>(customer, NopCustomerDefaults.CheckoutAttributes, storeId) ?? string.Empty;
 
         //save checkout attributes only when there are changes
         if (!string.Equals(existingAttributesXml, attributesXml ?? string.Empty, StringComparison.Ordinal))
         {
-            await aat.SaveAttributeAsync(customer,
+            await _genericAttributeService.SaveAttributeAsync(customer,
                 NopCustomerDefaults.CheckoutAttributes,
                 attributesXml,
                 storeId);
 
-            await RecalculateTotalAsync(customer, storeId);
+            await ResetPhoneOrderAsync(customer, storeId);
         }
     }
 
@@ -314,17 +314,17 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         ArgumentNullException.ThrowIfNull(customer);
 
         var cart = await GetCartAsync(customer, storeId);
-        var excludeShippableAttributes = cart.Any() && !await ae.ShoppingCartRequiresShippingAsync(cart);
-        var checkoutAttributes = await aal
+        var excludeShippableAttributes = cart.Any() && !await _shoppingCartService.ShoppingCartRequiresShippingAsync(cart);
+        var checkoutAttributes = await _checkoutAttributeService
             .GetAllCheckoutAttributesAsync(storeId, excludeShippableAttributes);
 
-        var attributesXml = await aat
+        var attributesXml = await _genericAttributeService
             .GetAttributeAsync<string>(customer, NopCustomerDefaults.CheckoutAttributes, storeId);
 
         var hiddenIds = new List<int>();
         foreach (var attribute in checkoutAttributes)
         {
-            var conditionMet = await aak.IsConditionMetAsync(attribute, attributesXml);
+            var conditionMet = await _checkoutAttributeParser.IsConditionMetAsync(attribute, attributesXml);
             if (conditionMet.HasValue && !conditionMet.Value)
                 hiddenIds.Add(attribute.Id);
         }
@@ -337,26 +337,26 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     #region Shipping and payment
 
     /// <inheritdoc />
-    public async Task<(IList<ShippingOption> ShippingOptions, IList<PickupPoint> PickupPoints, IList<string> Errors)> CalculateShippingAsync(
+    public async Task<(IList<ShippingOption> ShippingOptions, IList<PickupPoint> PickupPoints, IList<string> Warnings)> CalculateShippingAsync(
         Customer customer, int storeId)
     {
         ArgumentNullException.ThrowIfNull(customer);
 
-        return await aan.RunAsAsync(customer, async () =>
+        return await _customerContextSwitcher.RunAsAsync(customer, async () =>
         {
             var shippingOptions = new List<ShippingOption>();
             var pickupPoints = new List<PickupPoint>();
             var errors = new List<string>();
 
             var cart = await GetCartAsync(customer, storeId);
-            if (!cart.Any() || !await ae.ShoppingCartRequiresShippingAsync(cart))
+            if (!cart.Any() || !await _shoppingCartService.ShoppingCartRequiresShippingAsync(cart))
                 return (shippingOptions, pickupPoints, errors);
 
             //pickup points
-            if (ap.AllowPickupInStore)
+            if (_shippingSettings.AllowPickupInStore)
             {
-                var pickupPointsResponse = await ad
-                    .GetPickupPointsAsync((await aap.GetCustomerBillingAddressAsync(customer) ?? await aap.GetCustomerShippingAddressAsync(customer))?.Id ?? 0,
+                var pickupPointsResponse = await _shippingService
+                    .GetPickupPointsAsync((await _customerService.GetCustomerBillingAddressAsync(customer) ?? await _customerService.GetCustomerShippingAddressAsync(customer))?.Id ?? 0,
                         customer, null, storeId);
                 if (pickupPointsResponse.Success)
                     pickupPoints.AddRange(pickupPointsResponse.PickupPoints);
@@ -365,7 +365,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             }
 
             //shipping options for the customer's shipping address
-            var shippingAddress = await aap.GetCustomerShippingAddressAsync(customer);
+            var shippingAddress = await _customerService.GetCustomerShippingAddressAsync(customer);
             if (shippingAddress is null)
             {
                 if (!pickupPoints.Any())
@@ -373,7 +373,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             }
             else
             {
-                var shippingOptionsResponse = await ad.GetShippingOptionsAsync(cart,
+                var shippingOptionsResponse = await _shippingService.GetShippingOptionsAsync(cart,
                     shippingAddress, customer, string.Empty, storeId);
 
                 if (shippingOptionsResponse.Success)
@@ -383,11 +383,11 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             }
 
             //offered shipping options / pickup points are remembered for later selection
-            await aat.SaveAttributeAsync(customer,
+            await _genericAttributeService.SaveAttributeAsync(customer,
                 NopCustomerDefaults.OfferedShippingOptionsAttribute,
                 shippingOptions,
                 storeId);
-            await aat.SaveAttributeAsync(customer,
+            await _genericAttributeService.SaveAttributeAsync(customer,
                 PhoneAndManualOrdersDefaults.OfferedPickupPointsAttribute,
                 pickupPoints.Any() ? JsonConvert.SerializeObject(pickupPoints) : null,
                 storeId);
@@ -399,24 +399,24 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     /// <inheritdoc />
     public async Task<IList<ShippingOption>> GetOfferedShippingOptionsAsync(Customer customer, int storeId)
     {
-        return await aat.GetAttributeAsync<List<ShippingOption>>(customer,
+        return await _genericAttributeService.GetAttributeAsync<List<ShippingOption>>(customer,
             NopCustomerDefaults.OfferedShippingOptionsAttribute, storeId) ?? new List<ShippingOption>();
     }
 
     /// <inheritdoc />
     public async Task<ShippingOption> GetSelectedShippingOptionAsync(Customer customer, int storeId)
     {
-        return await aat.GetAttributeAsync<ShippingOption>(customer,
+        return await _genericAttributeService.GetAttributeAsync<ShippingOption>(customer,
             NopCustomerDefaults.SelectedShippingOptionAttribute, storeId);
     }
 
     /// <inheritdoc />
-    public async Task<IList<string>> SelectShippingOptionAsync(Customer customer, int storeId, string name,
+    public async Task<IList<string>> GetOfferedShippingOptionAsync(Customer customer, int storeId, string name,
         string systemName, decimal? customShippingTotal)
     {
         ArgumentNullException.ThrowIfNull(customer);
 
-        return await aan.RunAsAsync(customer, async () =>
+        return await _customerContextSwitcher.RunAsAsync(customer, async () =>
         {
             var warnings = new List<string>();
 
@@ -435,11 +435,11 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             if (customShippingTotal.HasValue)
             {
                 //double check that the user is allowed to set a custom shipping total
-                if (!aq.AllowCustomShippingOption)
+                if (!_settings.AllowCustomShippingOption)
                     return warnings;
 
-                var (priceValue, getTotalWarning) = await GetShippingTotalAsync(customer, storeId,
-                    await GetCartAsync(customer, storeId), customShippingTotal.Value, false);
+                var (priceValue, getTotalWarning) = await AdjustShippingAsync(
+                    await GetCartAsync(customer, storeId), false, customShippingTotal.Value, customer, storeId);
 
                 if (!string.IsNullOrEmpty(getTotalWarning))
                     warnings.Add(getTotalWarning);
@@ -455,18 +455,18 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             };
 
             //save the selected shipping method
-            await aat.SaveAttributeAsync(customer,
+            await _genericAttributeService.SaveAttributeAsync(customer,
                 NopCustomerDefaults.SelectedShippingOptionAttribute,
                 selectedShippingOption,
                 storeId);
 
             //selecting a regular shipping option resets an in-store pickup selection
-            await aat.SaveAttributeAsync<PickupPoint>(customer,
+            await _genericAttributeService.SaveAttributeAsync<PickupPoint>(customer,
                 NopCustomerDefaults.SelectedPickupPointAttribute,
                 null,
                 storeId);
 
-            await RecalculateTotalAsync(customer, storeId);
+            await ResetPhoneOrderAsync(customer, storeId);
 
             return warnings;
         });
@@ -485,17 +485,17 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     {
         ArgumentNullException.ThrowIfNull(customer);
 
-        return await aan.RunAsAsync(customer, async () =>
+        return await _customerContextSwitcher.RunAsAsync(customer, async () =>
         {
             var warnings = new List<string>();
-            if (!aq.AllowCustomShippingOption)
+            if (!_settings.AllowCustomShippingOption)
                 return warnings;
 
             if (string.IsNullOrWhiteSpace(name))
                 name = await GetLocaleResourceAsync("Admin.Common.Other");
 
             var cart = await GetCartAsync(customer, storeId);
-            var (priceValue, totalWarning) = await GetShippingTotalAsync(customer, storeId, cart, shippingTotal, false);
+            var (priceValue, totalWarning) = await AdjustShippingAsync(cart, false, shippingTotal, customer, storeId);
             if (!string.IsNullOrEmpty(totalWarning))
                 warnings.Add(totalWarning);
 
@@ -506,35 +506,34 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
                 ShippingRateComputationMethodSystemName = string.Empty
             };
 
-            await aat.SaveAttributeAsync(customer,
+            await _genericAttributeService.SaveAttributeAsync(customer,
                 NopCustomerDefaults.SelectedShippingOptionAttribute,
                 selectedShippingOption,
                 storeId);
 
-            await aat.SaveAttributeAsync<PickupPoint>(customer,
+            await _genericAttributeService.SaveAttributeAsync<PickupPoint>(customer,
                 NopCustomerDefaults.SelectedPickupPointAttribute,
                 null,
                 storeId);
 
-            await RecalculateTotalAsync(customer, storeId);
+            await ResetPhoneOrderAsync(customer, storeId);
 
             return warnings;
         });
     }
 
     /// <inheritdoc />
-    public async Task<IList<string>> SelectPickupPointAsync(Customer customer, int storeId,
+    public async Task<IList<string>> SetPickupInStoreAsync(Customer customer, int storeId,
         string pickupPointId, string providerSystemName)
     {
         ArgumentNullException.ThrowIfNull(customer);
 
-        return await aan.RunAsAsync(customer, async () =>
+        return await _customerContextSwitcher.RunAsAsync(customer, async () =>
         {
             var warnings = new List<string>();
 
             //reject pickup points that were not offered to the customer
-            var offeredPickupPoints = await aat.GetAttributeAsync<List<PickupPoint>>(customer,
-                PhoneAndManualOrdersDefaults.OfferedPickupPointsAttribute, storeId) ?? new List<PickupPoint>();
+            var offeredPickupPoints = await GetOfferedPickupPointsAsync(customer, storeId);
 
             var pickupPoint = offeredPickupPoints
                 .FirstOrDefault(point => point.Id == pickupPointId && point.ProviderSystemName == providerSystemName);
@@ -548,21 +547,22 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             {
                 Name = pickupPoint.Name,
                 Rate = pickupPoint.PickupFee,
-                ShippingRateComputationMethodSystemName = pickupPoint.ProviderSystemName
+                ShippingRateComputationMethodSystemName = pickupPoint.ProviderSystemName,
+                IsPickupInStore = true
             };
 
             //save the selected shipping method and pickup point
-            await aat.SaveAttributeAsync(customer,
+            await _genericAttributeService.SaveAttributeAsync(customer,
                 NopCustomerDefaults.SelectedShippingOptionAttribute,
                 selectedShippingOption,
                 storeId);
 
-            await aat.SaveAttributeAsync(customer,
+            await _genericAttributeService.SaveAttributeAsync(customer,
                 NopCustomerDefaults.SelectedPickupPointAttribute,
                 pickupPoint,
                 storeId);
 
-            await RecalculateTotalAsync(customer, storeId);
+            await ResetPhoneOrderAsync(customer, storeId);
 
             return warnings;
         });
@@ -574,19 +574,19 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     {
         ArgumentNullException.ThrowIfNull(customer);
 
-        return await aan.RunAsAsync(customer, async () =>
+        return await _customerContextSwitcher.RunAsAsync(customer, async () =>
         {
             var filterByCountryId = 0;
-            if (ak.CountryEnabled)
+            if (_addressSettings.CountryEnabled)
             {
-                var address = await aap.GetCustomerBillingAddressAsync(customer);
+                var address = await _customerService.GetCustomerBillingAddressAsync(customer);
                 filterByCountryId = address?.CountryId ?? 0;
             }
 
-            var isRecurring = cart is not null && cart.Any() && await ae.ShoppingCartIsRecurringAsync(cart);
+            var isRecurring = cart is not null && cart.Any() && await _shoppingCartService.ShoppingCartIsRecurringAsync(cart);
 
             var result = new List<IPaymentMethod>();
-            foreach (var paymentMethod in await w.LoadActivePluginsAsync(customer, storeId, filterByCountryId))
+            foreach (var paymentMethod in await _paymentPluginManager.LoadActivePluginsAsync(customer, storeId, filterByCountryId))
             {
                 if (paymentMethod.PaymentMethodType != PaymentMethodType.Standard &&
                     paymentMethod.PaymentMethodType != PaymentMethodType.Redirection)

@@ -42,7 +42,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         if (string.IsNullOrEmpty(paymentMethodSystemName) ||
             !await _paymentPluginManager.IsPluginActiveAsync(paymentMethodSystemName, customer, storeId))
         {
-            warnings.Add(await GetMessageAsync("Selected payment method is not available."));
+            warnings.Add(await GetLocaleResourceAsync("Selected payment method is not available."));
             return warnings;
         }
 
@@ -52,7 +52,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             paymentMethodSystemName,
             storeId);
 
-        await SaveCartAsync(customer, storeId);
+        await ResetPhoneOrderAsync(customer, storeId);
 
         return warnings;
     }
@@ -115,7 +115,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         }
     }
 
-    public async Task<(ProcessPaymentRequest Request, IList<string> Errors)> PrepareOfflinePaymentRequestAsync(
+    public async Task<(ProcessPaymentRequest PaymentRequest, IList<string> Errors)> PrepareOfflinePaymentRequestAsync(
         Customer customer,
         int storeId)
     {
@@ -136,7 +136,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
             if (paymentMethod == null || !_paymentPluginManager.IsPluginActive(paymentMethod))
             {
-                errors.Add(await GetMessageAsync("Selected payment method is not available."));
+                errors.Add(await GetLocaleResourceAsync("Selected payment method is not available."));
                 return (null!, errors);
             }
 
@@ -147,7 +147,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
                     (await _workContext.GetWorkingLanguageAsync()).Id);
 
                 errors.Add(string.Format(
-                    await GetMessageAsync(paymentMethod.PaymentMethodType == PaymentMethodType.Redirection || PlacesOrderAfterPayment(paymentMethod)
+                    await GetLocaleResourceAsync(paymentMethod.PaymentMethodType == PaymentMethodType.Redirection || PlacesOrderAfterPayment(paymentMethod)
                         ? "Selected order total must be zero. Please choose another payment method."
                         : "Selected order total must be zero. Please choose another payment method or use {0} to prepare an online payment."),
                     paymentMethodName));
@@ -188,7 +188,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
             if (!cart.Any() || !await _orderProcessingService.IsPaymentWorkflowRequiredAsync(cart))
             {
-                errors.Add(await GetMessageAsync("This phone order no longer requires payment processing."));
+                errors.Add(await GetLocaleResourceAsync("This phone order no longer requires payment processing."));
                 return errors;
             }
 
@@ -197,7 +197,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
             if (paymentMethod == null || !_paymentPluginManager.IsPluginActive(paymentMethod))
             {
-                errors.Add(await GetMessageAsync("Selected payment method is not available."));
+                errors.Add(await GetLocaleResourceAsync("Selected payment method is not available."));
                 return errors;
             }
 
@@ -208,7 +208,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
                     (await _workContext.GetWorkingLanguageAsync()).Id);
 
                 errors.Add(string.Format(
-                    await GetMessageAsync("{0} does not support administrator phone order payment processing"),
+                    await GetLocaleResourceAsync("{0} does not support administrator phone order payment processing"),
                     paymentMethodName));
             }
 
@@ -306,7 +306,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         });
     }
 
-    public async Task<(bool Success, IList<string> Messages)> ApplyDiscountCouponAsync(
+    public async Task<(bool Applied, IList<string> Error)> ApplyDiscountCouponAsync(
         Customer customer,
         int storeId,
         string? couponCode)
@@ -318,7 +318,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
         if (string.IsNullOrEmpty(couponCode))
         {
-            messages.Add(await GetMessageAsync("Coupon code is required."));
+            messages.Add(await GetLocaleResourceAsync("Coupon code is required."));
             return (false, messages);
         }
 
@@ -329,7 +329,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
         if (!matchingDiscounts.Any())
         {
-            messages.Add(await GetMessageAsync("Coupon code is not valid."));
+            messages.Add(await GetLocaleResourceAsync("Coupon code is not valid."));
             return (false, messages);
         }
 
@@ -357,15 +357,15 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
                 if (userErrors.Any())
                     messages.AddRange(userErrors);
                 else
-                    messages.Add(await GetMessageAsync("Coupon code is not valid."));
+                    messages.Add(await GetLocaleResourceAsync("Coupon code is not valid."));
 
                 return (false, messages);
             }
 
             await _customerService.ApplyDiscountCouponCodeAsync(customer, couponCode);
-            await SaveCartAsync(customer, storeId);
+            await ResetPhoneOrderAsync(customer, storeId);
 
-            messages.Add(await GetMessageAsync("Coupon code was applied."));
+            messages.Add(await GetLocaleResourceAsync("Coupon code was applied."));
             return (true, messages);
         });
     }
@@ -378,7 +378,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             return;
 
         await _customerService.RemoveDiscountCouponCodeAsync(customer, couponCode);
-        await SaveCartAsync(customer, storeId);
+        await ResetPhoneOrderAsync(customer, storeId);
     }
 
     #endregion

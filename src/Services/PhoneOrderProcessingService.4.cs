@@ -38,7 +38,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         /// <param name="storeId">Store identifier</param>
         /// <param name="giftCardCouponCode">Giftcard coupon code</param>
         /// <returns>If not error so returns true and empty string, and if error returns false and error message</returns>
-        public async Task<(bool Success, string Message)> ApplyGiftCardAsync(Customer customer, int storeId,
+        public async Task<(bool Applied, string Error)> ApplyGiftCardAsync(Customer customer, int storeId,
             string giftCardCouponCode)
         {
             ArgumentNullException.ThrowIfNull(customer);
@@ -47,31 +47,31 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
 
             if (string.IsNullOrEmpty(giftCardCouponCode))
             {
-                var resultMessage = await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.ApplyGiftCardCoupon.EnterCode");
+                var resultMessage = await GetLocaleResourceAsync("PhoneAndManualOrders.ManualOrder.ApplyGiftCardCoupon.EnterCode");
                 return (false, resultMessage);
             }
 
             var cart = await GetCartAsync(customer, storeId);
-            if (await ae.ShoppingCartIsRecurringAsync(cart))
+            if (await _shoppingCartService.ShoppingCartIsRecurringAsync(cart))
             {
                 var resultMessage =
-                    await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.ApplyGiftCardCoupon.DontWorkWithAutoship");
+                    await GetLocaleResourceAsync("PhoneAndManualOrders.ManualOrder.ApplyGiftCardCoupon.DontWorkWithAutoship");
                 return (false, resultMessage);
             }
 
-            var giftCard = (await aau.GetAllGiftCardsAsync(giftCardCouponCode: giftCardCouponCode, pageIndex: 0, pageSize: 1))
+            var giftCard = (await _giftCardService.GetAllGiftCardsAsync(giftCardCouponCode: giftCardCouponCode, pageIndex: 0, pageSize: 1))
                 .FirstOrDefault();
 
-            if (giftCard is null || !await aau.IsGiftCardValidAsync(giftCard))
+            if (giftCard is null || !await _giftCardService.IsGiftCardValidAsync(giftCard))
             {
-                var resultMessage = await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.ApplyGiftCardCoupon.EnterCode");
+                var resultMessage = await GetLocaleResourceAsync("PhoneAndManualOrders.ManualOrder.ApplyGiftCardCoupon.EnterCode");
                 return (false, resultMessage);
             }
 
-            await aap.ApplyGiftCardCouponCodeAsync(customer, giftCardCouponCode);
-            await UpdateCartIfNeededAsync(customer, storeId);
+            await _customerService.ApplyGiftCardCouponCodeAsync(customer, giftCardCouponCode);
+            await ResetPhoneOrderAsync(customer, storeId);
 
-            var message = await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.ApplyGiftCardCoupon.MessageSuccess");
+            var message = await GetLocaleResourceAsync("PhoneAndManualOrders.ManualOrder.ApplyGiftCardCoupon.MessageSuccess");
             return (true, message);
         }
 
@@ -79,12 +79,12 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         {
             ArgumentNullException.ThrowIfNull(customer);
 
-            var giftCard = await aau.GetGiftCardByIdAsync(giftCardId);
+            var giftCard = await _giftCardService.GetGiftCardByIdAsync(giftCardId);
             if (giftCard is null)
                 return;
 
-            await aap.RemoveGiftCardCouponCodeAsync(customer, giftCard.GiftCardCouponCode);
-            await UpdateCartIfNeededAsync(customer, storeId);
+            await _customerService.RemoveGiftCardCouponCodeAsync(customer, giftCard.GiftCardCouponCode);
+            await ResetPhoneOrderAsync(customer, storeId);
         }
 
         /// <summary>
@@ -97,8 +97,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         {
             ArgumentNullException.ThrowIfNull(customer);
 
-            await aat.SaveAttributeAsync(customer, NopCustomerDefaults.UseRewardPointsDuringCheckoutAttribute, useRewardPoints, storeId);
-            await UpdateCartIfNeededAsync(customer, storeId);
+            await _genericAttributeService.SaveAttributeAsync(customer, NopCustomerDefaults.UseRewardPointsDuringCheckoutAttribute, useRewardPoints, storeId);
+            await ResetPhoneOrderAsync(customer, storeId);
         }
 
         /// <summary>
@@ -112,20 +112,20 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         {
             ArgumentNullException.ThrowIfNull(customer);
 
-            return await aan.RunAsAsync<IList<string>>(customer, async () =>
+            return await _customerContextSwitcher.RunAsAsync<IList<string>>(customer, async () =>
             {
                 //result warnings array
                 var errors = new List<string>();
 
-                if (await aap.IsGuestAsync(customer, true) && !an.AnonymousCheckoutAllowed)
-                    errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.AnonymousCheckoutNotAllowed"));
+                if (await _customerService.IsGuestAsync(customer, true) && !_orderSettings.AnonymousCheckoutAllowed)
+                    errors.Add(await GetLocaleResourceAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.AnonymousCheckoutNotAllowed"));
 
                 //cart
                 var cart = await GetCartAsync(customer, storeId);
 
                 if (!cart.Any())
                 {
-                    errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.CartIsEmpty"));
+                    errors.Add(await GetLocaleResourceAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.CartIsEmpty"));
                     return errors;
                 }
 
@@ -135,44 +135,44 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                 errors.AddRange(cartWarnings.SelectMany(w => w.Value));
 
                 // Add Billing address warning
-                var customerBillingAddress = await aap.GetCustomerBillingAddressAsync(customer);
+                var customerBillingAddress = await _customerService.GetCustomerBillingAddressAsync(customer);
                 if (customerBillingAddress is null)
-                    errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.Billing.NoAddress"));
+                    errors.Add(await GetLocaleResourceAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.Billing.NoAddress"));
                 else if (!CommonHelper.IsValidEmail(customerBillingAddress.Email))
                 {
-                    errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.Billing.InvalidEmail"));
+                    errors.Add(await GetLocaleResourceAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.Billing.InvalidEmail"));
                 }
 
-                if (await ae.ShoppingCartRequiresShippingAsync(cart))
+                if (await _shoppingCartService.ShoppingCartRequiresShippingAsync(cart))
                 {
                     //check whether selected shipping method active
                     if (await GetSelectedShippingOptionAsync(customer, storeId) is null)
-                        errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.NoShippingOptionSelected"));
+                        errors.Add(await GetLocaleResourceAsync("PhoneAndManualOrders.ManualOrder.Order.NoShippingOptionSelected"));
 
                     //shipping address is checked unless a pickup point is selected and pickup in store is allowed
-                    if (await aat.GetAttributeAsync<PickupPoint>(customer,
+                    if (await _genericAttributeService.GetAttributeAsync<PickupPoint>(customer,
                             NopCustomerDefaults.SelectedPickupPointAttribute, storeId) is null ||
-                        !ap.AllowPickupInStore)
+                        !_shippingSettings.AllowPickupInStore)
                     {
                     
                         // Add Shipping address warning
-                        var customerShippingAddress = await aap.GetCustomerShippingAddressAsync(customer);
+                        var customerShippingAddress = await _customerService.GetCustomerShippingAddressAsync(customer);
                         if (customerShippingAddress is null)
-                            errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.Shipping.NoAddress"));
+                            errors.Add(await GetLocaleResourceAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.Shipping.NoAddress"));
                         else if (!CommonHelper.IsValidEmail(customerShippingAddress.Email))
                         {
-                            errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.Shipping.InvalidEmail"));
+                            errors.Add(await GetLocaleResourceAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.Shipping.InvalidEmail"));
                         }
                     }
                 }
 
                 //payment
-                if (paymentMethodRequired && await aaz.IsPaymentWorkflowRequiredAsync(cart))
+                if (paymentMethodRequired && await _orderProcessingService.IsPaymentWorkflowRequiredAsync(cart))
                 {
                     var paymentMethodSystemName = await GetSelectedPaymentMethodAsync(customer, storeId);
                     if (string.IsNullOrEmpty(paymentMethodSystemName) ||
-                        !await w.IsPluginActiveAsync(paymentMethodSystemName, customer, storeId))
-                        errors.Add(await GetLocalizedStringAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.NoPaymentMethodSelected"));
+                        !await _paymentPluginManager.IsPluginActiveAsync(paymentMethodSystemName, customer, storeId))
+                        errors.Add(await GetLocaleResourceAsync("PhoneAndManualOrders.ManualOrder.Order.Warnings.NoPaymentMethodSelected"));
                 }
 
                 //distinct non-empty errors

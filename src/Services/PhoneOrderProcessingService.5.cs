@@ -66,7 +66,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
                 if (_paymentSettings.RegenerateOrderGuidInterval > 0)
                 {
-                    var processPaymentRequestFromSession = await GetProcessPaymentRequestFromSessionAsync(customer, storeId);
+                    var processPaymentRequestFromSession = await GetPaymentRequestFromAttributesAsync(customer, storeId);
 
                     if (processPaymentRequestFromSession != null && processPaymentRequestFromSession.OrderGuidGeneratedOnUtc != null)
                     {
@@ -86,20 +86,20 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
                     request.OrderGuidGeneratedOnUtc = DateTime.UtcNow;
                 }
 
-                await SaveProcessPaymentRequestToSessionAsync(customer, storeId, new ProcessPaymentRequest
+                await SaveProcessPaymentRequestAttributeAsync(customer, new ProcessPaymentRequest
                 {
                     StoreId = storeId,
                     CustomerId = customer.Id,
                     OrderGuid = request.OrderGuid,
                     OrderGuidGeneratedOnUtc = request.OrderGuidGeneratedOnUtc
-                });
+                }, storeId);
 
                 request.CustomValues.Remove(PhoneAndManualOrdersDefaults.PhoneOrderCustomValueName);
                 request.CustomValues.Remove(PhoneAndManualOrdersDefaults.MotoCustomValueName);
 
                 var placeOrderResult = await _orderProcessingService.PlaceOrderAsync(request);
                 if (placeOrderResult.Success)
-                    await SaveProcessPaymentRequestToSessionAsync(customer, storeId, null);
+                    await SaveProcessPaymentRequestAttributeAsync(customer, null, storeId);
 
                 return placeOrderResult;
             });
@@ -135,7 +135,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
         if (createdOnUtc.HasValue)
         {
-            var createdByName = await GetPhoneOrderEnteredByNameAsync(placedPhoneOrder);
+            var createdByName = await GetCustomerInformativeStringAsync(placedPhoneOrder);
 
             var realDateNote = string.Empty;
             if (order.CreatedOnUtc != createdOnUtc.Value)
@@ -158,7 +158,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             });
         }
 
-        if (markAsPaid && _adminDataSettings.AllowMarkAsPaid && placedPhoneOrder.PaymentMode == PhoneOrderPaymentMode.PlaceOrder && _orderProcessingService.CanMarkOrderAsPaid(order))
+        if (markAsPaid && _settings.AllowMarkAsPaid && placedPhoneOrder.PaymentMode == PhoneOrderPaymentMode.PlaceOrder && _orderProcessingService.CanMarkOrderAsPaid(order))
         {
             await _orderProcessingService.MarkOrderAsPaidAsync(order);
             if (createdOnUtc.HasValue && order.PaidDateUtc.HasValue)
@@ -183,7 +183,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         ArgumentNullException.ThrowIfNull(phoneOrder);
         ArgumentNullException.ThrowIfNull(order);
 
-        var createdByName = await GetPhoneOrderEnteredByNameAsync(phoneOrder);
+        var createdByName = await GetCustomerInformativeStringAsync(phoneOrder);
 
         await _orderService.InsertOrderNoteAsync(new OrderNote
         {
@@ -225,7 +225,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     /// <param name="systemName">The shipping rate computation method system name.</param>
     /// <param name="customShippingTotal">The custom shipping rate, or null.</param>
     /// <returns>The list of warnings and notes.</returns>
-    public async Task<IList<string>> GetOfferedShippingOptionAsync(Customer customer, int storeId, string name, string? systemName, decimal? customShippingTotal)
+    public async Task<IList<string>> SelectShippingOptionAsync(Customer customer, int storeId, string name, string? systemName, decimal? customShippingTotal)
     {
         var warnings = new List<string>();
         var shippingOptions = await GetOfferedShippingOptionsAsync(customer, storeId);
@@ -252,10 +252,10 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
         rate.DisplayOrder = foundSo.DisplayOrder;
 
-        if (customShippingTotal.HasValue && _adminDataSettings.AllowShippingRateOverride)
+        if (customShippingTotal.HasValue && _settings.AllowShippingRateOverride)
         {
             var cart = await GetCartAsync(customer, storeId);
-            var (overriddenRate, priceOverrideNote) = await GetShippingRateWithOverrideAsync(customer, storeId, cart, customShippingTotal.Value, rate.IsPickupInStore);
+            var (overriddenRate, priceOverrideNote) = await AdjustShippingAsync(cart, rate.IsPickupInStore, customShippingTotal.Value, customer, storeId);
 
             rate.Rate = overriddenRate;
 
@@ -266,7 +266,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         await _genericAttributeService.SaveAttributeAsync(customer, NopCustomerDefaults.SelectedShippingOptionAttribute, rate, storeId);
         await _genericAttributeService.SaveAttributeAsync<PickupPoint>(customer, NopCustomerDefaults.SelectedPickupPointAttribute, null, storeId);
 
-        await GetStandardOrderTotalAsync(customer, storeId);
+        await ResetPhoneOrderAsync(customer, storeId);
 
         return warnings;
     }

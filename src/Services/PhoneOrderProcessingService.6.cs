@@ -12,7 +12,6 @@ using Nop.Core.Domain.Shipping;
 using Nop.Core.Domain.Stores;
 using Nop.Core.Domain.Tax;
 using Nop.Data;
-using Nop.Services.Affiliates;
 using Nop.Services.Catalog;
 using Nop.Services.Directory;
 using Nop.Services.Localization;
@@ -22,7 +21,6 @@ using Nop.Services.Orders;
 using Nop.Services.Payments;
 using Nop.Services.Security;
 using Nop.Services.Tax;
-using Nop.Services.Vendors;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,16 +48,16 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         /// <param name="unitPrice">Unit price (excluding tax).</param>
         /// <param name="storeId">Store ID.</param>
         /// <returns>Warnings.</returns>
-        public async Task<IList<string>> AddToCartAsync(Customer customer, Product product, string attributesXml,
-            decimal customerEnteredPrice, DateTime? rentalStartDate, DateTime? rentalEndDate, int quantity, decimal? unitPrice, int storeId)
+        public async Task<IList<string>> AddProductAsync(Customer customer, int storeId, Product product, string attributesXml,
+            decimal customerEnteredPrice, DateTime? rentalStartDate, DateTime? rentalEndDate, int quantity, decimal? unitPrice)
         {
-            return await GetFormattedErrorsAsync(async () => await ExecuteForCustomerAsync(customer, storeId, async () =>
+            return await GetFormattedErrorsAsync(async () => await GetCustomerSelectedAttributes(customer, storeId, async () =>
             {
                 var shoppingCartItem = await _shoppingCartService.FindShoppingCartItemInTheCartAsync(await GetCartAsync(customer, storeId),
                     ShoppingCartType.ShoppingCart,
                     product, attributesXml, customerEnteredPrice, rentalStartDate, rentalEndDate);
 
-                var priceOverride = shoppingCartItem != null && await _priceOverrideService.GetPriceOverrideAsync(shoppingCartItem) != null;
+                var priceOverride = shoppingCartItem != null && await _phoneOrderService.GetPriceOverrideAsync(shoppingCartItem) != null;
 
                 var warnings = await _shoppingCartService.AddToCartAsync(
                     customer: customer,
@@ -76,9 +74,9 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                 if (warnings.Any())
                     return warnings;
 
-                await ResetCheckoutDataAsync(customer, storeId);
+                await ResetPhoneOrderAsync(customer, storeId);
 
-                if ((unitPrice.HasValue && _priceOverrideSettings.AllowPriceOverride) || priceOverride)
+                if ((unitPrice.HasValue && _settings.AllowPriceOverride) || priceOverride)
                 {
                     shoppingCartItem = await _shoppingCartService.FindShoppingCartItemInTheCartAsync(await GetCartAsync(customer, storeId),
                         ShoppingCartType.ShoppingCart,
@@ -87,17 +85,17 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                     if (shoppingCartItem != null)
                     {
                         //set the specified unit price
-                        if (unitPrice.HasValue && _priceOverrideSettings.AllowPriceOverride)
+                        if (unitPrice.HasValue && _settings.AllowPriceOverride)
                         {
-                            var priceOverrideService = _priceOverrideService;
+                            var priceOverrideService = _phoneOrderService;
                             var priceOverrideCart = shoppingCartItem;
-                            var price = await ConvertPriceToPrimaryCurrencyAsync(customer, storeId, unitPrice.Value);
+                            var price = unitPrice.Value;
 
                             await priceOverrideService.SetPriceOverrideAsync(priceOverrideCart, price);
                         }
                         //sync the price override
                         else
-                            await _priceOverrideService.SyncPriceOverrideAsync(shoppingCartItem);
+                            await _phoneOrderService.SyncPriceOverrideAsync(shoppingCartItem);
                     }
                 }
 
@@ -118,7 +116,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         public async Task<IList<string>> EditShoppingCartItemAsync(Customer customer, int shoppingCartItemId,
             int quantity, bool resetUnitPrice, decimal? unitPrice, int storeId)
         {
-            return await GetFormattedErrorsAsync(async () => await ExecuteForCustomerAsync(customer, storeId, async () =>
+            return await GetFormattedErrorsAsync(async () => await GetCustomerSelectedAttributes(customer, storeId, async () =>
             {
                 var shoppingCartItem = (await GetCartAsync(customer, storeId)).FirstOrDefault(sci => sci.Id == shoppingCartItemId);
                 if (shoppingCartItem is null)
@@ -131,31 +129,31 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                 if (warnings.Any())
                     return warnings;
 
-                await ResetCheckoutDataAsync(customer, storeId);
+                await ResetPhoneOrderAsync(customer, storeId);
 
                 //update product
                 var product = await _productService.GetProductByIdAsync(shoppingCartItem.ProductId);
                 if (product is null)
                     return warnings;
 
-                if (quantity > 0 && (unitPrice.HasValue && _priceOverrideSettings.AllowPriceOverride || resetUnitPrice))
+                if (quantity > 0 && (unitPrice.HasValue && _settings.AllowPriceOverride || resetUnitPrice))
                 {
                     shoppingCartItem = (await GetCartAsync(customer, storeId)).FirstOrDefault(sci => sci.Id == shoppingCartItemId);
                     if (shoppingCartItem == null)
                         return warnings;
 
                     //set the specified unit price
-                    if (unitPrice.HasValue && _priceOverrideSettings.AllowPriceOverride)
+                    if (unitPrice.HasValue && _settings.AllowPriceOverride)
                     {
-                        var priceOverrideService = _priceOverrideService;
+                        var priceOverrideService = _phoneOrderService;
                         var priceOverrideCart = shoppingCartItem;
-                        var price = await ConvertPriceToPrimaryCurrencyAsync(customer, storeId, unitPrice.Value);
+                        var price = unitPrice.Value;
 
                         await priceOverrideService.SetPriceOverrideAsync(priceOverrideCart, price);
                     }
                     //reset the price override
                     else
-                        await _priceOverrideService.SyncPriceOverrideAsync(shoppingCartItem);
+                        await _phoneOrderService.SyncPriceOverrideAsync(shoppingCartItem);
                 }
 
                 return warnings;
@@ -173,8 +171,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         /// <param name="pickupPointId">Pickup point identifier</param>
         /// <param name="providerSystemName">Provider system name</param>
         /// <param name="storeId">Store identifier</param>
-        public async Task<IList<string>> SetPickupInStoreAsync(Customer customer, string pickupPointId,
-            string providerSystemName, int storeId)
+        public async Task<IList<string>> SelectPickupPointAsync(Customer customer, int storeId, string pickupPointId,
+            string providerSystemName)
         {
             return await GetFormattedErrorsAsync(async () =>
             {
@@ -186,14 +184,14 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
 
                 if (pickupPoint is null || !_shippingSettings.AllowPickupInStore)
                 {
-                    warnings.Add(await GetLocalizedResourceAsync(PluginLocalizationDefaults.PickupPointNotAllowedWarning));
+                    warnings.Add(await GetLocaleResourceAsync(PluginLocalizationDefaults.PickupPointNotAllowedWarning));
                     return warnings;
                 }
 
                 //store pickup option
                 var pickupInStoreShippingOption = new ShippingOption
                 {
-                    Name = string.Format(await GetLocalizedResourceAsync(PluginLocalizationDefaults.PickupInStoreShippingName), pickupPoint.Name),
+                    Name = string.Format(await GetLocaleResourceAsync(PluginLocalizationDefaults.PickupInStoreShippingName), pickupPoint.Name),
                     Rate = pickupPoint.PickupFee,
                     Description = pickupPoint.Description,
                     ShippingRateComputationMethodSystemName = pickupPoint.ProviderSystemName,
@@ -205,7 +203,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                 await _genericAttributeService.SaveAttributeAsync(customer, NopCustomerDefaults.SelectedPickupPointAttribute,
                     pickupPoint, storeId);
 
-                await ResetCheckoutDataAsync(customer, storeId);
+                await ResetPhoneOrderAsync(customer, storeId);
 
                 return warnings;
             });

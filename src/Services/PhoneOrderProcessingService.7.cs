@@ -72,9 +72,9 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         /// <param name="unitPrice">New price value</param>
         /// <param name="resetUnitPrice">Whether unit price needs to be reset</param>
         /// <returns>A task that represents the asynchronous operation</returns>
-        public async Task<IList<string>> EditCartItemAsync(Customer customer, int storeId, int shoppingCartItemId, int quantity, decimal? unitPrice, bool resetUnitPrice)
+        public async Task<IList<string>> UpdateCartItemAsync(Customer customer, int storeId, int shoppingCartItemId, int quantity, decimal? unitPrice, bool resetUnitPrice)
         {
-            return await ExecuteOnOrderDraftAsync<IList<string>>(customer, storeId, async () =>
+            return await GetCustomerSelectedAttributes<IList<string>>(customer, storeId, async () =>
             {
                 //ensure the cart item exists
                 var shoppingCarts = await GetCartAsync(customer, storeId);
@@ -82,7 +82,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                 if (sci == null)
                     return new List<string>();
 
-                await ReloadOrderDraftAsync(customer, storeId);
+                await ResetPhoneOrderAsync(customer, storeId);
 
                 //remove the cart item when the quantity is not positive
                 if (quantity <= 0)
@@ -109,8 +109,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                 else
                 {
                     //save unit price override if neccessary
-                    if (unitPrice.HasValue && _phoneOrderSettings.AllowPriceOverride)
-                        await _phoneOrderService.SetPriceOverrideAsync(sci, await ConvertToPrimaryStoreCurrencyAsync(customer, storeId, unitPrice.Value));
+                    if (unitPrice.HasValue && _settings.AllowPriceOverride)
+                        await _phoneOrderService.SetPriceOverrideAsync(sci, unitPrice.Value);
                     else if (itemPriceOverridden)
                         await _phoneOrderService.SyncPriceOverrideAsync(sci);
                 }

@@ -86,7 +86,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                 var adjustmentSubtotal = subtotalShippingAdjusting;
 
                 var template = await GetLocaleResourceAsync("melvevo.plugin.misc.manualcreateorder.cost.shipping.hint");
-                var formattedValue = await FormatPriceForCustomerAsync(customer, storeId, adjustedShippingTotal);
+                var formattedValue = await GetCurrentOrderAmountSummaryAsync(customer, storeId, adjustedShippingTotal);
                 var decription = string.Format(template, formattedValue);
 
                 return (adjustmentSubtotal, decription);
@@ -106,7 +106,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         {
             var paymentMethodSystemName = await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.SelectedPaymentMethodAttribute, storeId);
 
-            var result = await action();
+            var result = await _customerContextSwitcher.RunAsAsync(customer, action);
 
             if (!string.IsNullOrEmpty(paymentMethodSystemName))
                 await _genericAttributeService.SaveAttributeAsync(customer, NopCustomerDefaults.SelectedPaymentMethodAttribute, paymentMethodSystemName, storeId);

@@ -32,7 +32,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     /// </summary>
     public async Task<IList<PickupPoint>> GetOfferedPickupPointsAsync(Customer customer, int storeId)
     {
-        var json = await aat.GetAttributeAsync<string>(
+        var json = await _genericAttributeService.GetAttributeAsync<string>(
             customer, PhoneAndManualOrdersDefaults.OfferedPickupPointsAttribute, storeId);
 
         if (string.IsNullOrEmpty(json))
@@ -63,58 +63,58 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         {
             if (string.IsNullOrEmpty(email) || !CommonHelper.IsValidEmail(email))
             {
-                errors.Add(await GetResourceAsync("Admin.Customers.Customers.Fields.Email.Required"));
+                errors.Add(await GetLocaleResourceAsync("Admin.Customers.Customers.Fields.Email.Required"));
                 return (null, errors);
             }
 
-            if (await aap.GetCustomerByEmailAsync(email) is not null)
+            if (await _customerService.GetCustomerByEmailAsync(email) is not null)
             {
-                errors.Add(await GetResourceAsync("Admin.Customers.Customers.Fields.Email.AlreadyExists"));
+                errors.Add(await GetLocaleResourceAsync("Admin.Customers.Customers.Fields.Email.AlreadyExists"));
                 return (null, errors);
             }
         }
-        else if (!an.AnonymousCheckoutAllowed)
+        else if (!_orderSettings.AnonymousCheckoutAllowed)
         {
-            errors.Add(await GetResourceAsync("Plugins.MelveVo.PhoneAndManualOrders.Order.NewCustomerGuestNotAllowed"));
+            errors.Add(await GetLocaleResourceAsync("Plugins.MelveVo.PhoneAndManualOrders.Order.NewCustomerGuestNotAllowed"));
             return (null, errors);
         }
 
         // Every new customer starts as a guest account registered in the order's store.
-        var customer = await aap.InsertGuestCustomerAsync();
+        var customer = await _customerService.InsertGuestCustomerAsync();
         customer.RegisteredInStoreId = storeId;
-        await aap.UpdateCustomerAsync(customer);
+        await _customerService.UpdateCustomerAsync(customer);
 
-        await aat.SaveAttributeAsync(customer, NopCustomerDefaults.FirstNameAttribute, firstName?.Trim());
-        await aat.SaveAttributeAsync(customer, NopCustomerDefaults.LastNameAttribute, lastName?.Trim());
-        await aat.SaveAttributeAsync(customer, NopCustomerDefaults.PhoneAttribute, phone?.Trim());
-        await aat.SaveAttributeAsync(customer, NopCustomerDefaults.CompanyAttribute, company?.Trim());
+        await _genericAttributeService.SaveAttributeAsync(customer, NopCustomerDefaults.FirstNameAttribute, firstName?.Trim());
+        await _genericAttributeService.SaveAttributeAsync(customer, NopCustomerDefaults.LastNameAttribute, lastName?.Trim());
+        await _genericAttributeService.SaveAttributeAsync(customer, NopCustomerDefaults.PhoneAttribute, phone?.Trim());
+        await _genericAttributeService.SaveAttributeAsync(customer, NopCustomerDefaults.CompanyAttribute, company?.Trim());
 
         // Store the language of the order's store on the new customer.
-        var customerLanguageId = await GetStoreLanguageIdAsync(storeId);
-        await aat.SaveCustomerLanguageIdAsync(customer, customerLanguageId, storeId);
+        var customerLanguageId = await GetLanguageIdAsync(storeId);
+        await _genericAttributeService.SaveCustomerLanguageIdAsync(customer, customerLanguageId, storeId);
 
         if (asGuest)
             return (customer, errors);
 
-        var request = new CustomerRegistrationRequest(customer, email, am.UsernamesEnabled ? email : null,
-            GenerateRandomPassword(), am.DefaultPasswordFormat, storeId, isApproved: true);
+        var request = new CustomerRegistrationRequest(customer, email, _customerSettings.UsernamesEnabled ? email : null,
+            GenerateRandomPassword(), _customerSettings.DefaultPasswordFormat, storeId, isApproved: true);
 
-        var registrationResult = await aao.RegisterCustomerAsync(request);
+        var registrationResult = await _customerRegistrationService.RegisterCustomerAsync(request);
 
         if (!registrationResult.Success)
         {
             errors.AddRange(registrationResult.Errors);
 
             // Roll back the incomplete account.
-            await aap.DeleteCustomerAsync(customer);
+            await _customerService.DeleteCustomerAsync(customer);
 
             return (null, errors);
         }
 
-        if (aq.SendWelcomeMessageToNewCustomer)
+        if (_settings.SendWelcomeMessageToNewCustomer)
         {
-            await aj.SendCustomerWelcomeMessageAsync(
-                customer, customerLanguageId ?? (await ai.GetWorkingLanguageAsync()).Id);
+            await _workflowMessageService.SendCustomerWelcomeMessageAsync(
+                customer, customerLanguageId ?? (await _workContext.GetWorkingLanguageAsync()).Id);
         }
 
         return (customer, errors);
@@ -130,7 +130,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
         ExceptionDispatchInfo actionException = null;
         var lockKey = string.Format(PhoneAndManualOrdersDefaults.OrderLockKey, storeId, customerId);
-        var ran = aay.PerformActionWithLock(lockKey, aai, () =>
+        var ran = _locker.PerformActionWithLock(lockKey, aai, () =>
         {
             aaj[lockKey] = DateTime.UtcNow.Add(aai);
             try
@@ -169,12 +169,12 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     {
         ArgumentNullException.ThrowIfNull(customer);
 
-        var phoneOrder = await x.GetOpenPhoneOrderAsync(customer.Id, storeId);
+        var phoneOrder = await _phoneOrderService.GetOpenPhoneOrderAsync(customer.Id, storeId);
         if (phoneOrder is not null)
         {
             // Touch the order when it was last updated more than ten minutes ago.
             if (phoneOrder.UpdatedOnUtc < DateTime.UtcNow.AddMinutes(-10))
-                await x.UpdatePhoneOrderAsync(phoneOrder);
+                await _phoneOrderService.UpdatePhoneOrderAsync(phoneOrder);
 
             return phoneOrder;
         }
@@ -184,12 +184,12 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             PhoneOrderGuid = Guid.NewGuid(),
             CustomerId = customer.Id,
             StoreId = storeId,
-            CreatedByCustomerId = (await ai.GetCurrentCustomerAsync()).Id,
+            CreatedByCustomerId = (await _workContext.GetCurrentCustomerAsync()).Id,
             Status = PhoneOrderStatus.Draft,
             PaymentMode = PhoneOrderPaymentMode.PlaceOrder
         };
 
-        await x.InsertPhoneOrderAsync(phoneOrder);
+        await _phoneOrderService.InsertPhoneOrderAsync(phoneOrder);
 
         return phoneOrder;
     }
@@ -201,7 +201,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     {
         ArgumentNullException.ThrowIfNull(customer);
 
-        await MarkCustomerOrderChangedAsync(customer, storeId);
+        await ResetPhoneOrderAsync(customer, storeId);
     }
 
     /// <summary>
@@ -212,10 +212,10 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         ArgumentNullException.ThrowIfNull(customer);
 
         var current = await GetOrderLanguageIdAsync(customer, storeId);
-        if (current is null || current == await GetStoredLanguageIdAsync(customer, storeId))
+        if (current is null || current == await GetCustomerLanguageIdAsync(customer, storeId))
             return;
 
-        await SaveLanguageIdAsync(customer, storeId, current);
+        await SetCustomerLanguageAsync(customer, current, storeId);
     }
 
     /// <summary>
@@ -223,11 +223,11 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     /// </summary>
     public async Task<Store> GetStoreOfCurrentAddressAsync()
     {
-        var hostHeader = aav.HttpContext?.Request.Headers["Host"];
+        var hostHeader = _httpContextAccessor.HttpContext?.Request.Headers["Host"];
         string host = hostHeader.HasValue ? (string)hostHeader.Value : null;
-        var stores = await ah.GetAllStoresAsync();
+        var stores = await _storeService.GetAllStoresAsync();
 
-        return stores.FirstOrDefault(store => ah.ContainsHostValue(store, host))
+        return stores.FirstOrDefault(store => _storeService.ContainsHostValue(store, host))
             ?? stores.FirstOrDefault();
     }
 
@@ -236,7 +236,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     /// </summary>
     public async Task<IList<Language>> GetAvailableLanguagesAsync(int storeId)
     {
-        return await aaw.GetAllLanguagesAsync(false, storeId);
+        return await _languageService.GetAllLanguagesAsync(false, storeId);
     }
 
     /// <summary>
@@ -247,14 +247,14 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     {
         ArgumentNullException.ThrowIfNull(customer);
 
-        var storedLanguageId = await GetStoredLanguageIdAsync(customer, storeId);
+        var storedLanguageId = await GetCustomerLanguageIdAsync(customer, storeId);
         if (storedLanguageId is not null && 
             (await GetAvailableLanguagesAsync(storeId)).Any(language => language.Id == storedLanguageId.Value))
         {
             return storedLanguageId;
         }
 
-        return await GetStoreLanguageIdAsync(storeId);
+        return await GetLanguageIdAsync(storeId);
     }
 
     /// <summary>
@@ -268,12 +268,12 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
         if ((await GetAvailableLanguagesAsync(storeId)).All(language => language.Id != languageId))
         {
-            errors.Add(await GetResourceAsync("Admin.Configuration.Languages.NotAvailable"));
+            errors.Add(await GetLocaleResourceAsync("Admin.Configuration.Languages.NotAvailable"));
             return errors;
         }
 
-        if (await GetStoredLanguageIdAsync(customer, storeId) != languageId)
-            await SaveLanguageIdAsync(customer, storeId, languageId);
+        if (await GetCustomerLanguageIdAsync(customer, storeId) != languageId)
+            await SetCustomerLanguageAsync(customer, (int?)languageId, storeId);
 
         return errors;
     }
@@ -283,7 +283,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     /// </summary>
     public async Task<IList<Currency>> GetAvailableCurrenciesAsync(int storeId)
     {
-        return await aam.GetAllCurrenciesAsync(false, storeId);
+        return await _currencyService.GetAllCurrenciesAsync(false, storeId);
     }
 
     /// <summary>
@@ -296,10 +296,10 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
         var primaryStoreCurrency = await GetPrimaryStoreCurrencyAsync();
 
-        var storedCurrencyId = await GetStoredCurrencyIdAsync(customer, storeId);
+        var storedCurrencyId = await GetCustomerCurrencyIdAsync(customer, storeId);
         if (storedCurrencyId is not null && storedCurrencyId != primaryStoreCurrency?.Id)
         {
-            var currency = await aam.GetCurrencyByIdAsync(storedCurrencyId.Value);
+            var currency = await _currencyService.GetCurrencyByIdAsync(storedCurrencyId.Value);
             if (currency is not null && currency.Published)
                 return currency;
         }
@@ -317,19 +317,19 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
         var errors = new List<string>();
 
-        if (currencyId != al.PrimaryStoreCurrencyId && 
+        if (currencyId != _currencySettings.PrimaryStoreCurrencyId && 
             (await GetAvailableCurrenciesAsync(storeId)).All(currency => currency.Id != currencyId))
         {
-            errors.Add(await GetResourceAsync("Admin.Configuration.Currencies.NotAvailable"));
+            errors.Add(await GetLocaleResourceAsync("Admin.Configuration.Currencies.NotAvailable"));
             return errors;
         }
 
-        var current = await GetStoredCurrencyIdAsync(customer, storeId);
+        var current = await GetCustomerCurrencyIdAsync(customer, storeId);
         if (current == currencyId)
             return errors;
 
-        await SaveCurrencyIdAsync(customer, storeId, currencyId);
-        await MarkCustomerOrderChangedAsync(customer, storeId);
+        await SetCustomerCurrencyAsync(customer, (int?)currencyId, storeId);
+        await ResetPhoneOrderAsync(customer, storeId);
 
         return errors;
     }
@@ -350,10 +350,10 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         var orderCurrency = await GetOrderCurrencyAsync(customer, storeId);
         if (orderCurrency is null
             || currencies.All(currency => currency.Id != orderCurrency.Id)
-            || orderCurrency.Id == await GetStoredCurrencyIdAsync(customer, storeId))
+            || orderCurrency.Id == await GetCustomerCurrencyIdAsync(customer, storeId))
             return;
 
-        await SaveCurrencyIdAsync(customer, storeId, orderCurrency.Id);
+        await SetCustomerCurrencyAsync(customer, (int?)orderCurrency.Id, storeId);
     }
 
     /// <summary>
@@ -366,7 +366,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         ArgumentNullException.ThrowIfNull(customer);
 
         // Only act when this customer is the current customer.
-        if ((await ai.GetCurrentCustomerAsync())?.Id != customer.Id)
+        if ((await _workContext.GetCurrentCustomerAsync())?.Id != customer.Id)
             return;
 
         var currencies = await GetAvailableCurrenciesAsync(storeId);
@@ -378,12 +378,12 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             return;
 
         if (currencies.All(currency => currency.Id != orderCurrency.Id)
-            || ((await ai.GetWorkingCurrencyAsync())?.Id == orderCurrency.Id))
+            || ((await _workContext.GetWorkingCurrencyAsync())?.Id == orderCurrency.Id))
         {
             return;
         }
 
-        await ai.SetWorkingCurrencyAsync(orderCurrency);
+        await _workContext.SetWorkingCurrencyAsync(orderCurrency);
     }
 
     /// <summary>
@@ -399,10 +399,10 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             return null;
 
         var currency = await GetOrderCurrencyAsync(customer, storeId);
-        if (currency is null || currency.Id == al.PrimaryStoreCurrencyId)
+        if (currency is null || currency.Id == _currencySettings.PrimaryStoreCurrencyId)
             return amount;
 
-        var converted = await aam.ConvertToPrimaryStoreCurrencyAsync(amount.Value, currency);
+        var converted = await _currencyService.ConvertToPrimaryStoreCurrencyAsync(amount.Value, currency);
 
         return Math.Round(converted, 4);
     }
@@ -418,19 +418,19 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         ArgumentNullException.ThrowIfNull(product);
 
         var currency = await GetOrderCurrencyAsync(customer, storeId);
-        if (currency is null || currency.Id == al.PrimaryStoreCurrencyId)
+        if (currency is null || currency.Id == _currencySettings.PrimaryStoreCurrencyId)
             return amount;
 
         foreach (var limit in new[] { product.MinimumCustomerEnteredPrice, product.MaximumCustomerEnteredPrice })
         {
-            var displayed = await y.RoundPriceAsync(
-                await aam.ConvertFromPrimaryStoreCurrencyAsync(limit, currency), currency);
+            var displayed = await _priceCalculationService.RoundPriceAsync(
+                await _currencyService.ConvertFromPrimaryStoreCurrencyAsync(limit, currency), currency);
 
             if (amount == displayed)
                 return limit;
         }
 
-        return Math.Round(await aam.ConvertToPrimaryStoreCurrencyAsync(amount, currency), 4);
+        return Math.Round(await _currencyService.ConvertToPrimaryStoreCurrencyAsync(amount, currency), 4);
     }
 
     /// <summary>
@@ -438,7 +438,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     /// </summary>
     public async Task<IList<ShoppingCartItem>> GetCartAsync(Customer customer, int storeId)
     {
-        return await ae.GetShoppingCartAsync(customer, ShoppingCartType.ShoppingCart, storeId);
+        return await _shoppingCartService.GetShoppingCartAsync(customer, ShoppingCartType.ShoppingCart, storeId);
     }
 
     /// <summary>
@@ -457,16 +457,16 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     /// once it's added. The first value is the second minus what is already in the cart.
     /// Runs as the phone-order customer.
     /// </summary>
-    public async Task<(int toAdd, int resultingQuantity)> GetQuantityToAddAsync(Customer customer, int storeId,
+    public async Task<(int QuantityToAdd, int RequiredQuantity)> GetQuantityToAddAsync(Customer customer, int storeId,
         Product product, string attributesXml, decimal customerEnteredPrice, DateTime? rentalStartDate, DateTime? rentalEndDate)
     {
         ArgumentNullException.ThrowIfNull(customer);
         ArgumentNullException.ThrowIfNull(product);
 
-        return await aan.RunAsAsync(customer, async () =>
+        return await _customerContextSwitcher.RunAsAsync(customer, async () =>
         {
             var cart = await GetCartAsync(customer, storeId);
-            var existing = (await ae.FindShoppingCartItemInTheCartAsync(cart, ShoppingCartType.ShoppingCart,
+            var existing = (await _shoppingCartService.FindShoppingCartItemInTheCartAsync(cart, ShoppingCartType.ShoppingCart,
                 product, attributesXml, customerEnteredPrice, rentalStartDate, rentalEndDate))?.Quantity ?? 0;
 
             var stepped = EffectiveMinimumQuantity(product, existing + 1);
@@ -480,7 +480,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
         quantity = Math.Max(quantity, Math.Max(product.OrderMinimumQuantity, 1));
 
-        var allowed = aa.ParseAllowedQuantities(product)
+        var allowed = _productService.ParseAllowedQuantities(product)
             .Where(q => q >= quantity)
             .ToList();
 

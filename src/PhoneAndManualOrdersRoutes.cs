@@ -1,0 +1,6 @@
+namespace MelveVo.Plugin.Misc.PhoneAndManualOrders;
+
+public static class PhoneAndManualOrdersRoutes
+{
+    public const string TrackPayment = "phoneorder/pay";
+}
