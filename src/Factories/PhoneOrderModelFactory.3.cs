@@ -10,6 +10,7 @@ using Nop.Core.Domain.Directory;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
 using Nop.Core.Domain.Security;
+using Nop.Data;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Domain;
 using Nop.Core.Domain.Tax;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Models;

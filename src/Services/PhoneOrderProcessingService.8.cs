@@ -106,6 +106,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         {
             var paymentMethodSystemName = await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.SelectedPaymentMethodAttribute, storeId);
 
+            await GetOrCreatePhoneOrderAsync(customer, storeId);
             var result = await _customerContextSwitcher.RunAsAsync(customer, action);
 
             if (!string.IsNullOrEmpty(paymentMethodSystemName))

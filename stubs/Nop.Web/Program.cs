@@ -1,5 +1,7 @@
 // Stand-in for the host (nopCommerce's Nop.Web): the program that loads the plug-in. Not the real host.
 using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.StaticFiles;
+using Microsoft.Extensions.FileProviders;
 using Newtonsoft.Json.Serialization;
 using Nop.Core.Infrastructure;
 using Nop.Data;
@@ -22,7 +24,6 @@ var builder = WebApplication.CreateBuilder(options);
 var mvc = builder.Services.AddControllersWithViews()
     .AddNewtonsoftJson(o => o.SerializerSettings.ContractResolver = new DefaultContractResolver())
     .AddRazorRuntimeCompilation();
-builder.Services.AddHttpContextAccessor();
 builder.Services.AddAntiforgery();
 builder.Services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationScheme).AddCookie(o => o.LoginPath = "/login");
 DataRegistration.Register(builder.Services);
@@ -38,6 +39,14 @@ using (var scope = app.Services.CreateScope())
     await PluginHost.InstallPendingAsync(scope.ServiceProvider);
 
 app.UseStaticFiles();
+var pluginsDir = Path.Combine(app.Environment.ContentRootPath, "Plugins");
+if (Directory.Exists(pluginsDir))
+{
+    var types = new FileExtensionContentTypeProvider();
+    foreach (var extension in types.Mappings.Keys.Except([".js", ".css", ".png", ".gif", ".jpg", ".svg", ".woff", ".woff2"]).ToList())
+        types.Mappings.Remove(extension);
+    app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(pluginsDir), RequestPath = "/Plugins", ContentTypeProvider = types });
+}
 app.UseRouting();
 PluginHost.Configure(app);
 app.MapControllerRoute("areaRoute", "{area:exists}/{controller=Home}/{action=Index}/{id?}");

@@ -12,16 +12,10 @@ namespace Nop.Data
         public static Task<TSource> FirstOrDefaultAsync<TSource>(this IQueryable<TSource> source, Expression<Func<TSource, bool>> predicate = null) =>
             predicate == null ? LinqToDB.Async.AsyncExtensions.FirstOrDefaultAsync(source) : LinqToDB.Async.AsyncExtensions.FirstOrDefaultAsync(source, predicate);
 
-        public static Task<bool> AnyAsync<TSource>(this IQueryable<TSource> source, Expression<Func<TSource, bool>> predicate = null) =>
-            predicate == null ? LinqToDB.Async.AsyncExtensions.AnyAsync(source) : LinqToDB.Async.AsyncExtensions.AnyAsync(source, predicate);
-
-        public static Task<int> CountAsync<TSource>(this IQueryable<TSource> source, Expression<Func<TSource, bool>> predicate = null) =>
-            predicate == null ? LinqToDB.Async.AsyncExtensions.CountAsync(source) : LinqToDB.Async.AsyncExtensions.CountAsync(source, predicate);
-
         public static async Task<IPagedList<TSource>> ToPagedListAsync<TSource>(this IQueryable<TSource> source, int pageIndex, int pageSize)
         {
             pageSize = Math.Max(pageSize, 1);
-            var count = await source.CountAsync();
+            var count = await LinqToDB.Async.AsyncExtensions.CountAsync(source);
             var items = await source.Skip((int)Math.Min((long)pageIndex * pageSize, int.MaxValue)).Take(pageSize).ToListAsync();
             return new PagedList<TSource>(items, pageIndex, pageSize, count);
         }

@@ -11,11 +11,9 @@ namespace Nop.Data
     {
         IQueryable<TEntity> Table { get; }
         Task<TEntity> GetByIdAsync(int? id);
-        Task<IList<TEntity>> GetByIdsAsync(IList<int> ids);
         Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null);
         IList<TEntity> GetAll(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null, Func<IStaticCacheManager, CacheKey> getCacheKey = null);
         Task InsertAsync(TEntity entity);
-        Task InsertAsync(IList<TEntity> entities);
         Task UpdateAsync(TEntity entity);
         Task DeleteAsync(TEntity entity);
         Task DeleteAsync(IList<TEntity> entities);
@@ -39,12 +37,6 @@ namespace Nop.Data
         public async Task<TEntity> GetByIdAsync(int? id) =>
             id is > 0 ? await Table.FirstOrDefaultAsync(e => e.Id == id.Value) : null;
 
-        public async Task<IList<TEntity>> GetByIdsAsync(IList<int> ids)
-        {
-            var entities = await Table.Where(e => ids.Contains(e.Id)).ToListAsync();
-            return ids.Select(id => entities.FirstOrDefault(e => e.Id == id)).Where(e => e != null).ToList();
-        }
-
         public async Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null) =>
             await (func?.Invoke(Table) ?? Table).ToListAsync();
 
@@ -55,12 +47,6 @@ namespace Nop.Data
         {
             entity.Id = await Connection.InsertWithInt32IdentityAsync(entity);
             await _eventPublisher.PublishAsync(new EntityInsertedEvent<TEntity>(entity));
-        }
-
-        public async Task InsertAsync(IList<TEntity> entities)
-        {
-            foreach (var entity in entities)
-                await InsertAsync(entity);
         }
 
         public async Task UpdateAsync(TEntity entity)

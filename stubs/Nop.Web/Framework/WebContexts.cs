@@ -1,4 +1,5 @@
 // Stand-in for the host (nopCommerce): current customer, language, currency, vendor and store of the request, and the web helper. Not the real host.
+using FluentValidation;
 using Microsoft.AspNetCore.Http;
 using Nop.Core;
 using Nop.Core.Domain.Customers;
@@ -11,6 +12,9 @@ using Nop.Data;
 using Nop.Services.Common;
 using Nop.Services.Customers;
 using Nop.Services.Stores;
+using Nop.Web.Areas.Admin.Factories;
+using Nop.Web.Areas.Admin.Models.Common;
+using Nop.Web.Areas.Admin.Validators.Common;
 
 namespace Nop.Web.Framework
 {
@@ -184,6 +188,10 @@ namespace Nop.Web.Framework
             services.AddScoped<IWorkContext, WebWorkContext>();
             services.AddScoped<IStoreContext, WebStoreContext>();
             services.AddScoped<IWebHelper, WebHelper>();
+            services.AddScoped<IBaseAdminModelFactory, BaseAdminModelFactory>();
+            services.AddScoped<IAddressModelFactory, AddressModelFactory>();
+            services.AddScoped<IOrderModelFactory, OrderModelFactory>();
+            services.AddScoped<IValidator<AddressModel>, AddressValidator>();
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the host (nopCommerce): the admin pages the stand-in serves (customers, orders, plug-ins, warnings, e-mails, access denied) and the admin menu. Not the real host.
 using Microsoft.AspNetCore.Mvc;
-using Nop.Core;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Messages;
 using Nop.Core.Domain.Orders;
@@ -9,7 +8,6 @@ using Nop.Services.Common;
 using Nop.Services.Customers;
 using Nop.Services.Events;
 using Nop.Services.Plugins;
-using Nop.Web.Areas.Admin.Models.Common;
 using Nop.Web.Areas.Admin.Models.Customers;
 using Nop.Web.Framework.Menu;
 using Nop.Web.Infrastructure;

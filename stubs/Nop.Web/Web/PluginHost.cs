@@ -1,5 +1,6 @@
 // Stand-in for the host (nopCommerce): loads plug-ins from Plugins/*/plugin.json, registers their parts, installs, updates and uninstalls them. Not the real host.
 using System.Reflection;
+using Microsoft.AspNetCore.Mvc.ApplicationParts;
 using Microsoft.AspNetCore.Mvc.Razor.RuntimeCompilation;
 using Newtonsoft.Json.Linq;
 using Nop.Core.Configuration;
@@ -35,7 +36,7 @@ namespace Nop.Web.Infrastructure
                 if (pluginType == null)
                     continue;
                 assemblies.Add(assembly);
-                mvc.AddApplicationPart(assembly);
+                mvc.ConfigureApplicationPartManager(m => m.ApplicationParts.Add(new PluginPart(assembly)));
                 services.Configure<MvcRazorRuntimeCompilationOptions>(o => o.AdditionalReferencePaths.Add(assembly.Location));
                 services.AddScoped(pluginType);
                 PluginRegistry.Plugins.Add(new PluginDescriptor
@@ -67,6 +68,12 @@ namespace Nop.Web.Infrastructure
                     foreach (var consumer in type.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IConsumer<>)))
                         services.AddScoped(consumer, type);
             }
+        }
+
+        private sealed class PluginPart(Assembly assembly) : ApplicationPart, IApplicationPartTypeProvider
+        {
+            public override string Name => assembly.GetName().Name;
+            public IEnumerable<TypeInfo> Types => assembly.DefinedTypes;
         }
 
         private static Assembly LoadAssembly(string name, string file)

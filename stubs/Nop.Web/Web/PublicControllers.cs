@@ -1,12 +1,18 @@
 // Stand-in for the host (nopCommerce): the public pages (home, sign-in stand-in, cart with its checkout, order details). Not the real host.
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
+using Nop.Core.Domain.Common;
+using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Orders;
+using Nop.Core.Domain.Shipping;
 using Nop.Data;
+using Nop.Services.Common;
 using Nop.Services.Customers;
 using Nop.Services.Orders;
 using Nop.Services.Payments;
 using Nop.Services.Payments.Offline;
+using Nop.Services.Shipping;
+using Nop.Web.Models.ShoppingCart;
 
 namespace Nop.Web.Controllers
 {
@@ -49,34 +55,53 @@ namespace Nop.Web.Controllers
 
     public class ShoppingCartController : BasePublicController
     {
+        private readonly ICustomerService _customerService;
+        private readonly IGenericAttributeService _genericAttributeService;
         private readonly IOrderProcessingService _orderProcessingService;
+        private readonly IShippingService _shippingService;
         private readonly IShoppingCartService _shoppingCartService;
         private readonly IStoreContext _storeContext;
         private readonly IWorkContext _workContext;
 
-        public ShoppingCartController(IOrderProcessingService orderProcessingService, IShoppingCartService shoppingCartService,
+        public ShoppingCartController(ICustomerService customerService, IGenericAttributeService genericAttributeService,
+            IOrderProcessingService orderProcessingService, IShippingService shippingService, IShoppingCartService shoppingCartService,
             IStoreContext storeContext, IWorkContext workContext)
         {
+            _customerService = customerService;
+            _genericAttributeService = genericAttributeService;
             _orderProcessingService = orderProcessingService;
+            _shippingService = shippingService;
             _shoppingCartService = shoppingCartService;
             _storeContext = storeContext;
             _workContext = workContext;
         }
 
-        private async Task<IList<ShoppingCartItem>> GetCartAsync() =>
-            await _shoppingCartService.GetShoppingCartAsync(await _workContext.GetCurrentCustomerAsync(), ShoppingCartType.ShoppingCart,
-                (await _storeContext.GetCurrentStoreAsync()).Id);
+        private async Task<CartPageModel> PrepareModelAsync()
+        {
+            var customer = await _workContext.GetCurrentCustomerAsync();
+            var storeId = (await _storeContext.GetCurrentStoreAsync()).Id;
+            var cart = await _shoppingCartService.GetShoppingCartAsync(customer, ShoppingCartType.ShoppingCart, storeId);
+            var shippingAddress = await _customerService.GetCustomerShippingAddressAsync(customer);
+            var options = cart.Any() && shippingAddress != null && await _shoppingCartService.ShoppingCartRequiresShippingAsync(cart)
+                ? (await _shippingService.GetShippingOptionsAsync(cart, shippingAddress, customer, storeId: storeId)).ShippingOptions
+                : new List<ShippingOption>();
+            var selected = await _genericAttributeService.GetAttributeAsync<ShippingOption>(customer, NopCustomerDefaults.SelectedShippingOptionAttribute, storeId);
+            return new CartPageModel(cart, await _customerService.GetCustomerBillingAddressAsync(customer), shippingAddress, options, selected?.Name);
+        }
 
-        public async Task<IActionResult> Cart() => View(await GetCartAsync());
+        public async Task<IActionResult> Cart() => View(await PrepareModelAsync());
 
         [HttpPost]
         [ValidateAntiForgeryToken]
-        public async Task<IActionResult> Confirm()
+        public async Task<IActionResult> Confirm(string shippingOption)
         {
             var customer = await _workContext.GetCurrentCustomerAsync();
+            var storeId = (await _storeContext.GetCurrentStoreAsync()).Id;
+            if ((await PrepareModelAsync()).ShippingOptions.FirstOrDefault(o => o.Name == shippingOption) is { } option)
+                await _genericAttributeService.SaveAttributeAsync(customer, NopCustomerDefaults.SelectedShippingOptionAttribute, option, storeId);
             var result = await _orderProcessingService.PlaceOrderAsync(new ProcessPaymentRequest
             {
-                StoreId = (await _storeContext.GetCurrentStoreAsync()).Id,
+                StoreId = storeId,
                 CustomerId = customer.Id,
                 OrderGuid = Guid.NewGuid(),
                 OrderGuidGeneratedOnUtc = DateTime.UtcNow,
@@ -85,7 +110,7 @@ namespace Nop.Web.Controllers
             if (result.Success)
                 return RedirectToRoute("OrderDetails", new { orderId = result.PlacedOrder.Id });
             ViewBag.Errors = result.Errors;
-            return View(nameof(Cart), await GetCartAsync());
+            return View(nameof(Cart), await PrepareModelAsync());
         }
     }
 
@@ -108,4 +133,10 @@ namespace Nop.Web.Controllers
             return View(order);
         }
     }
+}
+
+namespace Nop.Web.Models.ShoppingCart
+{
+    public record CartPageModel(IList<ShoppingCartItem> Items, Address BillingAddress, Address ShippingAddress,
+        IList<ShippingOption> ShippingOptions, string SelectedShippingOption);
 }
