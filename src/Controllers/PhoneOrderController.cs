@@ -3,21 +3,25 @@ using MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Filters;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Logger;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Models;
+using MelveVo.Plugin.Misc.PhoneAndManualOrders.Security;
 using MelveVo.Plugin.Misc.PhoneAndManualOrders.Services;
 using FluentValidation;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.AspNetCore.Routing;
 using Nop.Core;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Stores;
 using Nop.Services.Catalog;
 using Nop.Services.Common;
+using Nop.Services.Configuration;
 using Nop.Services.Customers;
 using Nop.Services.Helpers;
 using Nop.Services.Localization;
 using Nop.Services.Logging;
 using Nop.Services.Messages;
+using Nop.Services.Payments;
 using Nop.Services.Security;
 using Nop.Services.Directory;
 using Nop.Web.Areas.Admin.Controllers;
@@ -36,6 +40,9 @@ public partial class PhoneOrderController : BaseAdminController
     #region Fields
 
     private readonly IAddressService _addressService;
+    private readonly ICountryService _countryService;
+    private readonly IPaymentPluginManager _paymentPluginManager;
+    private readonly ISettingService _settingService;
     private readonly IAddressAttributeParser _addressAttributeParser;
     private readonly ICustomerService _customerService;
     private readonly IWorkContext _workContext;
@@ -68,12 +75,14 @@ public partial class PhoneOrderController : BaseAdminController
 
     public PhoneOrderController(IAddressService addressService,
         IAddressAttributeParser addressAttributeParser,
+        ICountryService countryService,
         ICustomerService customerService,
         IDateTimeHelper dateTimeHelper,
         IGenericAttributeService genericAttributeService,
         ILocalizationService localizationService,
         ILogger logger,
         INotificationService notificationService,
+        IPaymentPluginManager paymentPluginManager,
         IPermissionService permissionService,
         IPhoneOrderModelFactory phoneOrderModelFactory,
         IPhoneOrderProcessingService phoneOrderProcessingService,
@@ -81,6 +90,7 @@ public partial class PhoneOrderController : BaseAdminController
         IProductAttributeParser productAttributeParser,
         IProductAttributeService productAttributeService,
         IProductService productService,
+        ISettingService settingService,
         IStateProvinceService stateProvinceService,
         IStoreContext storeContext,
         IValidator<AddressModel> addressValidator,
@@ -92,6 +102,9 @@ public partial class PhoneOrderController : BaseAdminController
     {
         _addressService = addressService;
         _addressAttributeParser = addressAttributeParser;
+        _countryService = countryService;
+        _paymentPluginManager = paymentPluginManager;
+        _settingService = settingService;
         _customerService = customerService;
         _dateTimeHelper = dateTimeHelper;
         _genericAttributeService = genericAttributeService;
@@ -245,6 +258,76 @@ public partial class PhoneOrderController : BaseAdminController
         });
 
         return canceled && done ? new JsonResult(new { success = true }) : ErrorJson(await GetLocalizedAsync("Service.CannotUpdateState"));
+    }
+
+    #endregion
+
+    #region Configuration
+
+    [CheckPermission(PhoneAndManualOrdersPermission.MANAGE_SETTINGS)]
+    public async Task<IActionResult> Configure()
+    {
+        var settings = await _settingService.LoadSettingAsync<PhoneAndManualOrdersSettings>();
+        var model = new PhoneOrderSettingsModel
+        {
+            Enabled = settings.Enabled,
+            GoogleMapsApiKey = settings.GoogleMapsApiKey,
+            GoogleMapsCountryRestriction = settings.GoogleMapsCountryRestriction,
+            DefaultCountryId = settings.DefaultCountryId,
+            AllowPriceOverride = settings.AllowPriceOverride,
+            AllowShippingRateOverride = settings.AllowShippingRateOverride,
+            AllowCustomShippingOption = settings.AllowCustomShippingOption,
+            AllowMarkAsPaid = settings.AllowMarkAsPaid,
+            AllowPayByAdmin = settings.AllowPayByAdmin,
+            AllowChangeOrderDate = settings.AllowChangeOrderDate,
+            PaymentLinkLifetimeHours = settings.PaymentLinkLifetimeHours,
+            PaymentLinkRequireLogin = settings.PaymentLinkRequireLogin,
+            PhoneOrderOnlyPaymentMethods = settings.PhoneOrderOnlyPaymentMethods ?? new(),
+            DraftLifetimeDays = settings.DraftLifetimeDays,
+            SendWelcomeMessageToNewCustomer = settings.SendWelcomeMessageToNewCustomer,
+            QuickSearchResults = settings.QuickSearchResults,
+            ShowProductPictures = settings.ShowProductPictures,
+            showDebugInfo = settings.showDebugInfo,
+            SerialNumber = settings.SerialNumber,
+            LicenseStatus = await _testDataPlugin.GetLicenseStatusAsync()
+        };
+
+        foreach (var country in await _countryService.GetAllCountriesAsync(showHidden: true))
+            model.AvailableCountries.Add(new SelectListItem(country.Name, country.Id.ToString()));
+        foreach (var paymentMethod in await _paymentPluginManager.LoadActivePluginsAsync())
+            model.AvailablePhoneOrderOnlyPaymentMethods.Add(new SelectListItem(paymentMethod.PluginDescriptor.FriendlyName, paymentMethod.PluginDescriptor.SystemName));
+
+        return View(GetLocalizedViewPath(nameof(Configure)), model);
+    }
+
+    [HttpPost]
+    [CheckPermission(PhoneAndManualOrdersPermission.MANAGE_SETTINGS)]
+    public async Task<IActionResult> Configure(PhoneOrderSettingsModel model)
+    {
+        var settings = await _settingService.LoadSettingAsync<PhoneAndManualOrdersSettings>();
+        settings.Enabled = model.Enabled;
+        settings.GoogleMapsApiKey = model.GoogleMapsApiKey;
+        settings.GoogleMapsCountryRestriction = model.GoogleMapsCountryRestriction;
+        settings.DefaultCountryId = model.DefaultCountryId;
+        settings.AllowPriceOverride = model.AllowPriceOverride;
+        settings.AllowShippingRateOverride = model.AllowShippingRateOverride;
+        settings.AllowCustomShippingOption = model.AllowCustomShippingOption;
+        settings.AllowMarkAsPaid = model.AllowMarkAsPaid;
+        settings.AllowPayByAdmin = model.AllowPayByAdmin;
+        settings.AllowChangeOrderDate = model.AllowChangeOrderDate;
+        settings.PaymentLinkLifetimeHours = model.PaymentLinkLifetimeHours;
+        settings.PaymentLinkRequireLogin = model.PaymentLinkRequireLogin;
+        settings.PhoneOrderOnlyPaymentMethods = model.PhoneOrderOnlyPaymentMethods ?? new();
+        settings.DraftLifetimeDays = model.DraftLifetimeDays;
+        settings.SendWelcomeMessageToNewCustomer = model.SendWelcomeMessageToNewCustomer;
+        settings.QuickSearchResults = model.QuickSearchResults;
+        settings.ShowProductPictures = model.ShowProductPictures;
+        settings.showDebugInfo = model.showDebugInfo;
+        settings.SerialNumber = model.SerialNumber;
+        await _settingService.SaveSettingAsync(settings);
+
+        _notificationService.SuccessNotification(await GetLocalizedAsync("Admin.Plugins.Saved"));
+        return RedirectToAction(nameof(Configure));
     }
 
     #endregion
