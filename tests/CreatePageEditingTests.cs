@@ -149,9 +149,11 @@ public class CreatePageEditingTests(StoreHost host)
         Assert.Contains("× $10.00 New unit price USD = $40.00", Text(reset, "cart"));
         Assert.Equal("MelveVo.PhoneAndManualOrders.Products.InvalidPrice", (string)Post("UpdateCartItem", id, new { itemId, quantity = 1, unitPrice = "x" })["errors"].Single());
 
+        Ok("SetCurrency", id, new { currencyId = 2 });
+        Assert.Contains("× 9,00 € New unit price EUR (catalog price 9,00 €) reset = 36,00 €", Text(Ok("UpdateCartItem", id, new { itemId, quantity = 4, unitPrice = "9" }), "cart"));
         Assert.Contains("The cart is empty.", Text(Ok("RemoveCartItem", id, new { itemId }), "cart"));
         Ok("AddProduct", id, new { productId = 1, quantity = 2, combinationId = 0 });
-        Assert.Contains("Subtotal $20.00", Text(Ok("Refresh", id), "totals"));
+        Assert.Contains("Subtotal 18,00 €", Text(Ok("Refresh", id), "totals"));
     }
 
     [Fact]
@@ -179,6 +181,7 @@ public class CreatePageEditingTests(StoreHost host)
         var ids = Regex.Matches((string)shipping["html"]["addresses"], "<option value=\"(\\d+)\" selected").Select(m => int.Parse(m.Groups[1].Value)).ToList();
         Assert.NotEqual(ids[0], ids[1]);
 
+        Assert.Contains("name=\"Address.City\" value=\"Fresno\"", _admin.Get($"{Po}AddressEdit?customerId={id}&addressId={ids[0]}&addressType=billing"));
         var edited = Ok("AddressSave", id, new { AddressType = "billing", Address__Id = ids[0], Address__FirstName = "Ann", Address__LastName = "Lee", Address__Email = "ann@example.com", Address__CountryId = 1, Address__StateProvinceId = 2, Address__City = "Oakland", Address__Address1 = "5 Elm St", Address__ZipPostalCode = "93701", Address__PhoneNumber = "555" });
         Assert.Contains("Ann Lee, 5 Elm St Oakland, California", Text(edited, "addresses"));
         Assert.Contains("Ship to the billing address Shipping address", Text(edited, "addresses"));
