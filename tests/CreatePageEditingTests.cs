@@ -127,7 +127,7 @@ public class CreatePageEditingTests(StoreHost host)
         Assert.Contains("1.00 to 1000.00", (string)outOfRange["errors"][0]);
         Assert.Contains("Subtotal $70.50", Text(outOfRange, "totals"));
         var badText = Post("AddProduct", id, new { productId = 1, quantity = 1, combinationId = 0, unitPrice = "abc" });
-        Assert.Equal("MelveVo.PhoneAndManualOrders.Products.InvalidPrice", (string)badText["errors"].Single());
+        Assert.Equal("The price is not a valid number.", (string)badText["errors"].Single());
 
         Ok("SetCurrency", id, new { currencyId = 2 });
         var euro = Ok("AddProduct", id, new { productId = 2, quantity = 1, combinationId = 0, product_attribute_1 = 1, unitPrice = "9" });
@@ -147,7 +147,7 @@ public class CreatePageEditingTests(StoreHost host)
         Assert.Contains("Subtotal $29.00", Text(Ok("UpdateCartItem", id, new { itemId, quantity = 4, unitPrice = "" }), "totals"));
         var reset = Ok("UpdateCartItem", id, new { itemId, quantity = 4, unitPrice = "", resetUnitPrice = true });
         Assert.Contains("× $10.00 New unit price USD = $40.00", Text(reset, "cart"));
-        Assert.Equal("MelveVo.PhoneAndManualOrders.Products.InvalidPrice", (string)Post("UpdateCartItem", id, new { itemId, quantity = 1, unitPrice = "x" })["errors"].Single());
+        Assert.Equal("The price is not a valid number.", (string)Post("UpdateCartItem", id, new { itemId, quantity = 1, unitPrice = "x" })["errors"].Single());
 
         Ok("SetCurrency", id, new { currencyId = 2 });
         Assert.Contains("× 9,00 € New unit price EUR (catalog price 9,00 €) reset = 36,00 €", Text(Ok("UpdateCartItem", id, new { itemId, quantity = 4, unitPrice = "9" }), "cart"));
@@ -284,7 +284,7 @@ public class CreatePageEditingTests(StoreHost host)
         Assert.Equal("Coupon code is not valid.", (string)Post("ApplyDiscountCoupon", id, new { couponCode = "NOPE" })["errors"].Single());
         var card = Ok("ApplyGiftCard", id, new { giftCardCouponCode = code });
         Assert.Contains($"Gift card {code} (remaining $0.00) -$15.00 Total $75.00", Text(card, "totals"));
-        Assert.Equal("PhoneAndManualOrders.ManualOrder.ApplyGiftCardCoupon.EnterCode", (string)Post("ApplyGiftCard", id, new { giftCardCouponCode = "NOPE" })["errors"].Single());
+        Assert.Equal("Enter a gift card code.", (string)Post("ApplyGiftCard", id, new { giftCardCouponCode = "NOPE" })["errors"].Single());
 
         var points = Ok("UseRewardPoints", id, new { useRewardPoints = true });
         Assert.Contains("Use reward points (20 = $20.00)", Text(points, "discounts"));

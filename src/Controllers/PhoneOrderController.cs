@@ -294,7 +294,7 @@ public partial class PhoneOrderController : BaseAdminController
 
         foreach (var country in await _countryService.GetAllCountriesAsync(showHidden: true))
             model.AvailableCountries.Add(new SelectListItem(country.Name, country.Id.ToString()));
-        foreach (var paymentMethod in await _paymentPluginManager.LoadActivePluginsAsync())
+        foreach (var paymentMethod in await _paymentPluginManager.LoadAllPluginsAsync())
             model.AvailablePhoneOrderOnlyPaymentMethods.Add(new SelectListItem(paymentMethod.PluginDescriptor.FriendlyName, paymentMethod.PluginDescriptor.SystemName));
 
         return View(GetLocalizedViewPath(nameof(Configure)), model);

@@ -8,6 +8,7 @@ namespace Nop.Services.Payments
     public interface IPaymentPluginManager
     {
         Task<IList<IPaymentMethod>> LoadActivePluginsAsync(Customer customer = null, int storeId = 0, int filterByCountryId = 0);
+        Task<IList<IPaymentMethod>> LoadAllPluginsAsync();
         Task<IPaymentMethod> LoadPluginBySystemNameAsync(string systemName, Customer customer = null, int storeId = 0);
         bool IsPluginActive(IPaymentMethod paymentMethod);
         Task<bool> IsPluginActiveAsync(string systemName, Customer customer = null, int storeId = 0);
@@ -33,6 +34,8 @@ namespace Nop.Services.Payments
                 .OrderBy(m => m.PluginDescriptor.DisplayOrder).ThenBy(m => m.PluginDescriptor.FriendlyName).ToList();
             return Task.FromResult(list);
         }
+
+        public Task<IList<IPaymentMethod>> LoadAllPluginsAsync() => Task.FromResult<IList<IPaymentMethod>>(_paymentMethods.ToList());
 
         public Task<IPaymentMethod> LoadPluginBySystemNameAsync(string systemName, Customer customer = null, int storeId = 0)
         {
