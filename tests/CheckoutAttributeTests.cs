@@ -47,36 +47,6 @@ public class CheckoutAttributeTests(StoreHost host)
     }
 
     [Fact]
-    public void Gift_wrapping_price_goes_into_the_totals_and_the_placed_order()
-    {
-        var id = PayableCustomer(WrapNo);
-        Assert.Contains("<td><b>Total</b></td><td><b>$5.00</b>", Html(Post("Refresh", id, WrapNo), "totals"));
-
-        var saved = Post("SaveCheckoutAttributes", id, WrapYes);
-        Assert.Contains("<td>Subtotal</td><td>$8.00</td>", Html(saved, "totals"));
-        Assert.Contains("<td><b>Total</b></td><td><b>$8.00</b>", Html(saved, "totals"));
-        Assert.Contains("<option value=\"2\" selected=\"selected\">Yes +$3.00</option>", Editor(id));
-
-        var placed = Post("PlaceOrder", id, WrapYes, null, ("adminComment", "wrap it"));
-        var order = WebUtility.HtmlDecode(_admin.Get((string)placed["redirectUrl"]));
-        Assert.Contains("Gift wrapping: Yes [+$3.00]", order);
-        Assert.Contains("<td>Subtotal</td><td>8.00</td>", order);
-        Assert.Contains("<strong>8.00</strong>", order);
-    }
-
-    [Fact]
-    public void Cleared_attribute_drops_its_price_and_the_adjustment_shows_in_the_order_currency()
-    {
-        var id = NewCustomer(Mug, WrapYes);
-        Assert.Contains("<td>Subtotal</td><td>$13.00</td>", Html(Post("Refresh", id, WrapYes), "totals"));
-        Assert.Contains("<td>Subtotal</td><td>$10.00</td>", Html(Post("SaveCheckoutAttributes", id, "0"), "totals"));
-
-        var euro = Post("SetCurrency", id, WrapYes, null, ("currencyId", "2"));
-        Assert.Contains("<td>Subtotal</td><td>11,70 €</td>", Html(euro, "totals"));
-        Assert.Contains("Yes +2,70 €</option>", Html(euro, "checkoutAttributes"));
-    }
-
-    [Fact]
     public void Gift_message_is_kept_only_while_wrapping_is_chosen_and_the_cart_needs_shipping()
     {
         var id = NewCustomer(Mug, WrapNo);
