@@ -238,7 +238,10 @@ public class PaymentJobsTests(StoreHost host)
             Assert.Contains("name=\"termsofservice\"", visitor.Get(path));
             var refused = visitor.Post(path, new Dictionary<string, string> { ["PaymentReference"] = "T-1" });
             Assert.Equal(HttpStatusCode.OK, refused.StatusCode);
-            Assert.Contains("<p class=\"warning\">Checkout.TermsOfService.PleaseAccept</p>", refused.Content.ReadAsStringAsync().Result);
+            const string key = "Checkout.TermsOfService.PleaseAccept";
+            var warning = Sql<string>("SELECT ResourceValue FROM LocaleStringResource WHERE ResourceName = $n AND LanguageId = 1", ("$n", key)) ?? key;
+            var shown = Regex.Match(refused.Content.ReadAsStringAsync().Result, "<p class=\"warning\">(.*?)</p>").Groups[1].Value;
+            Assert.Equal(warning, WebUtility.HtmlDecode(shown));
             Assert.Equal(20, PhoneOrderField(customerId, "StatusId"));
 
             var accepted = PostPayForm(visitor, path, new() { ["PaymentReference"] = "T-1", ["termsofservice"] = "on" });
