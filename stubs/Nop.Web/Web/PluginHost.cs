@@ -22,6 +22,9 @@ namespace Nop.Web.Infrastructure
 
         public static void Load(WebApplicationBuilder builder, IMvcBuilder mvc)
         {
+            PluginRegistry.Plugins.Clear();
+            Startups.Clear();
+            RouteProviders.Clear();
             var services = builder.Services;
             var assemblies = new List<Assembly> { typeof(PluginHost).Assembly };
             var pluginsDir = Path.Combine(builder.Environment.ContentRootPath, "Plugins");

@@ -1,0 +1,329 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using Nop.Core.Infrastructure;
+using Nop.Data;
+using Nop.Web.Infrastructure;
+
+namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Tests;
+
+/// <summary>Jobs the host calls: install, update, uninstall, configuration, menu, widget, warnings, event handlers, debug log.</summary>
+[Collection("host")]
+public class HostCallsTests(StoreHost host)
+{
+    private const string SystemName = "Misc.PhoneAndManualOrders";
+    private const string Permission = "MelveVo.PhoneAndManualOrders.CreateOrders";
+
+    private static object Sql(string dbPath, string sql, params object[] values)
+    {
+        using var connection = new SqliteConnection($"Data Source={dbPath};Pooling=False");
+        connection.Open();
+        using var command = connection.CreateCommand();
+        command.CommandText = sql;
+        for (var i = 0; i < values.Length; i++)
+            command.Parameters.AddWithValue("$p" + i, values[i]);
+        return command.ExecuteScalar() is { } value and not DBNull ? value : null;
+    }
+
+    private static string Setting(string dbPath, string name) =>
+        (string)Sql(dbPath, "select Value from Setting where Name = $p0 and StoreId = 0", name);
+
+    private string Resource(string key) =>
+        (string)Sql(host.DbPath, "select ResourceValue from LocaleStringResource where lower(ResourceName) = lower($p0)", key) ?? key;
+
+    // After a test that starts hosts of its own, the shared host is the program's current one again.
+    private void Restore()
+    {
+        EngineContext.Create(host.Services);
+        DatabaseInitializer.EnsureCreated(host.Services);
+        using var scope = host.Services.CreateScope();
+        PluginHost.InstallPendingAsync(scope.ServiceProvider).GetAwaiter().GetResult();
+    }
+
+    private static int NewCustomer(Browser admin, string email, bool withAddress = false)
+    {
+        var created = admin.PostJson("/Admin/PhoneOrder/CustomerCreate", new Dictionary<string, string>
+        {
+            ["NewCustomer.Email"] = email, ["NewCustomer.FirstName"] = "Ann", ["NewCustomer.LastName"] = "Test"
+        });
+        Assert.True((bool)created["success"], created.ToString());
+        var customerId = (int)created["customerId"];
+        if (withAddress)
+            Assert.True((bool)admin.PostJson("/Admin/PhoneOrder/AddressSave", new Dictionary<string, string>
+            {
+                ["CustomerId"] = customerId.ToString(), ["AddressType"] = "billing", ["Address.FirstName"] = "Ann", ["Address.LastName"] = "Test",
+                ["Address.Email"] = email, ["Address.CountryId"] = "1", ["Address.StateProvinceId"] = "1", ["Address.City"] = "New York",
+                ["Address.Address1"] = "1 Main St", ["Address.ZipPostalCode"] = "10001", ["Address.PhoneNumber"] = "555 0100"
+            })["success"]);
+        return customerId;
+    }
+
+    private static string Email(string name) => $"{name}-{Guid.NewGuid():N}@example.com";
+
+    // The configuration page's form as a browser would post it.
+    private static Dictionary<string, string> FormOf(string html)
+    {
+        var form = new Dictionary<string, string>();
+        foreach (Match input in Regex.Matches(html, "<input [^>]*>"))
+        {
+            string Attr(string name) => Regex.Match(input.Value, $" {name}=\"([^\"]*)\"") is { Success: true } m ? WebUtility.HtmlDecode(m.Groups[1].Value) : null;
+            if (Attr("name") is { } name && !form.ContainsKey(name))
+                form[name] = Attr("type") == "checkbox" ? (input.Value.Contains("checked=\"checked\"") ? "true" : "false") : Attr("value") ?? "";
+        }
+        foreach (Match select in Regex.Matches(html, "<select[^>]* name=\"([^\"]+)\"(.*?)</select>", RegexOptions.Singleline))
+            if (Regex.Match(select.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"") is { Success: true } option)
+                form[select.Groups[1].Value] = option.Groups[1].Value;
+        return form;
+    }
+
+    private static void Configure(Browser admin, string name, string value)
+    {
+        var list = admin.Get("/Admin/Plugin/List");
+        var url = new Uri(WebUtility.HtmlDecode(Regex.Match(list, "href=\"([^\"]+)\">Configure<").Groups[1].Value)).PathAndQuery;
+        var form = FormOf(admin.Get(url));
+        form[name] = value;
+        Assert.Equal(HttpStatusCode.Redirect, admin.Post(url, form).StatusCode);
+        Assert.Equal(value, FormOf(admin.Get(url))[name]);
+    }
+
+    private static List<string> Menu(string html) =>
+        Regex.Matches(html, "data-system-name=\"([^\"]+)\"").Select(m => m.Groups[1].Value).ToList();
+
+    private static void AssertInstalled(StoreHost store, Browser admin, bool installed)
+    {
+        var db = store.DbPath;
+        Assert.Equal(installed ? 2L : 0L, Sql(db, "select count(*) from sqlite_master where type = 'table' and name in ('PhoneOrder', 'PhoneOrderItemPrice')"));
+        Assert.Equal(installed ? "104" : null, Setting(db, "phoneandmanualorderssettings.version"));
+        Assert.Equal(installed ? "True" : null, Setting(db, "phoneandmanualorderssettings.allowpaybyadmin"));
+        Assert.Equal(installed, Setting(db, "installedplugins")?.Contains(SystemName + ":104") == true);
+        Assert.Equal(installed, (Setting(db, "widgetsettings.activewidgetsystemnames") ?? "").Split(',').Contains(SystemName));
+        Assert.Equal(installed ? 1L : 0L, Sql(db, "select count(*) from PermissionRecord p join PermissionRecordCustomerRoleMapping m on m.PermissionRecordId = p.Id " +
+            "join CustomerRole r on r.Id = m.CustomerRoleId where p.SystemName = $p0 and r.SystemName = 'Administrators'", Permission));
+        Assert.Equal(installed ? 1L : 0L, Sql(db, "select count(*) from MessageTemplate where Name = 'PhoneAndManualOrders.PaymentLink'"));
+        Assert.Equal(installed, (long)Sql(db, "select count(*) from LocaleStringResource where ResourceName like 'MelveVo.%' or ResourceName like '%PhoneAndManualOrders%'") > 0);
+        Assert.Equal(installed, Menu(admin.Get("/Admin")).Contains("MelveVo.PhoneAndManualOrders.Create"));
+        Assert.Equal(installed, admin.Get("/Admin/Plugin/List").Contains(">Configure<"));
+    }
+
+    [Fact]
+    public void Install_on_a_new_database_and_uninstall_from_the_plugin_list()
+    {
+        var store = new StoreHost();
+        try
+        {
+            var admin = store.Browser(Browser.Admin);
+            AssertInstalled(store, admin, true);
+
+            admin.UseTokenFrom("/Admin/Plugin/List");
+            Assert.Equal(HttpStatusCode.Redirect, admin.Post("/Admin/Plugin/Uninstall", new { systemName = SystemName }).StatusCode);
+            AssertInstalled(store, admin, false);
+
+            Assert.Equal(HttpStatusCode.Redirect, admin.Post("/Admin/Plugin/Install", new { systemName = SystemName }).StatusCode);
+            AssertInstalled(store, admin, true);
+        }
+        finally
+        {
+            store.Dispose();
+            Restore();
+        }
+    }
+
+    [Theory]
+    [InlineData("100", "True")]
+    [InlineData("102", "False")]
+    public void Start_with_an_older_installed_version_updates_the_settings(string oldVersion, string allowChangeOrderDate)
+    {
+        var old = new StoreHost();
+        var store = new StoreHost();
+        try
+        {
+            old.Browser();
+            Sql(old.DbPath, "update Setting set Value = $p1 where Name = $p0", "phoneandmanualorderssettings.version", oldVersion);
+            Sql(old.DbPath, "update Setting set Value = 'False' where Name = $p0", "phoneandmanualorderssettings.allowchangeorderdate");
+            Sql(old.DbPath, "update Setting set Value = $p1 where Name = $p0", "installedplugins", SystemName + ":" + oldVersion);
+            SqliteConnection.ClearAllPools();
+            File.Copy(old.DbPath, store.DbPath);
+
+            store.Browser(Browser.Admin);
+            Assert.Equal("104", Setting(store.DbPath, "phoneandmanualorderssettings.version"));
+            Assert.Equal(allowChangeOrderDate, Setting(store.DbPath, "phoneandmanualorderssettings.allowchangeorderdate"));
+            Assert.Equal(SystemName + ":104", Setting(store.DbPath, "installedplugins"));
+        }
+        finally
+        {
+            old.Dispose();
+            store.Dispose();
+            Restore();
+        }
+    }
+
+    [Fact]
+    public void Configuration_page_from_the_plugin_list_saves_what_PayByAdmin_reads()
+    {
+        var admin = host.Browser(Browser.Admin);
+        var customerId = NewCustomer(admin, Email("config"));
+        var deactivated = Resource("PhoneAndManualOrders.Payment.FormConfig.PayByAdmin.Deactivated");
+        try
+        {
+            Configure(admin, "AllowPayByAdmin", "false");
+            var refused = admin.PostJson("/Admin/PhoneOrder/PayByAdmin", new { customerId });
+            Assert.False((bool)refused["success"]);
+            Assert.Equal(deactivated, (string)refused["errors"][0]);
+        }
+        finally
+        {
+            Configure(admin, "AllowPayByAdmin", "true");
+        }
+        var reply = admin.PostJson("/Admin/PhoneOrder/PayByAdmin", new { customerId });
+        Assert.DoesNotContain(deactivated, reply.ToString());
+    }
+
+    [Fact]
+    public void Admin_menu_shows_the_plugin_items_by_the_users_rights()
+    {
+        var admin = host.Browser(Browser.Admin);
+        var menu = Menu(admin.Get("/Admin"));
+        var orders = menu.IndexOf("Orders");
+        Assert.Equal(["MelveVo.PhoneAndManualOrders.Create", "MelveVo.PhoneAndManualOrders.List"], menu.Skip(orders + 1).Take(2));
+        Assert.Contains("MelveVo.PhoneAndManualOrders.Settings", menu.SkipWhile(n => n != "Third party plugins").TakeWhile(n => n != "Configuration"));
+
+        // a staff member who may enter the admin area, without the plug-in's permission
+        var email = Email("staff");
+        var customerId = NewCustomer(admin, email);
+        var db = host.DbPath;
+        var roleId = (long)Sql(db, "insert into CustomerRole (Name, SystemName, Active, IsSystemRole, OverrideTaxDisplayType, DefaultTaxDisplayTypeId) " +
+            "values ($p0, $p0, 1, 0, 0, 0); select last_insert_rowid()", email);
+        Sql(db, "insert into CustomerCustomerRoleMapping (CustomerId, CustomerRoleId) values ($p0, $p1)", customerId, roleId);
+        void Grant(string permission) => Sql(db, "insert into PermissionRecordCustomerRoleMapping (PermissionRecordId, CustomerRoleId) " +
+            "select Id, $p1 from PermissionRecord where SystemName = $p0", permission, roleId);
+        Grant("AccessAdminPanel");
+        var staff = host.Browser(email);
+        menu = Menu(staff.Get("/Admin"));
+        Assert.Contains("Orders", menu);
+        Assert.DoesNotContain(menu, n => n.StartsWith("MelveVo."));
+
+        Grant("ManageSettings");
+        menu = Menu(staff.Get("/Admin"));
+        Assert.Contains("MelveVo.PhoneAndManualOrders.Settings", menu);
+        Assert.DoesNotContain("MelveVo.PhoneAndManualOrders.Create", menu);
+
+        Grant(Permission);
+        Assert.Contains("MelveVo.PhoneAndManualOrders.Create", Menu(staff.Get("/Admin")));
+    }
+
+    [Fact]
+    public void Widget_buttons_open_the_create_page()
+    {
+        var admin = host.Browser(Browser.Admin);
+        var email = Email("widget");
+        var customerId = NewCustomer(admin, email);
+        string Button(string html, string zone) =>
+            WebUtility.HtmlDecode(Regex.Match(html, $"<div id=\"{zone}\">\\s*<a class=\"button\" href=\"([^\"]+)\"").Groups[1].Value);
+
+        var href = Button(admin.Get($"/Admin/Customer/Edit/{customerId}"), "customer-buttons");
+        Assert.Equal($"/Admin/PhoneOrder/Create?customerId={customerId}", href);
+        Assert.Contains(email, admin.Get(href));
+
+        href = Button(admin.Get("/Admin/Order/List"), "order-list-buttons");
+        Assert.Equal("/Admin/PhoneOrder/Create", href);
+        Assert.DoesNotContain(email, admin.Get(href));
+    }
+
+    [Fact]
+    public void Warnings_page_shows_the_licence_message_for_the_serial_number()
+    {
+        var admin = host.Browser(Browser.Admin);
+        Assert.Contains(Resource("MelveVo.PhoneAndManualOrders.Licence.Unregistered"), admin.Get("/Admin/Common/Warnings"));
+        try
+        {
+            Configure(admin, "SerialNumber", "PMO-0000-BAD");
+            var warnings = admin.Get("/Admin/Common/Warnings");
+            Assert.Contains(Resource("MelveVo.PhoneAndManualOrders.Licence.BadSerialNumber"), warnings);
+            Assert.DoesNotContain(Resource("MelveVo.PhoneAndManualOrders.Licence.Unregistered"), warnings);
+        }
+        finally
+        {
+            Configure(admin, "SerialNumber", "");
+        }
+    }
+
+    [Fact]
+    public void Price_override_sets_the_shop_cart_price_and_goes_with_its_item()
+    {
+        var admin = host.Browser(Browser.Admin);
+        var email = Email("override");
+        var customerId = NewCustomer(admin, email);
+        Assert.True((bool)admin.PostJson("/Admin/PhoneOrder/AddProduct", new { customerId, productId = 1, quantity = 3, unitPrice = "7.25" })["success"]);
+        var itemId = (long)Sql(host.DbPath, "select Id from ShoppingCartItem where CustomerId = $p0", customerId);
+
+        var cart = host.Browser(email).Get("/cart");
+        Assert.Contains("<td>$7.25</td>", cart);
+        Assert.Contains("<td>$21.75</td>", cart);
+
+        Assert.True((bool)admin.PostJson("/Admin/PhoneOrder/RemoveCartItem", new { customerId, itemId })["success"]);
+        Assert.Equal(0L, Sql(host.DbPath, "select count(*) from PhoneOrderItemPrice where ShoppingCartItemId = $p0", itemId));
+    }
+
+    [Fact]
+    public void Order_placed_in_the_shop_completes_the_open_phone_order()
+    {
+        var admin = host.Browser(Browser.Admin);
+        var email = Email("shop");
+        var customerId = NewCustomer(admin, email, withAddress: true);
+        Assert.True((bool)admin.PostJson("/Admin/PhoneOrder/AddProduct", new { customerId, productId = 1, quantity = 2, unitPrice = "8" })["success"]);
+
+        var customer = host.Browser(email);
+        customer.Get("/cart");
+        var placed = customer.Post("/ShoppingCart/Confirm", new { shippingOption = "Ground" });
+        var orderId = int.Parse(Regex.Match(placed.Headers.Location.ToString(), @"orderdetails/(\d+)").Groups[1].Value);
+
+        Assert.Equal(30L, Sql(host.DbPath, "select StatusId from PhoneOrder where CustomerId = $p0", customerId));
+        Assert.Equal((long)orderId, Sql(host.DbPath, "select OrderId from PhoneOrder where CustomerId = $p0", customerId));
+        Assert.Equal(0L, Sql(host.DbPath, "select count(*) from PhoneOrderItemPrice p join ShoppingCartItem i on i.Id = p.ShoppingCartItemId where i.CustomerId = $p0", customerId));
+        var order = admin.Get($"/Admin/Order/Edit/{orderId}");
+        Assert.Contains("Order placed by shop", order);
+        Assert.Contains("$8.00", order);
+    }
+
+    [Fact]
+    public void Deleting_the_offered_shipping_options_drops_the_offered_pickup_points()
+    {
+        var admin = host.Browser(Browser.Admin);
+        var customerId = NewCustomer(admin, Email("pickup"), withAddress: true);
+        Assert.True((bool)admin.PostJson("/Admin/PhoneOrder/AddProduct", new { customerId, productId = 1, quantity = 1 })["success"]);
+        Assert.True((bool)admin.PostJson("/Admin/PhoneOrder/CalculateShipping", new { customerId })["success"]);
+        const string count = "select count(*) from GenericAttribute where EntityId = $p0 and KeyGroup = 'Customer' and Key = $p1";
+        Assert.Equal(1L, Sql(host.DbPath, count, customerId, "MelveVo.PMO.OfferedPickupPoints"));
+
+        // the host's cart update resets the offered shipping options
+        var itemId = (long)Sql(host.DbPath, "select Id from ShoppingCartItem where CustomerId = $p0", customerId);
+        Assert.True((bool)admin.PostJson("/Admin/PhoneOrder/UpdateCartItem", new { customerId, itemId, quantity = 2 })["success"]);
+        Assert.Equal(0L, Sql(host.DbPath, count, customerId, "OfferedShippingOptions"));
+        Assert.Equal(0L, Sql(host.DbPath, count, customerId, "MelveVo.PMO.OfferedPickupPoints"));
+    }
+
+    [Fact]
+    public void Debug_log_is_written_under_App_Data_when_showDebugInfo_is_on()
+    {
+        var admin = host.Browser(Browser.Admin);
+        var customerId = NewCustomer(admin, Email("debug"));
+        var log = Path.Combine(StoreHost.ContentRoot, "App_Data", "PLACEHOLDER_SYSTEM_NAME.log");
+        string Log() => File.Exists(log) ? File.ReadAllText(log) : "";
+        var line = $"PhoneOrder.AddProduct: CustomerId={customerId}, ProductId=1, CombinationId=0, Quantity=4";
+
+        admin.PostJson("/Admin/PhoneOrder/AddProduct", new { customerId, productId = 1, quantity = 4 });
+        Assert.DoesNotContain(line, Log());
+        try
+        {
+            Configure(admin, "showDebugInfo", "true");
+            admin.PostJson("/Admin/PhoneOrder/AddProduct", new { customerId, productId = 1, quantity = 4 });
+            Assert.Contains(line, Log());
+        }
+        finally
+        {
+            Configure(admin, "showDebugInfo", "false");
+        }
+    }
+}
