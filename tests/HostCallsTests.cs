@@ -15,6 +15,7 @@ public class HostCallsTests(StoreHost host)
 {
     private const string SystemName = "Misc.PhoneAndManualOrders";
     private const string Permission = "MelveVo.PhoneAndManualOrders.CreateOrders";
+    private const string Unregistered = "MelveVo.PhoneAndManualOrders.Licence.Unregistered";
 
     private static object Sql(string dbPath, string sql, params object[] values)
     {
@@ -102,6 +103,7 @@ public class HostCallsTests(StoreHost host)
         Assert.Equal(installed ? 1L : 0L, Sql(db, "select count(*) from PermissionRecord p join PermissionRecordCustomerRoleMapping m on m.PermissionRecordId = p.Id " +
             "join CustomerRole r on r.Id = m.CustomerRoleId where p.SystemName = $p0 and r.SystemName = 'Administrators'", Permission));
         Assert.Equal(installed ? 1L : 0L, Sql(db, "select count(*) from MessageTemplate where Name = 'PhoneAndManualOrders.PaymentLink'"));
+        Assert.Equal(installed ? 1L : 0L, Sql(db, "select count(*) from LocaleStringResource where ResourceName = $p0", Unregistered));
         Assert.Equal(installed, (long)Sql(db, "select count(*) from LocaleStringResource where ResourceName like 'MelveVo.%' or ResourceName like '%PhoneAndManualOrders%'") > 0);
         Assert.Equal(installed, Menu(admin.Get("/Admin")).Contains("MelveVo.PhoneAndManualOrders.Create"));
         Assert.Equal(installed, admin.Get("/Admin/Plugin/List").Contains(">Configure<"));
@@ -143,6 +145,7 @@ public class HostCallsTests(StoreHost host)
             Sql(old.DbPath, "update Setting set Value = $p1 where Name = $p0", "phoneandmanualorderssettings.version", oldVersion);
             Sql(old.DbPath, "update Setting set Value = 'False' where Name = $p0", "phoneandmanualorderssettings.allowchangeorderdate");
             Sql(old.DbPath, "update Setting set Value = $p1 where Name = $p0", "installedplugins", SystemName + ":" + oldVersion);
+            Sql(old.DbPath, "delete from LocaleStringResource where ResourceName = $p0", Unregistered);
             SqliteConnection.ClearAllPools();
             File.Copy(old.DbPath, store.DbPath);
 
@@ -150,6 +153,7 @@ public class HostCallsTests(StoreHost host)
             Assert.Equal("104", Setting(store.DbPath, "phoneandmanualorderssettings.version"));
             Assert.Equal(allowChangeOrderDate, Setting(store.DbPath, "phoneandmanualorderssettings.allowchangeorderdate"));
             Assert.Equal(SystemName + ":104", Setting(store.DbPath, "installedplugins"));
+            Assert.Equal(1L, Sql(store.DbPath, "select count(*) from LocaleStringResource where ResourceName = $p0", Unregistered));
         }
         finally
         {
@@ -235,13 +239,13 @@ public class HostCallsTests(StoreHost host)
     public void Warnings_page_shows_the_licence_message_for_the_serial_number()
     {
         var admin = host.Browser(Browser.Admin);
-        Assert.Contains(Resource("MelveVo.PhoneAndManualOrders.Licence.Unregistered"), admin.Get("/Admin/Common/Warnings"));
+        Assert.Contains(Resource(Unregistered), admin.Get("/Admin/Common/Warnings"));
         try
         {
             Configure(admin, "SerialNumber", "PMO-0000-BAD");
             var warnings = admin.Get("/Admin/Common/Warnings");
             Assert.Contains(Resource("MelveVo.PhoneAndManualOrders.Licence.BadSerialNumber"), warnings);
-            Assert.DoesNotContain(Resource("MelveVo.PhoneAndManualOrders.Licence.Unregistered"), warnings);
+            Assert.DoesNotContain(Resource(Unregistered), warnings);
         }
         finally
         {
@@ -261,6 +265,7 @@ public class HostCallsTests(StoreHost host)
         var cart = host.Browser(email).Get("/cart");
         Assert.Contains("<td>$7.25</td>", cart);
         Assert.Contains("<td>$21.75</td>", cart);
+        Assert.Equal(1L, Sql(host.DbPath, "select count(*) from PhoneOrderItemPrice where ShoppingCartItemId = $p0", itemId));
 
         Assert.True((bool)admin.PostJson("/Admin/PhoneOrder/RemoveCartItem", new { customerId, itemId })["success"]);
         Assert.Equal(0L, Sql(host.DbPath, "select count(*) from PhoneOrderItemPrice where ShoppingCartItemId = $p0", itemId));
@@ -281,7 +286,7 @@ public class HostCallsTests(StoreHost host)
 
         Assert.Equal(30L, Sql(host.DbPath, "select StatusId from PhoneOrder where CustomerId = $p0", customerId));
         Assert.Equal((long)orderId, Sql(host.DbPath, "select OrderId from PhoneOrder where CustomerId = $p0", customerId));
-        Assert.Equal(0L, Sql(host.DbPath, "select count(*) from PhoneOrderItemPrice p join ShoppingCartItem i on i.Id = p.ShoppingCartItemId where i.CustomerId = $p0", customerId));
+        Assert.Equal(0L, Sql(host.DbPath, "select count(*) from PhoneOrderItemPrice where CustomerId = $p0", customerId));
         var order = admin.Get($"/Admin/Order/Edit/{orderId}");
         Assert.Contains("Order placed by shop", order);
         Assert.Contains("$8.00", order);
@@ -310,7 +315,8 @@ public class HostCallsTests(StoreHost host)
         var admin = host.Browser(Browser.Admin);
         var customerId = NewCustomer(admin, Email("debug"));
         var log = Path.Combine(StoreHost.ContentRoot, "App_Data", "PLACEHOLDER_SYSTEM_NAME.log");
-        string Log() => File.Exists(log) ? File.ReadAllText(log) : "";
+        var start = File.Exists(log) ? File.ReadAllText(log).Length : 0;
+        string Log() => File.Exists(log) ? File.ReadAllText(log)[start..] : "";
         var line = $"PhoneOrder.AddProduct: CustomerId={customerId}, ProductId=1, CombinationId=0, Quantity=4";
 
         admin.PostJson("/Admin/PhoneOrder/AddProduct", new { customerId, productId = 1, quantity = 4 });
