@@ -52,11 +52,7 @@ namespace Nop.Web.Areas.Admin.Models.Common
 
     public enum SystemWarningLevel
     {
-        Pass,
-        Recommendation,
-        CopyrightRemovalKey,
-        Warning,
-        Fail
+        Warning
     }
 
     public record SystemWarningModel : BaseNopModel
