@@ -138,8 +138,7 @@ namespace Nop.Core.Domain.Catalog
 
     public enum ProductType
     {
-        SimpleProduct = 5,
-        GroupedProduct = 10
+        SimpleProduct = 5
     }
 
     public enum ManageInventoryMethod
@@ -151,9 +150,7 @@ namespace Nop.Core.Domain.Catalog
 
     public enum BackorderMode
     {
-        NoBackorders = 0,
-        AllowQtyBelow0 = 1,
-        AllowQtyBelow0AndNotifyCustomer = 2
+        NoBackorders = 0
     }
 
     public enum AttributeControlType

@@ -56,8 +56,7 @@ namespace Nop.Core.Domain.Customers
     public enum PasswordFormat
     {
         Clear = 0,
-        Hashed = 1,
-        Encrypted = 2
+        Hashed = 1
     }
 
     public class CustomerSettings : ISettings

@@ -156,24 +156,20 @@ namespace Nop.Core.Domain.Orders
 
     public enum ShoppingCartType
     {
-        ShoppingCart = 1,
-        Wishlist = 2
+        ShoppingCart = 1
     }
 
     public enum OrderStatus
     {
         Pending = 10,
         Processing = 20,
-        Complete = 30,
         Cancelled = 40
     }
 
     public enum PaymentStatus
     {
         Pending = 10,
-        Authorized = 20,
         Paid = 30,
-        PartiallyRefunded = 35,
         Refunded = 40,
         Voided = 50
     }
@@ -181,10 +177,7 @@ namespace Nop.Core.Domain.Orders
     public enum ShippingStatus
     {
         ShippingNotRequired = 10,
-        NotYetShipped = 20,
-        PartiallyShipped = 25,
-        Shipped = 30,
-        Delivered = 40
+        NotYetShipped = 20
     }
 
     public class OrderSettings : ISettings

@@ -5,17 +5,13 @@ namespace Nop.Services.Payments
 {
     public enum PaymentMethodType
     {
-        Unknown = 0,
         Standard = 10,
-        Redirection = 15,
-        Button = 20
+        Redirection = 15
     }
 
     public enum RecurringPaymentType
     {
-        NotSupported = 0,
-        Manual = 10,
-        Automatic = 20
+        NotSupported = 0
     }
 
     public class ProcessPaymentRequest
