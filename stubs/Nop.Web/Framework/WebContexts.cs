@@ -124,12 +124,6 @@ namespace Nop.Web.Framework
             return _cachedLanguage = languages.FirstOrDefault(l => l.Id == id) ?? languages.FirstOrDefault();
         }
 
-        public virtual async Task SetWorkingLanguageAsync(Language language)
-        {
-            await _genericAttributeService.SaveAttributeAsync(await GetCurrentCustomerAsync(), NopCustomerDefaults.LanguageIdAttribute, language?.Id ?? 0, (await _storeContext.GetCurrentStoreAsync()).Id);
-            _cachedLanguage = null;
-        }
-
         public virtual async Task<Currency> GetWorkingCurrencyAsync()
         {
             if (_cachedCurrency != null)

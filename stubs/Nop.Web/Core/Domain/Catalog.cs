@@ -5,8 +5,6 @@ namespace Nop.Core.Domain.Catalog
     {
         public int ProductTypeId { get; set; } = (int)ProductType.SimpleProduct;
         public ProductType ProductType { get => (ProductType)ProductTypeId; set => ProductTypeId = (int)value; }
-        public int ParentGroupedProductId { get; set; }
-        public bool VisibleIndividually { get; set; } = true;
         public string Name { get; set; }
         public string ShortDescription { get; set; }
         public string Sku { get; set; }
@@ -33,8 +31,6 @@ namespace Nop.Core.Domain.Catalog
         public bool DisableBuyButton { get; set; }
         public bool CallForPrice { get; set; }
         public decimal Price { get; set; }
-        public decimal OldPrice { get; set; }
-        public decimal ProductCost { get; set; }
         public bool CustomerEntersPrice { get; set; }
         public decimal MinimumCustomerEnteredPrice { get; set; }
         public decimal MaximumCustomerEnteredPrice { get; set; }
@@ -73,7 +69,6 @@ namespace Nop.Core.Domain.Catalog
         public decimal PriceAdjustment { get; set; }
         public bool PriceAdjustmentUsePercentage { get; set; }
         public decimal WeightAdjustment { get; set; }
-        public decimal Cost { get; set; }
         public bool IsPreSelected { get; set; }
         public int DisplayOrder { get; set; }
         public int PictureId { get; set; }

@@ -31,7 +31,6 @@ namespace Nop.Core.Domain.Localization
         public string Name { get; set; }
         public string LanguageCulture { get; set; }
         public string UniqueSeoCode { get; set; }
-        public bool Rtl { get; set; }
         public int DefaultCurrencyId { get; set; }
         public bool Published { get; set; } = true;
         public int DisplayOrder { get; set; }
@@ -73,8 +72,6 @@ namespace Nop.Core.Domain.Directory
     public class Country : BaseEntity
     {
         public string Name { get; set; }
-        public bool AllowsBilling { get; set; } = true;
-        public bool AllowsShipping { get; set; } = true;
         public string TwoLetterIsoCode { get; set; }
         public string ThreeLetterIsoCode { get; set; }
         public bool Published { get; set; } = true;
@@ -122,13 +119,11 @@ namespace Nop.Core.Domain.Discounts
         public DateTime? EndDateUtc { get; set; }
         public bool RequiresCouponCode { get; set; }
         public string CouponCode { get; set; }
-        public bool IsCumulative { get; set; }
         public bool IsActive { get; set; } = true;
     }
 
     public class DiscountUsageHistory : BaseEntity
     {
-        public int DiscountId { get; set; }
         public int OrderId { get; set; }
         public DateTime CreatedOnUtc { get; set; }
     }

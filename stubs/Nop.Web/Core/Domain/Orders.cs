@@ -118,7 +118,6 @@ namespace Nop.Core.Domain.Orders
 
     public class GiftCard : BaseEntity
     {
-        public int? PurchasedWithOrderItemId { get; set; }
         public int GiftCardTypeId { get; set; }
         public decimal Amount { get; set; }
         public bool IsGiftCardActivated { get; set; }
@@ -147,7 +146,6 @@ namespace Nop.Core.Domain.Orders
         public int CustomerId { get; set; }
         public int StoreId { get; set; }
         public int Points { get; set; }
-        public int? PointsBalance { get; set; }
         public decimal UsedAmount { get; set; }
         public string Message { get; set; }
         public int? UsedWithOrderId { get; set; }

@@ -23,11 +23,8 @@ namespace Nop.Core.Domain.Shipping
         public string Address { get; set; }
         public string City { get; set; }
         public string County { get; set; }
-        public string StateAbbreviation { get; set; }
         public string CountryCode { get; set; }
         public string ZipPostalCode { get; set; }
-        public string Latitude { get; set; }
-        public string Longitude { get; set; }
         public decimal PickupFee { get; set; }
         public string OpeningHours { get; set; }
         public int DisplayOrder { get; set; }
@@ -76,22 +73,13 @@ namespace Nop.Core.Domain.Media
 {
     public class Picture : BaseEntity
     {
-        public string MimeType { get; set; }
-        public string SeoFilename { get; set; }
-        public string AltAttribute { get; set; }
-        public string TitleAttribute { get; set; }
         public string VirtualPath { get; set; }
     }
 
     public class Download : BaseEntity
     {
         public Guid DownloadGuid { get; set; }
-        public bool UseDownloadUrl { get; set; }
-        public string DownloadUrl { get; set; }
-        public byte[] DownloadBinary { get; set; }
         public string ContentType { get; set; }
-        public string Filename { get; set; }
-        public string Extension { get; set; }
     }
 }
 
@@ -105,7 +93,6 @@ namespace Nop.Core.Domain.Messages
         public string Body { get; set; }
         public bool IsActive { get; set; }
         public int? DelayBeforeSend { get; set; }
-        public int DelayPeriodId { get; set; }
         public int AttachedDownloadId { get; set; }
         public int EmailAccountId { get; set; }
         public bool LimitedToStores { get; set; }
@@ -124,24 +111,16 @@ namespace Nop.Core.Domain.Messages
 
     public class QueuedEmail : BaseEntity
     {
-        public int PriorityId { get; set; } = 5;
         public string From { get; set; }
         public string FromName { get; set; }
         public string To { get; set; }
         public string ToName { get; set; }
-        public string ReplyTo { get; set; }
-        public string ReplyToName { get; set; }
-        public string CC { get; set; }
         public string Bcc { get; set; }
         public string Subject { get; set; }
         public string Body { get; set; }
-        public string AttachmentFilePath { get; set; }
-        public string AttachmentFileName { get; set; }
         public int AttachedDownloadId { get; set; }
         public DateTime CreatedOnUtc { get; set; }
         public DateTime? DontSendBeforeDateUtc { get; set; }
-        public int SentTries { get; set; }
-        public DateTime? SentOnUtc { get; set; }
         public int EmailAccountId { get; set; }
     }
 

@@ -6,7 +6,6 @@ namespace Nop.Services.Media
 {
     public interface IDownloadService
     {
-        Task<Download> GetDownloadByIdAsync(int downloadId);
         Task<Download> GetDownloadByGuidAsync(Guid downloadGuid);
     }
 
@@ -17,11 +16,6 @@ namespace Nop.Services.Media
         public DownloadService(IRepository<Download> downloadRepository)
         {
             _downloadRepository = downloadRepository;
-        }
-
-        public async Task<Download> GetDownloadByIdAsync(int downloadId)
-        {
-            return downloadId > 0 ? await _downloadRepository.GetByIdAsync(downloadId) : null;
         }
 
         public Task<Download> GetDownloadByGuidAsync(Guid downloadGuid)

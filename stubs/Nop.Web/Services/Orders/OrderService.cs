@@ -10,8 +10,6 @@ namespace Nop.Services.Orders
         Task<Order> GetOrderByIdAsync(int orderId);
         Task<IPagedList<Order>> SearchOrdersAsync(int storeId = 0, int customerId = 0, int pageIndex = 0, int pageSize = int.MaxValue);
         Task UpdateOrderAsync(Order order);
-        Task<IList<OrderItem>> GetOrderItemsAsync(int orderId);
-        Task<IList<OrderNote>> GetOrderNotesByOrderIdAsync(int orderId);
         Task InsertOrderNoteAsync(OrderNote orderNote);
     }
 
@@ -46,18 +44,6 @@ namespace Nop.Services.Orders
         public Task UpdateOrderAsync(Order order)
         {
             return _orderRepository.UpdateAsync(order);
-        }
-
-        public Task<IList<OrderItem>> GetOrderItemsAsync(int orderId)
-        {
-            IList<OrderItem> items = _orderItemRepository.Table.Where(i => i.OrderId == orderId).OrderBy(i => i.Id).ToList();
-            return Task.FromResult(items);
-        }
-
-        public Task<IList<OrderNote>> GetOrderNotesByOrderIdAsync(int orderId)
-        {
-            IList<OrderNote> notes = _orderNoteRepository.Table.Where(n => n.OrderId == orderId).OrderBy(n => n.CreatedOnUtc).ThenBy(n => n.Id).ToList();
-            return Task.FromResult(notes);
         }
 
         public Task InsertOrderNoteAsync(OrderNote orderNote)
