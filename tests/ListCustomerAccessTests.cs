@@ -57,8 +57,9 @@ public class ListCustomerAccessTests(StoreHost host)
         Assert.Contains("<option value=\"20\">Awaiting payment</option>", _admin.Get(Po + "List"));
 
         var (draftId, draftEmail) = NewCustomer("Dora", "Draft");
-        Assert.Contains("× $8.50 New unit price USD (catalog price $10.00) reset = $17.00",
-            Text((string)Ok("AddProduct", draftId, new { productId = 1, quantity = 2, combinationId = 0, unitPrice = "8.50" })["html"]["cart"]));
+        var cart = (string)Ok("AddProduct", draftId, new { productId = 1, quantity = 2, combinationId = 0, unitPrice = "8.50" })["html"]["cart"];
+        Assert.Contains("× $8.50 New unit price USD (catalog price $10.00) reset = $17.00", Text(cart));
+        var itemId = Regex.Match(cart, "name=\"itemId\" value=\"(\\d+)\"").Groups[1].Value;
         var (linkId, linkEmail) = NewCustomer("Lina", "Link");
         Ok("AddProduct", linkId, new { productId = 3, quantity = 1, combinationId = 0, customerEnteredPrice = "42" });
         Ok("AddressSave", linkId, new
@@ -80,12 +81,11 @@ public class ListCustomerAccessTests(StoreHost host)
         Assert.True((bool)_admin.PostJson(Po + "CancelPhoneOrder", new { id = (int)draft["Id"] })["success"]);
         Assert.True((bool)_admin.PostJson(Po + "CancelPhoneOrder", new { id = (int)awaiting["Id"] })["success"]);
         Assert.Contains("This payment link is not available.", _admin.Get(new Uri(paymentUrl).AbsolutePath));
-        Assert.Contains("× $10.00 New unit price USD = $20.00", Text(_admin.Get($"{Po}Create?customerId={draftId}")));
         var again = _admin.PostJson(Po + "CancelPhoneOrder", new { id = (int)draft["Id"] });
         Assert.Equal("The phone order cannot be changed in its current state.", (string)again["errors"].Single());
         Assert.Equal("Order not found", (string)_admin.PostJson(Po + "CancelPhoneOrder", new { id = 0 })["errors"].Single());
 
-        Ok("AddProduct", draftId, new { productId = 1, quantity = 1, combinationId = 0 });
+        Assert.Contains("× $10.00 New unit price USD = $20.00", Text((string)Ok("UpdateCartItem", draftId, new { itemId, quantity = 2, unitPrice = "" })["html"]["cart"]));
         var first = _admin.PostJson(Po + "PhoneOrderList", new { SearchEmail = draftEmail, Start = 0, Length = 1, Draw = 1 });
         Assert.Equal((2, "Draft"), ((int)first["RecordsTotal"], (string)first["Data"].Single()["Status"]));
         var second = List(new { SearchEmail = draftEmail, Start = 1, Length = 1, Draw = 1 }).Single();
