@@ -221,21 +221,10 @@ public class ListCustomerAccessTests(StoreHost host)
     [Fact]
     public void A_user_without_the_permission_gets_access_denied_or_the_error_json()
     {
-        var (staffId, staffEmail) = NewCustomer("Sam", "Staff");
         var (customerId, customerEmail) = NewCustomer();
         Ok("AddProduct", customerId, new { productId = 1, quantity = 1, combinationId = 0 });
         var phoneOrderId = (int)List(new { SearchEmail = customerEmail, Start = 0, Length = 15, Draw = 1 }).Single()["Id"];
-        Arrange(async s =>
-        {
-            var role = new CustomerRole { Name = "Staff", SystemName = Unique("Staff"), Active = true };
-            await s.GetRequiredService<IRepository<CustomerRole>>().InsertAsync(role);
-            var adminArea = s.GetRequiredService<IRepository<PermissionRecord>>().Table.First(p => p.SystemName == "AccessAdminPanel");
-            await s.GetRequiredService<IRepository<PermissionRecordCustomerRoleMapping>>().InsertAsync(new PermissionRecordCustomerRoleMapping { PermissionRecordId = adminArea.Id, CustomerRoleId = role.Id });
-            await s.GetRequiredService<IRepository<CustomerCustomerRoleMapping>>().InsertAsync(new CustomerCustomerRoleMapping { CustomerId = staffId, CustomerRoleId = role.Id });
-            return 0;
-        });
-
-        var staff = host.Browser(staffEmail);
+        var staff = host.Browser("staff@yourstore.com");
         var page = staff.Send(HttpMethod.Get, Po + "Create?customerId=" + customerId);
         Assert.Equal(HttpStatusCode.Redirect, page.StatusCode);
         var denied = page.Headers.Location.OriginalString;
