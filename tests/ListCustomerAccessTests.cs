@@ -153,9 +153,9 @@ public class ListCustomerAccessTests(StoreHost host)
         Assert.Contains("Gil Guest (guest) 777 Guests; orders: 0", Text(_admin.Get($"{Po}Create?customerId={(int)guest["customerId"]}")));
 
         string Error(object values) => (string)CreateCustomer(values)["errors"].Single();
-        Assert.Equal("Admin.Customers.Customers.Fields.Email.AlreadyExists", Error(new { NewCustomer__Email = " " + email.ToUpperInvariant() }));
-        Assert.Equal("Admin.Customers.Customers.Fields.Email.Required", Error(new { NewCustomer__Email = "bad", NewCustomer__FirstName = "Bo" }));
-        Assert.Equal("Admin.Customers.Customers.Fields.Email.Required", Error(new { NewCustomer__Email = "" }));
+        Assert.Equal("The e-mail is already registered.", Error(new { NewCustomer__Email = " " + email.ToUpperInvariant() }));
+        Assert.Equal("A valid e-mail is required.", Error(new { NewCustomer__Email = "bad", NewCustomer__FirstName = "Bo" }));
+        Assert.Equal("A valid e-mail is required.", Error(new { NewCustomer__Email = "" }));
 
         var setting = "ordersettings.anonymouscheckoutallowed";
         Arrange(async s => { var r = s.GetRequiredService<IRepository<Setting>>(); var row = r.Table.First(x => x.Name == setting); row.Value = "False"; await r.UpdateAsync(row); return 0; });
@@ -182,7 +182,7 @@ public class ListCustomerAccessTests(StoreHost host)
         Assert.Contains("<option value=\"2\" selected=\"selected\">EUR - Euro", _admin.Get($"{Po}Create?customerId={id}"));
         Assert.Contains("<option value=\"1\" selected=\"selected\">USD - US Dollar", _admin.Get($"{Po}Create?customerId={id}&storeId=2"));
         var unknown = _admin.PostJson(Po + "SetCurrency", new { customerId = id, currencyId = 99 });
-        Assert.Equal("Admin.Configuration.Currencies.NotAvailable", (string)unknown["errors"].Single());
+        Assert.Equal("The currency is not available.", (string)unknown["errors"].Single());
         Assert.Contains("Subtotal 18,00 €", Text((string)unknown["html"]["totals"]));
 
         var (languageId, rows) = Arrange(async s =>
@@ -202,7 +202,7 @@ public class ListCustomerAccessTests(StoreHost host)
             Assert.Contains("= 18,00 €", german);
             Assert.Contains($"<option selected=\"selected\" value=\"{languageId}\">Deutsch</option>", _admin.Get($"{Po}Create?customerId={id}"));
             var missing = _admin.PostJson(Po + "SetLanguage", new { customerId = id, languageId = 99 });
-            Assert.Equal("Admin.Configuration.Languages.NotAvailable", (string)missing["errors"].Single());
+            Assert.Equal("The language is not available.", (string)missing["errors"].Single());
             Assert.Contains("Classic Mug", Text((string)Ok("SetLanguage", id, new { languageId = 1 })["html"]["cart"]));
         }
         finally
