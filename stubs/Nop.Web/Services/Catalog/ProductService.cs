@@ -103,7 +103,7 @@ namespace Nop.Services.Catalog
 
         public Task<int> GetTotalStockQuantityAsync(Product product)
         {
-            return Task.FromResult(product.ManageInventoryMethod == ManageInventoryMethod.ManageStock ? product.StockQuantity : 0);
+            return Task.FromResult(product.StockQuantity);
         }
 
         public string FormatRentalDate(Product product, DateTime date)
