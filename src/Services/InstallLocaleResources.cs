@@ -129,9 +129,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         public static async Task UnInstallAsync(string prefix)
         {
             var localizationService = EngineContext.Current.Resolve<ILocalizationService>();
-            foreach (var key in _resources.Keys)
-                await localizationService.DeleteLocaleResourcesAsync(key);
-
+            await localizationService.DeleteLocaleResourcesAsync(_resources.Keys.ToList());
             await localizationService.DeleteLocaleResourcesAsync(prefix);
         }
 

@@ -17,6 +17,7 @@ namespace Nop.Services.Localization
         Task<string> GetResourceAsync(string resourceKey, int languageId, bool logIfNotFound = true);
         Task AddOrUpdateLocaleResourceAsync(IDictionary<string, string> resources, int? languageId = null);
         Task DeleteLocaleResourcesAsync(string resourceNamePrefix, int? languageId = null);
+        Task DeleteLocaleResourcesAsync(IList<string> resourceNames, int? languageId = null);
         Task<TPropType> GetLocalizedAsync<TEntity, TPropType>(TEntity entity, Expression<Func<TEntity, TPropType>> keySelector, int? languageId = null)
             where TEntity : BaseEntity;
         Task<string> GetLocalizedFriendlyNameAsync<TPlugin>(TPlugin plugin, int languageId, bool returnDefaultValue = true) where TPlugin : IPlugin;
@@ -91,11 +92,17 @@ namespace Nop.Services.Localization
             _resources.Clear();
         }
 
-        public async Task DeleteLocaleResourcesAsync(string resourceNamePrefix, int? languageId = null)
+        public Task DeleteLocaleResourcesAsync(string resourceNamePrefix, int? languageId = null) =>
+            DeleteLocaleResourcesAsync(name => name.StartsWith(resourceNamePrefix, StringComparison.OrdinalIgnoreCase), languageId);
+
+        public Task DeleteLocaleResourcesAsync(IList<string> resourceNames, int? languageId = null) =>
+            DeleteLocaleResourcesAsync(name => resourceNames.Contains(name, StringComparer.OrdinalIgnoreCase), languageId);
+
+        private async Task DeleteLocaleResourcesAsync(Func<string, bool> match, int? languageId)
         {
             var ids = LanguageIds(languageId);
             var resources = _resourceRepository.Table.Where(r => ids.Contains(r.LanguageId)).ToList()
-                .Where(r => r.ResourceName.StartsWith(resourceNamePrefix, StringComparison.OrdinalIgnoreCase)).ToList();
+                .Where(r => match(r.ResourceName)).ToList();
             foreach (var resource in resources)
                 await _resourceRepository.DeleteAsync(resource);
             _resources.Clear();
