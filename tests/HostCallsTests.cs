@@ -105,28 +105,49 @@ public class HostCallsTests(StoreHost host)
         Assert.Equal(installed ? 1L : 0L, Sql(db, "select count(*) from LocaleStringResource where ResourceName = $p0", Unregistered));
         Assert.Equal(installed, (long)Sql(db, "select count(*) from LocaleStringResource where ResourceName like 'MelveVo.%' or ResourceName like '%PhoneAndManualOrders%'") > 0);
         Assert.Equal(installed, Menu(admin.Get("/Admin")).Contains("MelveVo.PhoneAndManualOrders.Create"));
-        Assert.Equal(installed, admin.Get("/Admin/Plugin/List").Contains(">Configure<"));
+        var list = admin.Get("/Admin/Plugin/List");
+        Assert.Equal(installed, list.Contains(">Configure<"));
+        Assert.Equal(!installed, list.Contains(">Install</button>"));
     }
 
     [Fact]
-    public void Install_on_a_new_database_and_uninstall_from_the_plugin_list()
+    public void Install_on_a_new_database_uninstall_for_good_and_install_again()
     {
         var store = new StoreHost();
+        var restarted = new StoreHost();
         try
         {
             var admin = store.Browser(Browser.Admin);
             AssertInstalled(store, admin, true);
+            const string john = "john.smith@example.com";
+            var johnId = (long)Sql(store.DbPath, "select Id from Customer where Email = $p0", john);
+            Assert.True((bool)admin.PostJson("/Admin/PhoneOrder/AddProduct", new { customerId = johnId, productId = 1, quantity = 1, unitPrice = "7.25" })["success"]);
 
             admin.UseTokenFrom("/Admin/Plugin/List");
             Assert.Equal(HttpStatusCode.Redirect, admin.Post("/Admin/Plugin/Uninstall", new { systemName = SystemName }).StatusCode);
             AssertInstalled(store, admin, false);
+            Assert.DoesNotContain(Unregistered, admin.Get("/Admin/Common/Warnings"));
+            admin.Get("/Admin/PhoneOrder/Create", HttpStatusCode.NotFound);
 
+            // the uninstalled plug-in's handlers no longer run: John's shop checkout goes through
+            var customer = store.Browser(john);
+            customer.Get("/cart");
+            var placed = customer.Post("/ShoppingCart/Confirm", new { shippingOption = "Ground" });
+            Assert.Matches(@"/orderdetails/\d+$", placed.Headers.Location?.ToString() ?? placed.Content.ReadAsStringAsync().Result);
+
+            // a restart over the same database leaves it uninstalled; Install brings it back
+            SqliteConnection.ClearAllPools();
+            File.Copy(store.DbPath, restarted.DbPath);
+            admin = restarted.Browser(Browser.Admin);
+            AssertInstalled(restarted, admin, false);
+            admin.UseTokenFrom("/Admin/Plugin/List");
             Assert.Equal(HttpStatusCode.Redirect, admin.Post("/Admin/Plugin/Install", new { systemName = SystemName }).StatusCode);
-            AssertInstalled(store, admin, true);
+            AssertInstalled(restarted, admin, true);
         }
         finally
         {
             store.Dispose();
+            restarted.Dispose();
             Restore();
         }
     }

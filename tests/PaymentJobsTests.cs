@@ -282,8 +282,18 @@ public class PaymentJobsTests(StoreHost host)
         string CurrentCustomer(string referer) =>
             visitor.Send(HttpMethod.Get, "/PaymentCheckMoneyOrder/Customer", referer: referer).Content.ReadAsStringAsync().Result;
 
+        var payPage = visitor.Send(HttpMethod.Get, path);
+        Assert.Contains("/PaymentCheckMoneyOrder/Customer", payPage.Content.ReadAsStringAsync().Result);
+        // the Referer a browser sends with the pay page's own same-origin call, as the page's Referrer-Policy allows
+        var referer = (payPage.Headers.TryGetValues("Referrer-Policy", out var policy) ? policy.Last() : "") switch
+        {
+            "no-referrer" => null,
+            "origin" or "strict-origin" => "http://127.0.0.1:5000/",
+            _ => "http://127.0.0.1:5000" + path
+        };
+
         var own = CurrentCustomer(null);
-        Assert.Equal($"{{\"Id\":{customerId},\"Email\":\"{email}\"}}", CurrentCustomer("http://127.0.0.1:5000" + path));
+        Assert.Equal($"{{\"Id\":{customerId},\"Email\":\"{email}\"}}", CurrentCustomer(referer));
         Assert.Equal(own, CurrentCustomer(null));
         Assert.Equal(own, CurrentCustomer($"http://127.0.0.1:5000/phoneorder/pay/{Guid.NewGuid()}"));
         Assert.Equal(own, CurrentCustomer("http://elsewhere.example" + path));

@@ -139,7 +139,7 @@ public class PhoneOrderPaymentController : BasePublicController
 
         Response.Headers.CacheControl = "no-store, no-cache, must-revalidate, max-age=0";
         Response.Headers.Pragma = "no-cache";
-        Response.Headers["Referrer-Policy"] = "no-referrer";
+        Response.Headers["Referrer-Policy"] = "same-origin";
         Response.Headers["X-Content-Type-Options"] = "nosniff";
         Response.Headers.XFrameOptions = "DENY";
         Response.Headers.ContentSecurityPolicy = "frame-ancestors 'none'";

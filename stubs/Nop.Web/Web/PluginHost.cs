@@ -1,6 +1,9 @@
 // Stand-in for the host (nopCommerce): loads plug-ins from Plugins/*/plugin.json, registers their parts, installs, updates and uninstalls them. Not the real host.
 using System.Reflection;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ApplicationParts;
+using Microsoft.AspNetCore.Mvc.Controllers;
+using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Mvc.Razor.RuntimeCompilation;
 using Newtonsoft.Json.Linq;
 using Nop.Core.Configuration;
@@ -54,15 +57,27 @@ namespace Nop.Web.Infrastructure
                     FileName = file,
                     PluginType = pluginType
                 });
+                var hostServices = services.ToList();
                 foreach (var startup in Types<INopStartup>(assembly).Select(t => (INopStartup)Activator.CreateInstance(t)).OrderBy(s => s.Order))
                 {
                     startup.ConfigureServices(services, builder.Configuration);
                     Startups.Add(startup);
                 }
+                // the plug-in's own class in place of a host service, the host's own while the plug-in is not installed
+                foreach (var added in services.Except(hostServices).Where(d => d.ImplementationType?.Assembly == assembly).ToList())
+                    if (hostServices.LastOrDefault(d => d.ServiceType == added.ServiceType)?.ImplementationType is { } hostType)
+                        services[services.IndexOf(added)] = new ServiceDescriptor(added.ServiceType,
+                            sp => ActivatorUtilities.CreateInstance(sp, PluginRegistry.IsUninstalled(added.ImplementationType) ? hostType : added.ImplementationType), added.Lifetime);
                 RouteProviders.AddRange(Types<IRouteProvider>(assembly));
             }
 
             services.Configure<MvcRazorRuntimeCompilationOptions>(o => o.AdditionalReferencePaths.Add(typeof(PluginHost).Assembly.Location));
+            services.PostConfigure<MvcOptions>(o =>
+            {
+                for (var i = 0; i < o.Filters.Count; i++)
+                    if (o.Filters[i] is TypeFilterAttribute filter && PluginRegistry.Plugins.Any(p => p.PluginType.Assembly == filter.ImplementationType.Assembly))
+                        o.Filters[i] = new PluginFilter(filter);
+            });
             foreach (var assembly in assemblies)
             {
                 foreach (var type in Types<ISettings>(assembly))
@@ -77,6 +92,19 @@ namespace Nop.Web.Infrastructure
         {
             public override string Name => assembly.GetName().Name;
             public IEnumerable<TypeInfo> Types => assembly.DefinedTypes;
+        }
+
+        // a plug-in's global filter: runs while the plug-in is installed
+        private sealed class PluginFilter(TypeFilterAttribute filter) : IFilterFactory, IOrderedFilter
+        {
+            public bool IsReusable => false;
+            public int Order => filter.Order;
+            public IFilterMetadata CreateInstance(IServiceProvider services) =>
+                PluginRegistry.IsUninstalled(filter.ImplementationType) ? new NoFilter() : filter.CreateInstance(services);
+        }
+
+        private sealed class NoFilter : IFilterMetadata
+        {
         }
 
         private static Assembly LoadAssembly(string name, string file)
@@ -96,6 +124,14 @@ namespace Nop.Web.Infrastructure
 
         public static void Configure(WebApplication app)
         {
+            // an uninstalled plug-in's pages are not served
+            app.Use(async (context, next) =>
+            {
+                if (context.GetEndpoint()?.Metadata.GetMetadata<ControllerActionDescriptor>() is { } action && PluginRegistry.IsUninstalled(action.ControllerTypeInfo))
+                    context.Response.StatusCode = StatusCodes.Status404NotFound;
+                else
+                    await next();
+            });
             foreach (var startup in Startups.OrderBy(s => s.Order))
                 startup.Configure(app);
         }
@@ -134,12 +170,14 @@ namespace Nop.Web.Infrastructure
 
         public static async Task InstallPendingAsync(IServiceProvider services)
         {
-            var (_, _, installed) = await ReadAsync(services);
+            var (_, row, installed) = await ReadAsync(services);
             foreach (var descriptor in PluginRegistry.Plugins)
             {
                 if (!installed.TryGetValue(descriptor.SystemName, out var version))
                 {
-                    await InstallAsync(descriptor, services);
+                    // a new database gets every plug-in; one missing from the record later was uninstalled and stays so
+                    if (row == null)
+                        await InstallAsync(descriptor, services);
                     continue;
                 }
                 descriptor.Installed = true;

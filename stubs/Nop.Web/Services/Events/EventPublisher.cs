@@ -1,4 +1,6 @@
 // Stand-in for the host (nopCommerce): event consumers and the publisher that calls them. Not the real host.
+using Nop.Services.Plugins;
+
 namespace Nop.Services.Events
 {
     public interface IConsumer<T>
@@ -25,7 +27,7 @@ namespace Nop.Services.Events
         public async Task PublishAsync<TEvent>(TEvent @event)
         {
             var services = _httpContextAccessor.HttpContext?.RequestServices ?? _serviceProvider;
-            foreach (var consumer in services.GetServices<IConsumer<TEvent>>())
+            foreach (var consumer in services.GetServices<IConsumer<TEvent>>().Where(c => !PluginRegistry.IsUninstalled(c.GetType())))
                 await consumer.HandleEventAsync(@event);
         }
     }

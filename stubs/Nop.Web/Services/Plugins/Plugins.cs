@@ -53,5 +53,8 @@ namespace Nop.Services.Plugins
     public static class PluginRegistry
     {
         public static List<PluginDescriptor> Plugins { get; } = new();
+
+        // a part of a loaded plug-in that is not installed: the host calls none of it
+        public static bool IsUninstalled(Type type) => Plugins.Any(p => !p.Installed && p.PluginType.Assembly == type.Assembly);
     }
 }
