@@ -167,7 +167,9 @@ public class CreatePageEditingTests(StoreHost host)
         Assert.Equal(["New York", "California"], JArray.Parse(_admin.Get($"{Po}GetStates?countryId=1")).Select(s => (string)s["name"]));
 
         var invalid = Post("AddressSave", id, new { AddressType = "billing", Address__Id = 0, Address__FirstName = "", Address__LastName = "Lee", Address__Email = "ann@example.com" });
-        Assert.Contains("First name is required.", invalid["errors"].Select(e => (string)e));
+        var errors = invalid["errors"].Select(e => (string)e).ToList();
+        Assert.Contains("First name is required.", errors);
+        Assert.Contains("Street address is required.", errors);
 
         var billing = Text(Ok("AddressSave", id, BillingAddress), "addresses");
         Assert.Contains("Ann Lee, 5 Elm St Fresno, California 93701 United States", billing);

@@ -72,16 +72,23 @@ public class HostCallsTests(StoreHost host)
             if (Attr("name") is { } name && !form.ContainsKey(name))
                 form[name] = Attr("type") == "checkbox" ? (input.Value.Contains("checked=\"checked\"") ? "true" : "false") : Attr("value") ?? "";
         }
-        foreach (Match select in Regex.Matches(html, "<select[^>]* name=\"([^\"]+)\"(.*?)</select>", RegexOptions.Singleline))
-            if (Regex.Match(select.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"") is { Success: true } option)
-                form[select.Groups[1].Value] = option.Groups[1].Value;
+        // a list posts its selected option; one that lets a single choice, with none selected, its first
+        foreach (Match select in Regex.Matches(html, "<select([^>]*) name=\"([^\"]+)\"([^>]*)>(.*?)</select>", RegexOptions.Singleline))
+        {
+            var options = Regex.Matches(select.Groups[4].Value, "<option (selected=\"selected\" )?value=\"([^\"]*)\"");
+            var single = !(select.Groups[1].Value + select.Groups[3].Value).Contains("multiple");
+            if ((options.FirstOrDefault(o => o.Groups[1].Success) ?? (single ? options.FirstOrDefault() : null)) is { } option)
+                form[select.Groups[2].Value] = option.Groups[2].Value;
+        }
         return form;
     }
 
+    private static string ConfigureUrl(Browser admin) =>
+        new Uri(WebUtility.HtmlDecode(Regex.Match(admin.Get("/Admin/Plugin/List"), "href=\"([^\"]+)\">Configure<").Groups[1].Value)).PathAndQuery;
+
     private static void Configure(Browser admin, string name, string value)
     {
-        var list = admin.Get("/Admin/Plugin/List");
-        var url = new Uri(WebUtility.HtmlDecode(Regex.Match(list, "href=\"([^\"]+)\">Configure<").Groups[1].Value)).PathAndQuery;
+        var url = ConfigureUrl(admin);
         var form = FormOf(admin.Get(url));
         form[name] = value;
         Assert.Equal(HttpStatusCode.Redirect, admin.Post(url, form).StatusCode);
@@ -202,6 +209,19 @@ public class HostCallsTests(StoreHost host)
         }
         var reply = admin.PostJson("/Admin/PhoneOrder/PayByAdmin", new { customerId });
         Assert.DoesNotContain(deactivated, reply.ToString());
+        Assert.Equal("0", Setting(host.DbPath, "phoneandmanualorderssettings.defaultcountryid")); // the empty choice is posted back
+
+        // a form that fails to bind shows the page again with the errors and saves nothing
+        var url = ConfigureUrl(admin);
+        var lifetime = Setting(host.DbPath, "phoneandmanualorderssettings.paymentlinklifetimehours");
+        var form = FormOf(admin.Get(url));
+        form["PaymentLinkLifetimeHours"] = "abc";
+        form["AllowPayByAdmin"] = "false";
+        var invalid = admin.Post(url, form);
+        Assert.Equal(HttpStatusCode.OK, invalid.StatusCode);
+        Assert.Contains("The value 'abc' is not valid", WebUtility.HtmlDecode(invalid.Content.ReadAsStringAsync().Result));
+        Assert.Equal(lifetime, Setting(host.DbPath, "phoneandmanualorderssettings.paymentlinklifetimehours"));
+        Assert.Equal("True", Setting(host.DbPath, "phoneandmanualorderssettings.allowpaybyadmin"));
     }
 
     [Fact]
@@ -298,6 +318,7 @@ public class HostCallsTests(StoreHost host)
         var email = Email("shop");
         var customerId = NewCustomer(admin, email, withAddress: true);
         Assert.True((bool)admin.PostJson("/Admin/PhoneOrder/AddProduct", new { customerId, productId = 1, quantity = 2, unitPrice = "8" })["success"]);
+        Assert.True((bool)admin.PostJson("/Admin/PhoneOrder/AddProduct", new { customerId, productId = 2, quantity = 1, combinationId = 1, unitPrice = "25" })["success"]);
 
         var customer = host.Browser(email);
         customer.Get("/cart");
@@ -307,9 +328,10 @@ public class HostCallsTests(StoreHost host)
         Assert.Equal(30L, Sql(host.DbPath, "select StatusId from PhoneOrder where CustomerId = $p0", customerId));
         Assert.Equal((long)orderId, Sql(host.DbPath, "select OrderId from PhoneOrder where CustomerId = $p0", customerId));
         Assert.Equal(0L, Sql(host.DbPath, "select count(*) from PhoneOrderItemPrice where CustomerId = $p0", customerId));
-        var order = admin.Get($"/Admin/Order/Edit/{orderId}");
+        var order = WebUtility.HtmlDecode(admin.Get($"/Admin/Order/Edit/{orderId}"));
         Assert.Contains("Order placed by shop", order);
-        Assert.Contains("$8.00", order);
+        Assert.Contains("Classic Mug × 2: $10.00 → $8.00", order);
+        Assert.Contains("Custom T-Shirt × 1: $27.00 → $25.00", order); // the combination's catalogue price
     }
 
     [Fact]

@@ -77,6 +77,10 @@ public class ListCustomerAccessTests(StoreHost host)
             ((string)awaiting["Status"], (string)awaiting["PaymentMode"], (string)awaiting["PaymentMethod"], (string)awaiting["OrderTotal"], (string)awaiting["PaymentUrl"]));
         Assert.Empty(List(new { SearchEmail = linkEmail, SearchStatusId = 10, Start = 0, Length = 15, Draw = 1 }));
         Assert.Empty(List(new { SearchEmail = "nobody-" + linkEmail, Start = 0, Length = 15, Draw = 1 }));
+        var guestId = (int)CreateCustomer(new { NewCustomer__AsGuest = true, NewCustomer__FirstName = "Gus", NewCustomer__LastName = "Guestly" })["customerId"];
+        Ok("AddProduct", guestId, new { productId = 1, quantity = 1, combinationId = 0 });
+        var guest = List(new { SearchStatusId = 10, Start = 0, Length = 1000, Draw = 1 }).Single(r => (int)r["CustomerId"] == guestId);
+        Assert.Equal("Gus Guestly (Guest)", (string)guest["CustomerInfo"]);
 
         Assert.True((bool)_admin.PostJson(Po + "CancelPhoneOrder", new { id = (int)draft["Id"] })["success"]);
         Assert.True((bool)_admin.PostJson(Po + "CancelPhoneOrder", new { id = (int)awaiting["Id"] })["success"]);

@@ -288,10 +288,16 @@ public partial class PhoneOrderController : BaseAdminController
             QuickSearchResults = settings.QuickSearchResults,
             ShowProductPictures = settings.ShowProductPictures,
             showDebugInfo = settings.showDebugInfo,
-            SerialNumber = settings.SerialNumber,
-            LicenseStatus = await _testDataPlugin.GetLicenseStatusAsync()
+            SerialNumber = settings.SerialNumber
         };
 
+        return await ConfigureViewAsync(model);
+    }
+
+    private async Task<IActionResult> ConfigureViewAsync(PhoneOrderSettingsModel model)
+    {
+        model.LicenseStatus = await _testDataPlugin.GetLicenseStatusAsync();
+        model.AvailableCountries.Add(new SelectListItem(await _localizationService.GetResourceAsync("Admin.Address.SelectCountry"), "0"));
         foreach (var country in await _countryService.GetAllCountriesAsync(showHidden: true))
             model.AvailableCountries.Add(new SelectListItem(country.Name, country.Id.ToString()));
         foreach (var paymentMethod in await _paymentPluginManager.LoadAllPluginsAsync())
@@ -304,6 +310,9 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission(PhoneAndManualOrdersPermission.MANAGE_SETTINGS)]
     public async Task<IActionResult> Configure(PhoneOrderSettingsModel model)
     {
+        if (!ModelState.IsValid)
+            return await ConfigureViewAsync(model);
+
         var settings = await _settingService.LoadSettingAsync<PhoneAndManualOrdersSettings>();
         settings.Enabled = model.Enabled;
         settings.GoogleMapsApiKey = model.GoogleMapsApiKey;

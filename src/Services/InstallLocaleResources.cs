@@ -64,6 +64,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
             ["Plugins.MelveVo.PhoneAndManualOrders.Shipping.PickupPoint"] = "Pickup point: {0}",
             ["Plugins.MelveVo.PhoneAndManualOrders.Shipping.UnableMethod"] = "No shipping option could be calculated.",
             ["Plugins.MelveVo.PhoneAndManualOrders.Shipping.WrongCustomRate"] = "The shipping rate is not a valid amount.",
+            ["Plugins.Misc.PhoneAndManualOrders.Fields.Guest"] = "Guest",
             ["Plugins.Misc.PhoneAndManualOrders.Fields.NotAvailable"] = "{0} is the primary currency",
             ["Plugins.Misc.PhoneAndManualOrders.Fields.Rate"] = "1 {1} = {2} {0}",
             ["Plugins.Misc.PhoneAndManualOrders.List.All"] = "All",

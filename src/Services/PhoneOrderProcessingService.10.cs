@@ -224,7 +224,9 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 				continue;
 
 			var product = await _productService.GetProductByIdAsync(sci.ProductId);
-			lines.Add($"{product?.Name} × {sci.Quantity}: {await GetCurrentOrderAmountSummaryAsync(customer, storeId, product?.Price ?? 0)} → {await GetCurrentOrderAmountSummaryAsync(customer, storeId, unitPrice)}");
+			var (catalogUnitPrice, _, _) = await _shoppingCartService.GetUnitPriceAsync(product, customer, sci.ShoppingCartType, sci.Quantity,
+				sci.AttributesXml, sci.CustomerEnteredPrice, sci.RentalStartDateUtc, sci.RentalEndDateUtc, true);
+			lines.Add($"{product?.Name} × {sci.Quantity}: {await GetCurrentOrderAmountSummaryAsync(customer, storeId, catalogUnitPrice)} → {await GetCurrentOrderAmountSummaryAsync(customer, storeId, unitPrice)}");
 		}
 
 		return lines.Any() ? "Змінено ціни:" + Environment.NewLine + string.Join(Environment.NewLine, lines) : string.Empty;

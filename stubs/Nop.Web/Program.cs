@@ -21,7 +21,7 @@ if (typeof(Program).Assembly == System.Reflection.Assembly.GetEntryAssembly() &&
 }
 
 var builder = WebApplication.CreateBuilder(options);
-var mvc = builder.Services.AddControllersWithViews()
+var mvc = builder.Services.AddControllersWithViews(o => o.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true)
     .AddNewtonsoftJson(o => o.SerializerSettings.ContractResolver = new DefaultContractResolver())
     .AddRazorRuntimeCompilation();
 builder.Services.AddAntiforgery();
