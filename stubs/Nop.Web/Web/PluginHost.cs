@@ -75,7 +75,7 @@ namespace Nop.Web.Infrastructure
             services.PostConfigure<MvcOptions>(o =>
             {
                 for (var i = 0; i < o.Filters.Count; i++)
-                    if (o.Filters[i] is TypeFilterAttribute filter && PluginRegistry.Plugins.Any(p => p.PluginType.Assembly == filter.ImplementationType.Assembly))
+                    if (o.Filters[i] is TypeFilterAttribute filter && PluginRegistry.PluginOf(filter.ImplementationType) != null)
                         o.Filters[i] = new PluginFilter(filter);
             });
             foreach (var assembly in assemblies)

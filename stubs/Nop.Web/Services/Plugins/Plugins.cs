@@ -54,7 +54,10 @@ namespace Nop.Services.Plugins
     {
         public static List<PluginDescriptor> Plugins { get; } = new();
 
+        // the loaded plug-in a type belongs to, if any
+        public static PluginDescriptor PluginOf(Type type) => Plugins.FirstOrDefault(p => p.PluginType.Assembly == type.Assembly);
+
         // a part of a loaded plug-in that is not installed: the host calls none of it
-        public static bool IsUninstalled(Type type) => Plugins.Any(p => !p.Installed && p.PluginType.Assembly == type.Assembly);
+        public static bool IsUninstalled(Type type) => PluginOf(type) is { Installed: false };
     }
 }
