@@ -141,6 +141,9 @@ public class CreatePageEditingTests(StoreHost host)
         var id = NewCustomer();
         var itemId = FirstItemId(Ok("AddProduct", id, new { productId = 1, quantity = 1, combinationId = 0 }));
         Assert.Contains("Subtotal $30.00", Text(Ok("UpdateCartItem", id, new { itemId, quantity = 3, unitPrice = "" }), "totals"));
+        var selectable = SetSetting("taxsettings.allowcustomerstoselecttaxdisplaytype", "True");
+        try { Assert.Contains("Prices exclude tax", Text(Ok("Refresh", id), "totals")); } // no choice, no role default: the store's type
+        finally { SetSetting("taxsettings.allowcustomerstoselecttaxdisplaytype", selectable); }
         var priced = Ok("UpdateCartItem", id, new { itemId, quantity = 3, unitPrice = "7.25" });
         Assert.Contains("× $7.25 New unit price USD (catalog price $10.00) reset = $21.75", Text(priced, "cart"));
         Assert.Contains("Subtotal $21.75", Text(priced, "totals"));

@@ -153,7 +153,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                     }
                     //reset the price override
                     else
-                        await _phoneOrderService.SyncPriceOverrideAsync(shoppingCartItem);
+                        await _phoneOrderService.RemovePriceOverrideAsync(shoppingCartItem.Id);
                 }
 
                 return warnings;
