@@ -61,16 +61,16 @@ public partial class PhoneOrderController : BaseAdminController
         if (customerId <= 0)
             return (null, null);
 
-        var c = await _customerService.GetCustomerByIdAsync(customerId);
-        if (c == null || c.Deleted || !c.Active || c.IsSystemAccount)
+        var customer = await _customerService.GetCustomerByIdAsync(customerId);
+        if (customer == null || customer.Deleted || !customer.Active || customer.IsSystemAccount)
             return (null, await GetResourceStringAsync(PluginKeys.CustomerNotFoundByIdMessage));
 
-        if (await _customerService.IsAdminAsync(c, true)
+        if (await _customerService.IsAdminAsync(customer, true)
             && !await _customerService.IsAdminAsync(await _workContext.GetCurrentCustomerAsync(), true))
             return (null, string.Format(await GetResourceStringAsync(PluginKeys.CustomerNotAdminMessage),
-                string.IsNullOrEmpty(c.Email) ? c.Id.ToString() : c.Email));
+                string.IsNullOrEmpty(customer.Email) ? customer.Id.ToString() : customer.Email));
 
-        return (c, null);
+        return (customer, null);
     }
 
     private async Task MarkPaymentLinkSentAsync(PhoneOrder phoneOrder, bool paymentModeChanged)
