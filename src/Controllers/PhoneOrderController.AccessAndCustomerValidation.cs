@@ -36,7 +36,7 @@ public partial class PhoneOrderController : BaseAdminController
         if (!_pluginSettings.Enabled)
             return await GetResourceStringAsync(PluginKeys.AccessDeniedMessage);
 
-        if (!(await _workContext.GetCurrentVendorAsync() is null))
+        if (await _workContext.GetCurrentVendorAsync() is not null)
             return await GetResourceStringAsync(PluginKeys.VendorAdminForbiddenMessage);
 
         try
