@@ -50,7 +50,7 @@ public partial class PhoneOrderController : BaseAdminController
         return null;
     }
 
-    private async Task LogAiErrorIfNeededAsync(string message)
+    private async Task LogDebugInfoAsync(string message)
     {
         if (_showDebugInfo)
             await _zendatraLogger.LogMessageAsync(message);

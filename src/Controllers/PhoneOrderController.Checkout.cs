@@ -203,7 +203,7 @@ public partial class PhoneOrderController : BaseAdminController
 
                 var (options, pickupPoints, errors) = await _phoneOrderProcessingService.CalculateShippingAsync(customer, store.Id);
 
-                await LogAiErrorIfNeededAsync($"Customer {customerId}: Loaded {options.Count} shipping options and {pickupPoints.Count} pickup points. Errors: {string.Join("\r\n", errors)}");
+                await LogDebugInfoAsync($"Customer {customerId}: Loaded {options.Count} shipping options and {pickupPoints.Count} pickup points. Errors: {string.Join("\r\n", errors)}");
 
                 shippingMessages.AddRange(errors);
 

@@ -59,7 +59,7 @@ public partial class PhoneOrderController : BaseAdminController
 
             var result = await _phoneOrderProcessingService.PlaceOrderAsync(phoneOrder, customer, paymentRequest, false, markAsPaid, createdOnUtc);
 
-            await LogAiErrorIfNeededAsync($"Customer: {customerId}; Phone order: {phoneOrder.Id}; Created on: {createdOnUtc}; Success: {result.Success}; Errors: {String.Join("; ", result.Errors)}");
+            await LogDebugInfoAsync($"Customer: {customerId}; Phone order: {phoneOrder.Id}; Created on: {createdOnUtc}; Success: {result.Success}; Errors: {String.Join("; ", result.Errors)}");
 
             if (!result.Success)
                 return ErrorJson(result.Errors.ToArray());
@@ -99,7 +99,7 @@ public partial class PhoneOrderController : BaseAdminController
 
             var (queuedEmailId, toEmail) = await _workflowMessageService.SendPhoneOrderPaymentLinkAsync(phoneOrder, customer, paymentUrl);
 
-            await LogAiErrorIfNeededAsync($"Customer: {customerId}; Phone order: {phoneOrder.Id}; Queued Email Id: {queuedEmailId}; Email: {toEmail}");
+            await LogDebugInfoAsync($"Customer: {customerId}; Phone order: {phoneOrder.Id}; Queued Email Id: {queuedEmailId}; Email: {toEmail}");
 
             var message = queuedEmailId.HasValue ? String.Format(await GetLocalizedAsync("SendPaymentLink.Success"), toEmail) : await GetLocalizedAsync("SendPaymentLink.Success.BrowserUrl");
 
@@ -140,7 +140,7 @@ public partial class PhoneOrderController : BaseAdminController
 
             await MarkPaymentLinkSentAsync(phoneOrder, isNew);
 
-            await LogAiErrorIfNeededAsync($"Customer: {customerId}; Phone order: {phoneOrder.Id}");
+            await LogDebugInfoAsync($"Customer: {customerId}; Phone order: {phoneOrder.Id}");
 
             var store = await _phoneOrderProcessingService.GetStoreOfCurrentAddressAsync();
 

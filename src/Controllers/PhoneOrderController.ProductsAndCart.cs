@@ -158,7 +158,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
                 var addWarnings = await _phoneOrderProcessingService.AddProductAsync(customer, storeId, product, attributesXml,
                     enteredPrice, rentalStartDate, rentalEndDate, quantity, unitPricePrimary);
 
-                await LogAiErrorIfNeededAsync($"PhoneOrder.AddProduct: CustomerId={customerId}, ProductId={productId}, CombinationId={combinationId}, Quantity={quantity}, UnitPrice={unitPriceValue}, UnitPricePrimary={unitPricePrimary}, Warnings={string.Join(" | ", addWarnings)}");
+                await LogDebugInfoAsync($"PhoneOrder.AddProduct: CustomerId={customerId}, ProductId={productId}, CombinationId={combinationId}, Quantity={quantity}, UnitPrice={unitPriceValue}, UnitPricePrimary={unitPricePrimary}, Warnings={string.Join(" | ", addWarnings)}");
                 return (addWarnings, addWarnings.Any() ? new List<string>() : messages);
             }, false, false);
         }
