@@ -91,9 +91,9 @@ public partial class PhoneOrderController : BaseAdminController
             if (errors.Any())
                 return ErrorJson(errors.ToArray());
 
-            var (phoneOrder, isNew) = await SavePaymentModeAsync(customer, storeId, PhoneOrderPaymentMode.PaymentLink, adminComment, false, orderTotal);
+            var (phoneOrder, paymentModeChanged) = await SavePaymentModeAsync(customer, storeId, PhoneOrderPaymentMode.PaymentLink, adminComment, false, orderTotal);
 
-            await MarkPaymentLinkSentAsync(phoneOrder, isNew);
+            await MarkPaymentLinkSentAsync(phoneOrder, paymentModeChanged);
 
             var paymentUrl = await _phoneOrderModelFactory.GetPaymentUrlAsync(phoneOrder);
 
@@ -136,9 +136,9 @@ public partial class PhoneOrderController : BaseAdminController
             if (messages.Any())
                 return ErrorJson(messages.ToArray());
 
-            var (phoneOrder, isNew) = await SavePaymentModeAsync(customer, storeId, PhoneOrderPaymentMode.PayByAdmin, adminComment, false, orderTotal);
+            var (phoneOrder, paymentModeChanged) = await SavePaymentModeAsync(customer, storeId, PhoneOrderPaymentMode.PayByAdmin, adminComment, false, orderTotal);
 
-            await MarkPaymentLinkSentAsync(phoneOrder, isNew);
+            await MarkPaymentLinkSentAsync(phoneOrder, paymentModeChanged);
 
             await LogDebugInfoAsync($"Customer: {customerId}; Phone order: {phoneOrder.Id}");
 
