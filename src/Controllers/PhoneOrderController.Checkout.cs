@@ -182,9 +182,9 @@ public partial class PhoneOrderController : BaseAdminController
     [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
     public virtual async Task<IActionResult> CalculateShipping(int customerId)
     {
-        var result = await CheckAccessAsync();
-        if (!string.IsNullOrEmpty(result))
-            return ErrorJson(new[] { result });
+        var accessError = await CheckAccessAsync();
+        if (!string.IsNullOrEmpty(accessError))
+            return ErrorJson(new[] { accessError });
 
         var (customer, error) = await ValidateCustomerAsync(customerId);
         if (customer == null)

@@ -40,9 +40,9 @@ public partial class PhoneOrderController : BaseAdminController
         Func<Customer, int, Task<(IList<string>, IList<string>)>> change,
         bool withAddresses, bool withCheckoutAttributes = false)
     {
-        var checkPermission = await CheckAccessAsync();
-        if (!string.IsNullOrEmpty(checkPermission))
-            return ErrorJson(new[] { checkPermission });
+        var accessError = await CheckAccessAsync();
+        if (!string.IsNullOrEmpty(accessError))
+            return ErrorJson(new[] { accessError });
 
         var (customer, error) = await ValidateCustomerAsync(customerId);
         if (customer is null)
@@ -78,9 +78,9 @@ public partial class PhoneOrderController : BaseAdminController
     protected virtual async Task<IActionResult> Finish(int customerId, string operation,
         Func<Customer, int, Task<IActionResult>> finish)
     {
-        var checkPermission = await CheckAccessAsync();
-        if (!string.IsNullOrEmpty(checkPermission))
-            return ErrorJson(new[] { checkPermission });
+        var accessError = await CheckAccessAsync();
+        if (!string.IsNullOrEmpty(accessError))
+            return ErrorJson(new[] { accessError });
 
         var (customer, error) = await ValidateCustomerAsync(customerId);
         if (customer is null)

@@ -196,9 +196,9 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
         [CheckPermission("MelveVo.PhoneAndManualOrders.CreateOrders")]
         public async Task<IActionResult> Refresh(int customerId)
         {
-            var token = await CheckAccessAsync();
-            if (!string.IsNullOrEmpty(token))
-                return ErrorJson(token);
+            var accessError = await CheckAccessAsync();
+            if (!string.IsNullOrEmpty(accessError))
+                return ErrorJson(accessError);
 
             var (customer, error) = await ValidateCustomerAsync(customerId);
             if (customer == null)
