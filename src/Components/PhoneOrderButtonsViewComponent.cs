@@ -40,7 +40,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Components
                 return Content(string.Empty);
             }
 
-            var orderId = 0;
+            var customerId = 0;
             if (widgetZone.Equals(AdminWidgetZones.CustomerDetailsButtons))
             {
                 if (additionalData is not CustomerModel customerModel || customerModel.Id == 0)
@@ -48,14 +48,14 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Components
                     return Content(string.Empty);
                 }
 
-                orderId = customerModel.Id;
+                customerId = customerModel.Id;
             }
             else if (!widgetZone.Equals(AdminWidgetZones.OrderListButtons))
             {
                 return Content(string.Empty);
             }
 
-            return View(PluginDefaults.COMPONENT_BUTTONS, orderId);
+            return View(PluginDefaults.COMPONENT_BUTTONS, customerId);
         }
     }
 }
