@@ -42,7 +42,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Filters
             return Guid.TryParse(guidString, out var phoneOrderGuid) ? phoneOrderGuid : null;
         }
 
-        private static async Task<Nop.Core.Domain.Customers.Customer> GetPhoneOrderFromActionArgumentsAsync(ActionExecutingContext context)
+        private static async Task<Nop.Core.Domain.Customers.Customer> GetOnBehalfCustomerAsync(ActionExecutingContext context)
         {
             if (TryParsePhoneOrderGuid(context.HttpContext.Request) is not { } phoneOrderGuid)
                 return null;
@@ -119,7 +119,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Filters
 
         public async Task OnActionExecutionAsync(ActionExecutingContext context, ActionExecutionDelegate next)
         {
-            var phoneOrderCustomer = await GetPhoneOrderFromActionArgumentsAsync(context);
+            var phoneOrderCustomer = await GetOnBehalfCustomerAsync(context);
             if (phoneOrderCustomer == null)
             {
                 await next();
