@@ -35,7 +35,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
                 checkoutAttributes = viewCheckoutAttributes;
             }
 
-            var element = await _phoneOrderService.GetOpenPhoneOrderAsync(customer.Id, store.Id);
+            var phoneOrder = await _phoneOrderService.GetOpenPhoneOrderAsync(customer.Id, store.Id);
 
             //prepare hidden checkout attributes
             var hiddenAttributes = await _phoneOrderProcessingService.GetHiddenCheckoutAttributeIdsAsync(customer, store.Id);
@@ -45,7 +45,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Controllers
                 success = errors is null || !errors.Any(),
                 errors = errors ?? new List<string>(),
                 messages = messages ?? new List<string>(),
-                awaitingPayment = element?.Status == PhoneOrderStatus.AwaitingPayment,
+                awaitingPayment = phoneOrder?.Status == PhoneOrderStatus.AwaitingPayment,
                 hiddenCheckoutAttributeIds = hiddenAttributes,
                 html = new
                 {
