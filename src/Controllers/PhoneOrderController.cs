@@ -242,8 +242,8 @@ public partial class PhoneOrderController : BaseAdminController
         if (order == null)
             return ErrorJson("Order not found");
         PhoneOrder? phoneOrder = order;
-        var done = false;
-        var canceled = await _phoneOrderProcessingService.RunExclusiveAsync(phoneOrder.CustomerId, phoneOrder.StoreId, async () =>
+        var cancelled = false;
+        var ranExclusively = await _phoneOrderProcessingService.RunExclusiveAsync(phoneOrder.CustomerId, phoneOrder.StoreId, async () =>
         {
             // re-check under the per-customer lock, state could have changed concurrently
             phoneOrder = await _phoneOrderService.GetPhoneOrderByIdAsync(id);
@@ -254,10 +254,10 @@ public partial class PhoneOrderController : BaseAdminController
             await _phoneOrderService.UpdatePhoneOrderAsync(phoneOrder);
 
             await _phoneOrderService.RemovePriceOverridesByCustomerAsync(phoneOrder.CustomerId, phoneOrder.StoreId);
-            done = true;
+            cancelled = true;
         });
 
-        return canceled && done ? new JsonResult(new { success = true }) : ErrorJson(await GetLocalizedAsync("Service.CannotUpdateState"));
+        return ranExclusively && cancelled ? new JsonResult(new { success = true }) : ErrorJson(await GetLocalizedAsync("Service.CannotUpdateState"));
     }
 
     #endregion
