@@ -238,10 +238,9 @@ public partial class PhoneOrderController : BaseAdminController
             var localizedError = await GetLocalizedAsync("Customer.Vendor");
             return ErrorJson(localizedError);
         }
-        var order = await _phoneOrderService.GetPhoneOrderByIdAsync(id);
-        if (order == null)
+        var phoneOrder = await _phoneOrderService.GetPhoneOrderByIdAsync(id);
+        if (phoneOrder == null)
             return ErrorJson("Order not found");
-        PhoneOrder? phoneOrder = order;
         var cancelled = false;
         var ranExclusively = await _phoneOrderProcessingService.RunExclusiveAsync(phoneOrder.CustomerId, phoneOrder.StoreId, async () =>
         {
