@@ -70,21 +70,21 @@ public partial class PhoneOrderController : BaseAdminController
         return await _localizationService.GetResourceAsync(resourceName);
     }
 
-    protected virtual async Task<ValueTuple<decimal, IList<string>>> GetOrderTotalAsync(Customer customer, int storeId)
+    protected virtual async Task<(decimal, IList<string>)> GetOrderTotalAsync(Customer customer, int storeId)
     {
         var warnings = await _phoneOrderProcessingService.ValidateOrderAsync(customer, storeId, true);
         if (warnings.Any())
-            return new ValueTuple<decimal, IList<string>>(decimal.Zero, warnings);
+            return (decimal.Zero, warnings);
 
         var orderTotal = await _phoneOrderModelFactory.GetOrderTotalAsync(customer, storeId);
 
         if (orderTotal == null)
         {
-            var orderCalculation = new List<string> { await GetResourceStringAsync("PhoneOrder.Warning.UnknownCalculateTOrderTotalOrPaymentMethodOrShippingAddress") };
-            return new ValueTuple<decimal, IList<string>>(decimal.Zero, orderCalculation);
+            var errors = new List<string> { await GetResourceStringAsync("PhoneOrder.Warning.UnknownCalculateTOrderTotalOrPaymentMethodOrShippingAddress") };
+            return (decimal.Zero, errors);
         }
 
-        return new ValueTuple<decimal, IList<string>>(orderTotal.Value, warnings);
+        return (orderTotal.Value, warnings);
     }
 
     #endregion
