@@ -144,9 +144,9 @@ public partial class PhoneOrderController : BaseAdminController
         base.OnActionExecuting(context);
     }
 
-    private string GetLocalizedViewPath(string resourceName)
+    private string GetLocalizedViewPath(string viewName)
     {
-        return "~/Plugins/MelveVo.Plugin.Misc.PhoneAndManualOrders/Views/" + resourceName + ".cshtml";
+        return "~/Plugins/MelveVo.Plugin.Misc.PhoneAndManualOrders/Views/" + viewName + ".cshtml";
     }
 
     private async Task DebugInfoMessageAsync(string message)
