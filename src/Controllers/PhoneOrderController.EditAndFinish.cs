@@ -110,7 +110,7 @@ public partial class PhoneOrderController : BaseAdminController
 
     protected virtual async Task<Customer> GetCustomerByIdAsync(int customerId)
     {
-        return (await ValidateCustomerAsync(customerId)).Item1;
+        return (await ValidateCustomerAsync(customerId)).Customer;
     }
 
     #endregion
