@@ -311,11 +311,9 @@ public partial class PhoneOrderController : BaseAdminController
         {
             var (success, error) = await _phoneOrderProcessingService.ApplyGiftCardAsync(customer, storeId, giftCardCouponCode);
 
-            (List<string> errors, List<string> successes) = success
+            return success
                 ? (new List<string> { }, new List<string> { error })
                 : (new List<string> { error }, new List<string> { });
-
-            return (errors, successes);
         }, false, false);
     }
 
