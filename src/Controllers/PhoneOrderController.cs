@@ -190,7 +190,7 @@ public partial class PhoneOrderController : BaseAdminController
         if (customer == null)
             return (null, null);
 
-        if (!await MelveVo.Plugin.Misc.PhoneAndManualOrders.Services.CustomerAttributeExtensions.GetCustomerCanBeAssignedToOrderAsync(_genericAttributeService, customer))
+        if (!await CustomerAttributeExtensions.GetCustomerCanBeAssignedToOrderAsync(_genericAttributeService, customer))
             return (null, await GetLocalizedAsync("Customer.Vendor"));
 
         return (customer, null);
