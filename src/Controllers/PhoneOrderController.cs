@@ -177,13 +177,13 @@ public partial class PhoneOrderController : BaseAdminController
         return true;
     }
 
-    /// <summary>Returns an error message (localized) when the plugin settings are not configured, otherwise null.</summary>
+    /// <summary>Returns an error message (localized) when the plugin is not enabled, otherwise null.</summary>
     private async Task<string?> GetSettingsErrorAsync()
     {
         return _pluginSettings.Enabled ? null : await GetLocalizedAsync("Fields.Missing");
     }
 
-    /// <summary>Resolves the customer for the current session and validates that they are not a vendor-bound account.</summary>
+    /// <summary>Resolves the customer by id and validates that they are not a vendor-bound account.</summary>
     private async Task<(Customer? Customer, string? Error)> GetCustomerOrErrorAsync(int customerId)
     {
         var customer = await _customerService.GetCustomerByIdAsync(customerId);
