@@ -51,13 +51,13 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
         if (!checkoutAttributes.Any())
             return model;
 
-        var attributesParser = await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.CheckoutAttributes, storeId);
+        var checkoutAttributesXml = await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.CheckoutAttributes, storeId);
         var selectedCurrency = await _phoneOrderProcessingService.GetOrderCurrencyAsync(customer, storeId);
         var selectedValues = new HashSet<int>();
 
-        if (!string.IsNullOrEmpty(attributesParser))
+        if (!string.IsNullOrEmpty(checkoutAttributesXml))
         {
-            await foreach (var (_, attributeValues) in _checkoutAttributeParser.ParseCheckoutAttributeValues(attributesParser))
+            await foreach (var (_, attributeValues) in _checkoutAttributeParser.ParseCheckoutAttributeValues(checkoutAttributesXml))
             {
                 await foreach (var attributeValue in attributeValues)
                     selectedValues.Add(attributeValue.Id);
@@ -74,7 +74,7 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
                 IsRequired = attribute.IsRequired,
                 AttributeControlType = attribute.AttributeControlType,
                 DefaultValue = await _localizationService.GetLocalizedAsync(attribute, a => a.DefaultValue),
-                IsHidden = await _checkoutAttributeParser.IsConditionMetAsync(attribute, attributesParser) == false
+                IsHidden = await _checkoutAttributeParser.IsConditionMetAsync(attribute, checkoutAttributesXml) == false
             };
 
             if (attribute.ShouldHaveValues())
@@ -114,7 +114,7 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
                 case AttributeControlType.Checkboxes:
                 case AttributeControlType.ColorSquares:
                 case AttributeControlType.ImageSquares:
-                    if (!string.IsNullOrEmpty(attributesParser))
+                    if (!string.IsNullOrEmpty(checkoutAttributesXml))
                     {
                         foreach (var attributeValue in attributeModel.Values)
                             attributeValue.IsPreSelected = selectedValues.Contains(attributeValue.Id);
@@ -129,9 +129,9 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
                     break;
                 case AttributeControlType.TextBox:
                 case AttributeControlType.MultilineTextbox:
-                    if (!string.IsNullOrEmpty(attributesParser))
+                    if (!string.IsNullOrEmpty(checkoutAttributesXml))
                     {
-                        var enteredText = _checkoutAttributeParser.ParseValues(attributesParser, attribute.Id);
+                        var enteredText = _checkoutAttributeParser.ParseValues(checkoutAttributesXml, attribute.Id);
                         if (enteredText.Any())
                             attributeModel.DefaultValue = enteredText[0];
                     }
@@ -139,7 +139,7 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
                     break;
                 case AttributeControlType.Datepicker:
                     {
-                        var selectedDateStr = _checkoutAttributeParser.ParseValues(attributesParser, attribute.Id);
+                        var selectedDateStr = _checkoutAttributeParser.ParseValues(checkoutAttributesXml, attribute.Id);
                         if (selectedDateStr.Any() &&
                             DateTime.TryParseExact(selectedDateStr[0], "D", CultureInfo.CurrentCulture,
                                 DateTimeStyles.None, out DateTime selectedDate))
