@@ -141,15 +141,15 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 
             return model;
         }
-        public virtual async Task<IList<StoreLinkModel>> PrepareApplicationUrlsAsync(Store currentStore)
+        public virtual async Task<IList<StoreLinkModel>> PrepareStoreLinksAsync(Store currentStore)
         {
-            var applicationUrls = new List<StoreLinkModel>();
+            var storeLinks = new List<StoreLinkModel>();
 
             var stores = await _storeService.GetAllStoresAsync();
             if (stores.Count > 1)
                 foreach (var store in stores)
                 {
-                    applicationUrls.Add(new StoreLinkModel
+                    storeLinks.Add(new StoreLinkModel
                     {
                         Id = store.Id,
                         Name = await _localizationService.GetLocalizedAsync(store, x => x.Name),
@@ -157,7 +157,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                     });
                 }
 
-            return applicationUrls;
+            return storeLinks;
         }
 
 

@@ -253,7 +253,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                 model.Warnings.Add(await GetResourceAsync("PhoneOrders.Fields.Warning"));
 
             model.StoreId = store.Id;
-            model.AvailableStores = await PrepareApplicationUrlsAsync(store);
+            model.AvailableStores = await PrepareStoreLinksAsync(store);
 
             model.StoreInUrl = model.AvailableStores.Any();
 
