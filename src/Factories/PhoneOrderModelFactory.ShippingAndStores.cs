@@ -63,7 +63,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             var selectedPickupPoint = await _genericAttributeService
                 .GetAttributeAsync<PickupPoint>(customer, NopCustomerDefaults.SelectedPickupPointAttribute, storeId);
 
-            var hadPreSelectedPickupPoint = false;
+            var selectedOptionOffered = false;
 
             var pickupPoints = await _phoneOrderProcessingService.GetOfferedPickupPointsAsync(customer, storeId);
 
@@ -73,7 +73,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                 var addr = string.Join(((char)0xA).ToString(), new[] { pickupPoint.Address, pickupPoint.City, pickupPoint.ZipPostalCode }.Where(s => !string.IsNullOrWhiteSpace(s)));
 
                 var isCurrent = selectedShippingOption?.IsPickupInStore == true && selectedPickupPoint is not null && selectedPickupPoint.Id == pickupPoint.Id && selectedPickupPoint.ProviderSystemName == pickupPoint.ProviderSystemName;
-                hadPreSelectedPickupPoint |= isCurrent;
+                selectedOptionOffered |= isCurrent;
 
                 var shippingOptionModel = new ShippingOptionModel
                 {
@@ -99,7 +99,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                     && string.Equals(selectedShippingOption.ShippingRateComputationMethodSystemName ?? string.Empty,
                         shippingOption.ShippingRateComputationMethodSystemName ?? string.Empty, StringComparison.InvariantCultureIgnoreCase);
 
-                hadPreSelectedPickupPoint |= isCurrent;
+                selectedOptionOffered |= isCurrent;
 
                 bool hasRateBeenOverridden = isCurrent && selectedShippingOption.Rate != shippingOption.Rate;
 
@@ -123,7 +123,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             model.Calculated = model.Options.Any();
 
             //custom option
-            if (selectedShippingOption is not null && !hadPreSelectedPickupPoint)
+            if (selectedShippingOption is not null && !selectedOptionOffered)
             {
                 var (rate, _) = await _orderTotalCalculationService
                     .AdjustShippingRateAsync(selectedShippingOption.Rate, cart, selectedShippingOption.IsPickupInStore);
