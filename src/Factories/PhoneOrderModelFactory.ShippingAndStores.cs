@@ -70,7 +70,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             foreach (var pickupPoint in pickupPoints)
             {
                 var (rate, _) = await _orderTotalCalculationService.AdjustShippingRateAsync(pickupPoint.PickupFee, cart, true);
-                var addr = string.Join(((char)0xA).ToString(), new[] { pickupPoint.Address, pickupPoint.City, pickupPoint.ZipPostalCode }.Where(s => !string.IsNullOrWhiteSpace(s)));
+                var address = string.Join("\n", new[] { pickupPoint.Address, pickupPoint.City, pickupPoint.ZipPostalCode }.Where(s => !string.IsNullOrWhiteSpace(s)));
 
                 var isCurrent = selectedShippingOption?.IsPickupInStore == true && selectedPickupPoint is not null && selectedPickupPoint.Id == pickupPoint.Id && selectedPickupPoint.ProviderSystemName == pickupPoint.ProviderSystemName;
                 selectedOptionOffered |= isCurrent;
@@ -79,7 +79,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                 {
                     Name = string.Format(await GetResourceAsync("Plugins.MelveVo.PhoneAndManualOrders.Shipping.PickupPoint"), pickupPoint.Name),
                     SystemName = pickupPoint.ProviderSystemName,
-                    Description = WebUtility.HtmlEncode(addr),
+                    Description = WebUtility.HtmlEncode(address),
                     IsPickupPoint = true,
                     PickupPointId = pickupPoint.Id,
                     RateValue = await ConvertPriceToCurrencyAsync(rate, currency),
