@@ -15,7 +15,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 {
     public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
     {
-        private async Task<IList<CartItemModel>> PreparePhoneCartItemModel(IList<ShoppingCartItem> cart, Customer customer,
+        private async Task<IList<CartItemModel>> PrepareCartItemModelsAsync(IList<ShoppingCartItem> cart, Customer customer,
             int pictureSize, Currency currency, IDictionary<int, IList<string>>? itemWarnings = null)
         {
             var model = new List<CartItemModel>();

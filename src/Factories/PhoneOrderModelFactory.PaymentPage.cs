@@ -56,7 +56,7 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
             StoreName = await _localizationService.GetLocalizedAsync(store, store => store.Name),
             OpenedByAdmin = openedByAdmin,
             CustomerFullName = await _customerService.GetCustomerFullNameAsync(customer),
-            Items = await PreparePhoneCartItemModel(cart, customer, 80, currency),
+            Items = await PrepareCartItemModelsAsync(cart, customer, 80, currency),
             Totals = await PrepareTotalsModelAsync(cart, customer, phoneOrder.StoreId, currency),
             TermsOfServiceEnabled = _orderSettings.TermsOfServiceOnOrderConfirmPage && !openedByAdmin
         };

@@ -374,7 +374,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                     CustomerId = customer.Id,
                     Cart = new CartModel
                     {
-                        Items = await PreparePhoneCartItemModel(cart, customer, 60, currency, itemWarnings),
+                        Items = await PrepareCartItemModelsAsync(cart, customer, 60, currency, itemWarnings),
                         Warnings = cartWarnings,
                         AllowPriceOverride = _phoneOrderSettings.AllowPriceOverride,
                         ShowProductPictures = _phoneOrderSettings.ShowProductPictures,
