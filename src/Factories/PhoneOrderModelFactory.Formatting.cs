@@ -41,11 +41,11 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                 values.Add(Encode(address.Address2));
 
             var stateProvince = address.StateProvinceId.HasValue ? await _stateProvinceService.GetStateProvinceByIdAsync(address.StateProvinceId.Value) : null;
-            var csvd = string.Join(", ", new[] { address.City, address.County, stateProvince?.Name }.Where(s => !string.IsNullOrWhiteSpace(s)));
-            csvd = $"{csvd} {address.ZipPostalCode}".Trim();
+            var cityLine = string.Join(", ", new[] { address.City, address.County, stateProvince?.Name }.Where(s => !string.IsNullOrWhiteSpace(s)));
+            cityLine = $"{cityLine} {address.ZipPostalCode}".Trim();
 
-            if (!string.IsNullOrEmpty(csvd))
-                values.Add(Encode(csvd));
+            if (!string.IsNullOrEmpty(cityLine))
+                values.Add(Encode(cityLine));
 
             var country = address.CountryId.HasValue ? await _countryService.GetCountryByIdAsync(address.CountryId.Value) : null;
             if (country is not null)
