@@ -136,13 +136,13 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 
             foreach (var curr in availableCurrencies)
             {
-                var currCode = await _localizationService.GetLocalizedAsync(curr, c => c.Name);
+                var currencyName = await _localizationService.GetLocalizedAsync(curr, c => c.Name);
                 model.AvailableCurrencies.Add(new CurrencyOptionModel
                 {
                     Id = curr.Id,
                     Code = curr.CurrencyCode,
-                    Text = String.Equals(currCode, curr.CurrencyCode, StringComparison.InvariantCultureIgnoreCase) ? currCode :
-                        $"{curr.CurrencyCode} - {currCode}",
+                    Text = String.Equals(currencyName, curr.CurrencyCode, StringComparison.InvariantCultureIgnoreCase) ? currencyName :
+                        $"{curr.CurrencyCode} - {currencyName}",
                     Hint = curr.Id == primaryCurrency.Id
                         ? string.Format(
                             await GetResourceAsync("Plugins.Misc.PhoneAndManualOrders.Fields.NotAvailable"),
