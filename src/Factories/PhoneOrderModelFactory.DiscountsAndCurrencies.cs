@@ -85,11 +85,10 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                 {
                     discounts.RewardPointsEnabled = true;
                     discounts.RewardPointsBalance = rewardPointsBalance;
-                    var amount =
+                    discounts.RewardPointsAmount =
                         await FormatPriceAsync(
                             await _orderTotalCalculationService.ConvertRewardPointsToAmountAsync(rewardPointsBalance),
                             currency);
-                    discounts.RewardPointsAmount = amount;
                     discounts.UseRewardPoints = await _genericAttributeService.GetAttributeAsync
                         <bool>(customer, NopCustomerDefaults.UseRewardPointsDuringCheckoutAttribute, storeId);
                 }
