@@ -36,9 +36,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             if (currency == null || currency.Id == primaryStoreCurrency?.Id)
                 return price;
 
-            var priceCalculationService = _priceCalculationService;
             var convertedPrice = await _currencyService.ConvertFromPrimaryStoreCurrencyAsync(price, currency);
-            return await priceCalculationService.RoundPriceAsync(convertedPrice, currency);
+            return await _priceCalculationService.RoundPriceAsync(convertedPrice, currency);
         }
 
         private Task<Currency> GetWorkingCurrencyAsync() => _workContext.GetWorkingCurrencyAsync();
