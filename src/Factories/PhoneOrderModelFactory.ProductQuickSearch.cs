@@ -44,8 +44,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 	        	pac = await _productAttributeService.GetProductAttributeCombinationBySkuAsync(term);
 	        	if (pac != null)
 	        	{       
-		            var pr = await _productService.GetProductByIdAsync(pac.ProductId);
-		            if (pr != null && !pr.Deleted && pr.Published) products.Add(pr);
+		            var product = await _productService.GetProductByIdAsync(pac.ProductId);
+		            if (product != null && !product.Deleted && product.Published) products.Add(product);
 	        		else pac = null;
 	        	}
 
@@ -61,18 +61,18 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 	        foreach (var p in products.Where(p => p.ProductType == ProductType.SimpleProduct).DistinctBy(p => p.Id).Take(pageSize))
 	        {
 	            if (!await _storeMappingService.AuthorizeAsync(p, storeId)) continue;
-	            var pl = await PrepareProductLookupModelAsync(p, customer, currency);
+	            var productModel = await PrepareProductLookupModelAsync(p, customer, currency);
 	           	if (pac != null && pac.ProductId == p.Id && !p.IsGiftCard && !p.IsRental && !p.CustomerEntersPrice)
 	           	{
-		            pl.CombinationId = pac.Id;
-		            pl.Sku = pac.Sku;
-		            pl.RequiresConfiguration = false;
+		            productModel.CombinationId = pac.Id;
+		            productModel.Sku = pac.Sku;
+		            productModel.RequiresConfiguration = false;
 
 		            (string stockMessage, bool inStock) = await PrepareProductStockInfoAsync(p, pac.AttributesXml);
-		            pl.StockMessage = stockMessage;
-		            pl.InStock = inStock;
+		            productModel.StockMessage = stockMessage;
+		            productModel.InStock = inStock;
 	           	}
-	            result.Add(pl);
+	            result.Add(productModel);
 	        }
 
 	        return result;
