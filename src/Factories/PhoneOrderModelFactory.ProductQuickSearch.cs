@@ -38,15 +38,15 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
         	var products = new List<Product>();
 
         	//Try finding product with the given SKU (search via product attribute combinations).
-        	ProductAttributeCombination pac = null;
+        	ProductAttributeCombination combination = null;
             if (!term.Contains(' '))
             {
-	        	pac = await _productAttributeService.GetProductAttributeCombinationBySkuAsync(term);
-	        	if (pac != null)
+	        	combination = await _productAttributeService.GetProductAttributeCombinationBySkuAsync(term);
+	        	if (combination != null)
 	        	{       
-		            var product = await _productService.GetProductByIdAsync(pac.ProductId);
+		            var product = await _productService.GetProductByIdAsync(combination.ProductId);
 		            if (product != null && !product.Deleted && product.Published) products.Add(product);
-	        		else pac = null;
+	        		else combination = null;
 	        	}
 
 	            //additional search by barcode
@@ -62,13 +62,13 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 	        {
 	            if (!await _storeMappingService.AuthorizeAsync(p, storeId)) continue;
 	            var productModel = await PrepareProductLookupModelAsync(p, customer, currency);
-	           	if (pac != null && pac.ProductId == p.Id && !p.IsGiftCard && !p.IsRental && !p.CustomerEntersPrice)
+	           	if (combination != null && combination.ProductId == p.Id && !p.IsGiftCard && !p.IsRental && !p.CustomerEntersPrice)
 	           	{
-		            productModel.CombinationId = pac.Id;
-		            productModel.Sku = pac.Sku;
+		            productModel.CombinationId = combination.Id;
+		            productModel.Sku = combination.Sku;
 		            productModel.RequiresConfiguration = false;
 
-		            (string stockMessage, bool inStock) = await PrepareProductStockInfoAsync(p, pac.AttributesXml);
+		            (string stockMessage, bool inStock) = await PrepareProductStockInfoAsync(p, combination.AttributesXml);
 		            productModel.StockMessage = stockMessage;
 		            productModel.InStock = inStock;
 	           	}
