@@ -150,14 +150,14 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
             var currency = await _phoneOrderProcessingService.GetOrderCurrencyAsync(customer, storeId);
             if (currency is not null && currency.Id != (await GetWorkingCurrencyAsync())?.Id)
             {
-                foreach (var attribute in productModel.ProductAttributes.SelectMany(attribute => attribute.Values))
+                foreach (var attributeValue in productModel.ProductAttributes.SelectMany(attribute => attribute.Values))
                 {
-                    if (string.IsNullOrEmpty(attribute.PriceAdjustment) || attribute.PriceAdjustment.EndsWith('%'))
+                    if (string.IsNullOrEmpty(attributeValue.PriceAdjustment) || attributeValue.PriceAdjustment.EndsWith('%'))
                         continue;
 
-                    attribute.PriceAdjustment = attribute.PriceAdjustmentValue > decimal.Zero
-                        ? $"+{await FormatPriceAsync(attribute.PriceAdjustmentValue, currency)}"
-                        : $"-{await FormatPriceAsync(-attribute.PriceAdjustmentValue, currency)}";
+                    attributeValue.PriceAdjustment = attributeValue.PriceAdjustmentValue > decimal.Zero
+                        ? $"+{await FormatPriceAsync(attributeValue.PriceAdjustmentValue, currency)}"
+                        : $"-{await FormatPriceAsync(-attributeValue.PriceAdjustmentValue, currency)}";
                 }
             }
 
