@@ -251,12 +251,10 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
         }
 
         //prepare grid model
-        var model = await new PhoneOrderListModel().PrepareToGridAsync(searchModel, phoneOrders, () =>
+        return await new PhoneOrderListModel().PrepareToGridAsync(searchModel, phoneOrders, () =>
         {
             return phoneOrders.SelectAwait(async phoneOrder => await PreparePhoneOrderModelAsync(phoneOrder));
         });
-
-        return model;
     }
 
     /// <summary>
