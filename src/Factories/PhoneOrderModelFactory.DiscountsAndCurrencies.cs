@@ -98,13 +98,13 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
         }
 
         /// <summary>
-        /// Prepare currency options
+        /// Prepare language and currency options
         /// </summary>
         /// <param name="model">Create order model</param>
         /// <param name="customer">Customer</param>
         /// <param name="storeId">Store identifier</param>
         /// <returns>A task that represents the asynchronous operation</returns>
-        public virtual async Task PrepareCurrencyOptionsAsync(CreateOrderModel model, Customer customer, int storeId)
+        public virtual async Task PrepareLanguageAndCurrencyOptionsAsync(CreateOrderModel model, Customer customer, int storeId)
         {
             var orderLanguageId = await _phoneOrderProcessingService.GetOrderLanguageIdAsync(customer, storeId);
 

@@ -272,8 +272,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             //prepare customer info model
             model.Customer = await PrepareCustomerInfoModelAsync(customer);
 
-            //prepare model for the current active tab
-            await PrepareCurrencyOptionsAsync(model, customer, store.Id);
+            //prepare language and currency options
+            await PrepareLanguageAndCurrencyOptionsAsync(model, customer, store.Id);
 
             //prepare default order date
             if (model.AllowChangeOrderDate)
