@@ -75,9 +75,9 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                     cartItemModel.CatalogUnitPrice = await FormatPriceAsync(catalogUnitPrice, currency);
                 }
 
-                if (itemWarnings != null && itemWarnings.TryGetValue(sci.Id, out var value))
+                if (itemWarnings != null && itemWarnings.TryGetValue(sci.Id, out var warnings))
                 {
-                    cartItemModel.Warnings = value;
+                    cartItemModel.Warnings = warnings;
                 }
 
                 model.Add(cartItemModel);
