@@ -253,7 +253,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                 model.Warnings.Add(await GetResourceAsync("PhoneOrders.Fields.Warning"));
 
             model.StoreId = store.Id;
-            model.AvailableStores = await PrepareApplicationUrlsAsync(store);
+            model.AvailableStores = await PrepareStoreLinksAsync(store);
 
             model.StoreInUrl = model.AvailableStores.Any();
 
@@ -272,8 +272,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             //prepare customer info model
             model.Customer = await PrepareCustomerInfoModelAsync(customer);
 
-            //prepare model for the current active tab
-            await PrepareCurrencyOptionsAsync(model, customer, store.Id);
+            //prepare language and currency options
+            await PrepareLanguageAndCurrencyOptionsAsync(model, customer, store.Id);
 
             //prepare default order date
             if (model.AllowChangeOrderDate)
@@ -374,7 +374,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                     CustomerId = customer.Id,
                     Cart = new CartModel
                     {
-                        Items = await PreparePhoneCartItemModel(cart, customer, 60, currency, itemWarnings),
+                        Items = await PrepareCartItemModelsAsync(cart, customer, 60, currency, itemWarnings),
                         Warnings = cartWarnings,
                         AllowPriceOverride = _phoneOrderSettings.AllowPriceOverride,
                         ShowProductPictures = _phoneOrderSettings.ShowProductPictures,

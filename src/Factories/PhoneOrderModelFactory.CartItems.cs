@@ -15,7 +15,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 {
     public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
     {
-        private async Task<IList<CartItemModel>> PreparePhoneCartItemModel(IList<ShoppingCartItem> cart, Customer customer,
+        private async Task<IList<CartItemModel>> PrepareCartItemModelsAsync(IList<ShoppingCartItem> cart, Customer customer,
             int pictureSize, Currency currency, IDictionary<int, IList<string>>? itemWarnings = null)
         {
             var model = new List<CartItemModel>();
@@ -75,9 +75,9 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                     cartItemModel.CatalogUnitPrice = await FormatPriceAsync(catalogUnitPrice, currency);
                 }
 
-                if (itemWarnings != null && itemWarnings.TryGetValue(sci.Id, out var value))
+                if (itemWarnings != null && itemWarnings.TryGetValue(sci.Id, out var warnings))
                 {
-                    cartItemModel.Warnings = value;
+                    cartItemModel.Warnings = warnings;
                 }
 
                 model.Add(cartItemModel);

@@ -38,15 +38,15 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
         	var products = new List<Product>();
 
         	//Try finding product with the given SKU (search via product attribute combinations).
-        	ProductAttributeCombination pac = null;
+        	ProductAttributeCombination combination = null;
             if (!term.Contains(' '))
             {
-	        	pac = await _productAttributeService.GetProductAttributeCombinationBySkuAsync(term);
-	        	if (pac != null)
+	        	combination = await _productAttributeService.GetProductAttributeCombinationBySkuAsync(term);
+	        	if (combination != null)
 	        	{       
-		            var pr = await _productService.GetProductByIdAsync(pac.ProductId);
-		            if (pr != null && !pr.Deleted && pr.Published) products.Add(pr);
-	        		else pac = null;
+		            var product = await _productService.GetProductByIdAsync(combination.ProductId);
+		            if (product != null && !product.Deleted && product.Published) products.Add(product);
+	        		else combination = null;
 	        	}
 
 	            //additional search by barcode
@@ -61,18 +61,18 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 	        foreach (var p in products.Where(p => p.ProductType == ProductType.SimpleProduct).DistinctBy(p => p.Id).Take(pageSize))
 	        {
 	            if (!await _storeMappingService.AuthorizeAsync(p, storeId)) continue;
-	            var pl = await PrepareProductLookupModelAsync(p, customer, currency);
-	           	if (pac != null && pac.ProductId == p.Id && !p.IsGiftCard && !p.IsRental && !p.CustomerEntersPrice)
+	            var productModel = await PrepareProductLookupModelAsync(p, customer, currency);
+	           	if (combination != null && combination.ProductId == p.Id && !p.IsGiftCard && !p.IsRental && !p.CustomerEntersPrice)
 	           	{
-		            pl.CombinationId = pac.Id;
-		            pl.Sku = pac.Sku;
-		            pl.RequiresConfiguration = false;
+		            productModel.CombinationId = combination.Id;
+		            productModel.Sku = combination.Sku;
+		            productModel.RequiresConfiguration = false;
 
-		            (string stockMessage, bool inStock) = await PrepareProductStockInfoAsync(p, pac.AttributesXml);
-		            pl.StockMessage = stockMessage;
-		            pl.InStock = inStock;
+		            (string stockMessage, bool inStock) = await PrepareProductStockInfoAsync(p, combination.AttributesXml);
+		            productModel.StockMessage = stockMessage;
+		            productModel.InStock = inStock;
 	           	}
-	            result.Add(pl);
+	            result.Add(productModel);
 	        }
 
 	        return result;

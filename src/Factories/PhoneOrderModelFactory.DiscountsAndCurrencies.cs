@@ -85,11 +85,10 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                 {
                     discounts.RewardPointsEnabled = true;
                     discounts.RewardPointsBalance = rewardPointsBalance;
-                    var amount =
+                    discounts.RewardPointsAmount =
                         await FormatPriceAsync(
                             await _orderTotalCalculationService.ConvertRewardPointsToAmountAsync(rewardPointsBalance),
                             currency);
-                    discounts.RewardPointsAmount = amount;
                     discounts.UseRewardPoints = await _genericAttributeService.GetAttributeAsync
                         <bool>(customer, NopCustomerDefaults.UseRewardPointsDuringCheckoutAttribute, storeId);
                 }
@@ -99,13 +98,13 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
         }
 
         /// <summary>
-        /// Prepare currency options
+        /// Prepare language and currency options
         /// </summary>
         /// <param name="model">Create order model</param>
         /// <param name="customer">Customer</param>
         /// <param name="storeId">Store identifier</param>
         /// <returns>A task that represents the asynchronous operation</returns>
-        public virtual async Task PrepareCurrencyOptionsAsync(CreateOrderModel model, Customer customer, int storeId)
+        public virtual async Task PrepareLanguageAndCurrencyOptionsAsync(CreateOrderModel model, Customer customer, int storeId)
         {
             var orderLanguageId = await _phoneOrderProcessingService.GetOrderLanguageIdAsync(customer, storeId);
 
@@ -136,13 +135,13 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 
             foreach (var curr in availableCurrencies)
             {
-                var currCode = await _localizationService.GetLocalizedAsync(curr, c => c.Name);
+                var currencyName = await _localizationService.GetLocalizedAsync(curr, c => c.Name);
                 model.AvailableCurrencies.Add(new CurrencyOptionModel
                 {
                     Id = curr.Id,
                     Code = curr.CurrencyCode,
-                    Text = String.Equals(currCode, curr.CurrencyCode, StringComparison.InvariantCultureIgnoreCase) ? currCode :
-                        $"{curr.CurrencyCode} - {currCode}",
+                    Text = String.Equals(currencyName, curr.CurrencyCode, StringComparison.InvariantCultureIgnoreCase) ? currencyName :
+                        $"{curr.CurrencyCode} - {currencyName}",
                     Hint = curr.Id == primaryCurrency.Id
                         ? string.Format(
                             await GetResourceAsync("Plugins.Misc.PhoneAndManualOrders.Fields.NotAvailable"),

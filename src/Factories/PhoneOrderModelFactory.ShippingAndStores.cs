@@ -63,23 +63,23 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             var selectedPickupPoint = await _genericAttributeService
                 .GetAttributeAsync<PickupPoint>(customer, NopCustomerDefaults.SelectedPickupPointAttribute, storeId);
 
-            var hadPreSelectedPickupPoint = false;
+            var selectedOptionOffered = false;
 
             var pickupPoints = await _phoneOrderProcessingService.GetOfferedPickupPointsAsync(customer, storeId);
 
             foreach (var pickupPoint in pickupPoints)
             {
                 var (rate, _) = await _orderTotalCalculationService.AdjustShippingRateAsync(pickupPoint.PickupFee, cart, true);
-                var addr = string.Join(((char)0xA).ToString(), new[] { pickupPoint.Address, pickupPoint.City, pickupPoint.ZipPostalCode }.Where(s => !string.IsNullOrWhiteSpace(s)));
+                var address = string.Join("\n", new[] { pickupPoint.Address, pickupPoint.City, pickupPoint.ZipPostalCode }.Where(s => !string.IsNullOrWhiteSpace(s)));
 
                 var isCurrent = selectedShippingOption?.IsPickupInStore == true && selectedPickupPoint is not null && selectedPickupPoint.Id == pickupPoint.Id && selectedPickupPoint.ProviderSystemName == pickupPoint.ProviderSystemName;
-                hadPreSelectedPickupPoint |= isCurrent;
+                selectedOptionOffered |= isCurrent;
 
                 var shippingOptionModel = new ShippingOptionModel
                 {
                     Name = string.Format(await GetResourceAsync("Plugins.MelveVo.PhoneAndManualOrders.Shipping.PickupPoint"), pickupPoint.Name),
                     SystemName = pickupPoint.ProviderSystemName,
-                    Description = WebUtility.HtmlEncode(addr),
+                    Description = WebUtility.HtmlEncode(address),
                     IsPickupPoint = true,
                     PickupPointId = pickupPoint.Id,
                     RateValue = await ConvertPriceToCurrencyAsync(rate, currency),
@@ -99,7 +99,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                     && string.Equals(selectedShippingOption.ShippingRateComputationMethodSystemName ?? string.Empty,
                         shippingOption.ShippingRateComputationMethodSystemName ?? string.Empty, StringComparison.InvariantCultureIgnoreCase);
 
-                hadPreSelectedPickupPoint |= isCurrent;
+                selectedOptionOffered |= isCurrent;
 
                 bool hasRateBeenOverridden = isCurrent && selectedShippingOption.Rate != shippingOption.Rate;
 
@@ -123,7 +123,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
             model.Calculated = model.Options.Any();
 
             //custom option
-            if (selectedShippingOption is not null && !hadPreSelectedPickupPoint)
+            if (selectedShippingOption is not null && !selectedOptionOffered)
             {
                 var (rate, _) = await _orderTotalCalculationService
                     .AdjustShippingRateAsync(selectedShippingOption.Rate, cart, selectedShippingOption.IsPickupInStore);
@@ -141,15 +141,15 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
 
             return model;
         }
-        public virtual async Task<IList<StoreLinkModel>> PrepareApplicationUrlsAsync(Store currentStore)
+        public virtual async Task<IList<StoreLinkModel>> PrepareStoreLinksAsync(Store currentStore)
         {
-            var applicationUrls = new List<StoreLinkModel>();
+            var storeLinks = new List<StoreLinkModel>();
 
             var stores = await _storeService.GetAllStoresAsync();
             if (stores.Count > 1)
                 foreach (var store in stores)
                 {
-                    applicationUrls.Add(new StoreLinkModel
+                    storeLinks.Add(new StoreLinkModel
                     {
                         Id = store.Id,
                         Name = await _localizationService.GetLocalizedAsync(store, x => x.Name),
@@ -157,7 +157,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Factories
                     });
                 }
 
-            return applicationUrls;
+            return storeLinks;
         }
 
 
