@@ -221,7 +221,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
                     var cblAttributes = form[controlId];
                     if (!StringValues.IsNullOrEmpty(cblAttributes))
                     {
-                        foreach (var item in cblAttributes.ToString().Split(aag, StringSplitOptions.RemoveEmptyEntries))
+                        foreach (var item in cblAttributes.ToString().Split(_checkboxValueSeparators, StringSplitOptions.RemoveEmptyEntries))
                         {
                             if (int.TryParse(item, out var selectedAttributeId) && selectedAttributeId > 0)
                                 attributesXml = _checkoutAttributeParser.AddCheckoutAttribute(attributesXml,

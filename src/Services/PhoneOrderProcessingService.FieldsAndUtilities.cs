@@ -113,9 +113,9 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 	private readonly ShippingSettings _shippingSettings;
 	private readonly HashSet<string> _phoneOrderOnlyPaymentMethodSystemNames = new(StringComparer.InvariantCultureIgnoreCase);
 
-	private static readonly char[] aag = { ',' };
-	private static readonly TimeSpan aai = TimeSpan.FromMinutes(5);
-	private static readonly ConcurrentDictionary<string, DateTime> aaj = new();
+	private static readonly char[] _checkboxValueSeparators = { ',' };
+	private static readonly TimeSpan _orderLockTimeout = TimeSpan.FromMinutes(5);
+	private static readonly ConcurrentDictionary<string, DateTime> _runningOrderLockExpirations = new();
 	private static readonly IFormCollection _emptyForm = FormCollection.Empty;
 
 	#endregion

@@ -130,9 +130,9 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
         ExceptionDispatchInfo actionException = null;
         var lockKey = string.Format(PhoneAndManualOrdersDefaults.OrderLockKey, storeId, customerId);
-        var ran = _locker.PerformActionWithLock(lockKey, aai, () =>
+        var ran = _locker.PerformActionWithLock(lockKey, _orderLockTimeout, () =>
         {
-            aaj[lockKey] = DateTime.UtcNow.Add(aai);
+            _runningOrderLockExpirations[lockKey] = DateTime.UtcNow.Add(_orderLockTimeout);
             try
             {
                 // Capture the exception so it is rethrown to the caller with its original type.
@@ -144,7 +144,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             }
             finally
             {
-                aaj.TryRemove(lockKey, out _);
+                _runningOrderLockExpirations.TryRemove(lockKey, out _);
             }
         });
 
@@ -159,7 +159,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     public Task<bool> IsExclusiveRunningAsync(int customerId, int storeId)
     {
         var lockKey = string.Format(PhoneAndManualOrdersDefaults.OrderLockKey, storeId, customerId);
-        return Task.FromResult(aaj.TryGetValue(lockKey, out var expiresAt) && expiresAt > DateTime.UtcNow);
+        return Task.FromResult(_runningOrderLockExpirations.TryGetValue(lockKey, out var expiresAt) && expiresAt > DateTime.UtcNow);
     }
 
     /// <summary>
