@@ -51,7 +51,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         public async Task<IList<string>> AddProductAsync(Customer customer, int storeId, Product product, string attributesXml,
             decimal customerEnteredPrice, DateTime? rentalStartDate, DateTime? rentalEndDate, int quantity, decimal? unitPrice)
         {
-            return await GetFormattedErrorsAsync(async () => await GetCustomerSelectedAttributes(customer, storeId, async () =>
+            return await GetFormattedErrorsAsync(async () => await RunAsCustomerKeepingPaymentMethodAsync(customer, storeId, async () =>
             {
                 var shoppingCartItem = await _shoppingCartService.FindShoppingCartItemInTheCartAsync(await GetCartAsync(customer, storeId),
                     ShoppingCartType.ShoppingCart,
@@ -116,7 +116,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         public async Task<IList<string>> EditShoppingCartItemAsync(Customer customer, int shoppingCartItemId,
             int quantity, bool resetUnitPrice, decimal? unitPrice, int storeId)
         {
-            return await GetFormattedErrorsAsync(async () => await GetCustomerSelectedAttributes(customer, storeId, async () =>
+            return await GetFormattedErrorsAsync(async () => await RunAsCustomerKeepingPaymentMethodAsync(customer, storeId, async () =>
             {
                 var shoppingCartItem = (await GetCartAsync(customer, storeId)).FirstOrDefault(sci => sci.Id == shoppingCartItemId);
                 if (shoppingCartItem is null)

@@ -102,7 +102,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
             return currency;
         }
 
-        protected async Task<T> GetCustomerSelectedAttributes<T>(Customer customer, int storeId, Func<Task<T>> action)
+        protected async Task<T> RunAsCustomerKeepingPaymentMethodAsync<T>(Customer customer, int storeId, Func<Task<T>> action)
         {
             var paymentMethodSystemName = await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.SelectedPaymentMethodAttribute, storeId);
 

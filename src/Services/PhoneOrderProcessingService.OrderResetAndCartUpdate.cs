@@ -74,7 +74,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         /// <returns>A task that represents the asynchronous operation</returns>
         public async Task<IList<string>> UpdateCartItemAsync(Customer customer, int storeId, int shoppingCartItemId, int quantity, decimal? unitPrice, bool resetUnitPrice)
         {
-            return await GetCustomerSelectedAttributes<IList<string>>(customer, storeId, async () =>
+            return await RunAsCustomerKeepingPaymentMethodAsync<IList<string>>(customer, storeId, async () =>
             {
                 //ensure the cart item exists
                 var shoppingCarts = await GetCartAsync(customer, storeId);
