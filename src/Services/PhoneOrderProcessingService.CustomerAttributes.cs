@@ -33,12 +33,12 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
             }
         }
 
-        public async Task SetCustomerCurrencyAsync(Customer customer, int? currencyId, int storeId)
+        public async Task SaveCustomerCurrencyIdAsync(Customer customer, int? currencyId, int storeId)
         {
             await _genericAttributeService.SaveCustomerCurrencyIdAsync(customer, currencyId, storeId);
         }
 
-        public async Task SetCustomerLanguageAsync(Customer customer, int? languageId, int storeId)
+        public async Task SaveCustomerLanguageIdAsync(Customer customer, int? languageId, int storeId)
         {
             await _genericAttributeService.SaveCustomerLanguageIdAsync(customer, languageId, storeId);
         }

@@ -215,7 +215,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         if (current is null || current == await GetCustomerLanguageIdAsync(customer, storeId))
             return;
 
-        await SetCustomerLanguageAsync(customer, current, storeId);
+        await SaveCustomerLanguageIdAsync(customer, current, storeId);
     }
 
     /// <summary>
@@ -273,7 +273,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         }
 
         if (await GetCustomerLanguageIdAsync(customer, storeId) != languageId)
-            await SetCustomerLanguageAsync(customer, (int?)languageId, storeId);
+            await SaveCustomerLanguageIdAsync(customer, languageId, storeId);
 
         return errors;
     }
@@ -328,7 +328,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
         if (current == currencyId)
             return errors;
 
-        await SetCustomerCurrencyAsync(customer, (int?)currencyId, storeId);
+        await SaveCustomerCurrencyIdAsync(customer, currencyId, storeId);
         await ResetPhoneOrderAsync(customer, storeId);
 
         return errors;
@@ -353,7 +353,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             || orderCurrency.Id == await GetCustomerCurrencyIdAsync(customer, storeId))
             return;
 
-        await SetCustomerCurrencyAsync(customer, (int?)orderCurrency.Id, storeId);
+        await SaveCustomerCurrencyIdAsync(customer, orderCurrency.Id, storeId);
     }
 
     /// <summary>
