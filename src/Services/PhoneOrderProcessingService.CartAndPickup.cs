@@ -87,11 +87,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                         //set the specified unit price
                         if (unitPrice.HasValue && _settings.AllowPriceOverride)
                         {
-                            var priceOverrideService = _phoneOrderService;
-                            var priceOverrideCart = shoppingCartItem;
-                            var price = unitPrice.Value;
-
-                            await priceOverrideService.SetPriceOverrideAsync(priceOverrideCart, price);
+                            await _phoneOrderService.SetPriceOverrideAsync(shoppingCartItem, unitPrice.Value);
                         }
                         //sync the price override
                         else
@@ -145,11 +141,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                     //set the specified unit price
                     if (unitPrice.HasValue && _settings.AllowPriceOverride)
                     {
-                        var priceOverrideService = _phoneOrderService;
-                        var priceOverrideCart = shoppingCartItem;
-                        var price = unitPrice.Value;
-
-                        await priceOverrideService.SetPriceOverrideAsync(priceOverrideCart, price);
+                        await _phoneOrderService.SetPriceOverrideAsync(shoppingCartItem, unitPrice.Value);
                     }
                     //reset the price override
                     else
