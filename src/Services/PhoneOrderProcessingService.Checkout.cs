@@ -140,7 +140,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
                     itemWarnings[sci.Id] = warnings;
             }
 
-            return (cartWarnings, itemWarnings as IDictionary<int, IList<string>>);
+            return (cartWarnings, itemWarnings);
         });
     }
 

@@ -161,7 +161,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             {
                 try
                 {
-                    request = await paymentMethod.GetPaymentInfoAsync(_emptyForm) ?? null!;
+                    request = await paymentMethod.GetPaymentInfoAsync(_emptyForm);
                 }
                 catch
                 {
