@@ -52,16 +52,14 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
 
         private async Task<ProcessPaymentRequest> GetPaymentRequestFromAttributesAsync(Customer customer, int storeId)
         {
-            var processPaymentRequestModel = await _genericAttributeService.GetAttributeAsync<string>(customer, PhoneAndManualOrdersDefaults.ProcessPaymentRequestAttribute, storeId);
+            var processPaymentRequestJson = await _genericAttributeService.GetAttributeAsync<string>(customer, PhoneAndManualOrdersDefaults.ProcessPaymentRequestAttribute, storeId);
 
-            if (string.IsNullOrEmpty(processPaymentRequestModel))
+            if (string.IsNullOrEmpty(processPaymentRequestJson))
                 return null;
 
             try
             {
-                var paymentRequest = JsonConvert.DeserializeObject<ProcessPaymentRequest>(processPaymentRequestModel);
-
-                return paymentRequest;
+                return JsonConvert.DeserializeObject<ProcessPaymentRequest>(processPaymentRequestJson);
             }
             catch
             {
@@ -97,9 +95,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
 
         public async Task<Currency> GetPrimaryStoreCurrencyAsync()
         {
-            var currency = await _currencyService.GetCurrencyByIdAsync(_currencySettings.PrimaryStoreCurrencyId);
-
-            return currency;
+            return await _currencyService.GetCurrencyByIdAsync(_currencySettings.PrimaryStoreCurrencyId);
         }
 
         protected async Task<T> RunAsCustomerKeepingPaymentMethodAsync<T>(Customer customer, int storeId, Func<Task<T>> action)
