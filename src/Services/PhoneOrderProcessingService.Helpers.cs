@@ -73,24 +73,22 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
             if (shippingTotal < decimal.Zero)
                 shippingTotal = decimal.Zero;
 
-            var shippingAdjusment = (await _orderTotalCalculationService.AdjustShippingRateAsync(decimal.Zero, cart, isPickupInStore)).Item1;
+            var additionalShippingCharge = (await _orderTotalCalculationService.AdjustShippingRateAsync(decimal.Zero, cart, isPickupInStore)).Item1;
 
-            var subtotalShippingAdjusting = Math.Max(shippingTotal - shippingAdjusment, decimal.Zero);
+            var baseShippingRate = Math.Max(shippingTotal - additionalShippingCharge, decimal.Zero);
 
-            var (adjustedShippingTotal, _) = await _orderTotalCalculationService.AdjustShippingRateAsync(subtotalShippingAdjusting, cart, isPickupInStore);
+            var (adjustedShippingTotal, _) = await _orderTotalCalculationService.AdjustShippingRateAsync(baseShippingRate, cart, isPickupInStore);
 
             if (Math.Abs(adjustedShippingTotal - shippingTotal) > 0.01M)
             {
-                var adjustmentSubtotal = subtotalShippingAdjusting;
-
                 var template = await GetLocaleResourceAsync("melvevo.plugin.misc.manualcreateorder.cost.shipping.hint");
                 var formattedValue = await GetCurrentOrderAmountSummaryAsync(customer, storeId, adjustedShippingTotal);
-                var decription = string.Format(template, formattedValue);
+                var description = string.Format(template, formattedValue);
 
-                return (adjustmentSubtotal, decription);
+                return (baseShippingRate, description);
             }
 
-            return (subtotalShippingAdjusting, null);
+            return (baseShippingRate, null);
         }
 
         public async Task<Currency> GetPrimaryStoreCurrencyAsync()
