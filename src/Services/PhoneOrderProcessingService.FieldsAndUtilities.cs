@@ -226,7 +226,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 			var product = await _productService.GetProductByIdAsync(sci.ProductId);
 			var (catalogUnitPrice, _, _) = await _shoppingCartService.GetUnitPriceAsync(product, customer, sci.ShoppingCartType, sci.Quantity,
 				sci.AttributesXml, sci.CustomerEnteredPrice, sci.RentalStartDateUtc, sci.RentalEndDateUtc, true);
-			lines.Add($"{product?.Name} × {sci.Quantity}: {await GetCurrentOrderAmountSummaryAsync(customer, storeId, catalogUnitPrice)} → {await GetCurrentOrderAmountSummaryAsync(customer, storeId, unitPrice)}");
+			lines.Add($"{product?.Name} × {sci.Quantity}: {await FormatInOrderCurrencyAsync(customer, storeId, catalogUnitPrice)} → {await FormatInOrderCurrencyAsync(customer, storeId, unitPrice)}");
 		}
 
 		return lines.Any() ? "Змінено ціни:" + Environment.NewLine + string.Join(Environment.NewLine, lines) : string.Empty;

@@ -82,7 +82,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
             if (Math.Abs(adjustedShippingTotal - shippingTotal) > 0.01M)
             {
                 var template = await GetLocaleResourceAsync("melvevo.plugin.misc.manualcreateorder.cost.shipping.hint");
-                var formattedValue = await GetCurrentOrderAmountSummaryAsync(customer, storeId, adjustedShippingTotal);
+                var formattedValue = await FormatInOrderCurrencyAsync(customer, storeId, adjustedShippingTotal);
                 var description = string.Format(template, formattedValue);
 
                 return (baseShippingRate, description);

@@ -46,13 +46,13 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         }
 
         /// <summary>
-        /// Get phone order purchase amount summary
+        /// Formats an amount in the primary store currency as a price in the customer's order currency
         /// </summary>
         /// <param name="customer">Customer</param>
         /// <param name="storeId">Store identifier</param>
         /// <param name="primaryAmount">Amount to format</param>
         /// <returns>A task that represents the asynchronous operation</returns>
-        public async Task<string> GetCurrentOrderAmountSummaryAsync(Customer customer, int storeId, decimal primaryAmount)
+        public async Task<string> FormatInOrderCurrencyAsync(Customer customer, int storeId, decimal primaryAmount)
         {
             var orderCurrency = await GetOrderCurrencyAsync(customer, storeId);
             if (orderCurrency == null)
