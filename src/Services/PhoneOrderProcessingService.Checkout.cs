@@ -411,7 +411,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     }
 
     /// <inheritdoc />
-    public async Task<IList<string>> GetOfferedShippingOptionAsync(Customer customer, int storeId, string name,
+    public async Task<IList<string>> SelectOfferedShippingOptionAsync(Customer customer, int storeId, string name,
         string systemName, decimal? customShippingTotal)
     {
         ArgumentNullException.ThrowIfNull(customer);
