@@ -17,7 +17,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
 {
     public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     {
-        public async Task<decimal> GetUnitPriceInCurrencyAsync(Customer customer, int storeId, decimal unitPrice)
+        public async Task<decimal> RoundUnitPriceAsync(Customer customer, int storeId, decimal unitPrice)
         {
             // A null currency fails the pattern match and takes the shop rounding branch, the same
             // as the primary currency.
