@@ -240,7 +240,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             return warnings;
         }
 
-        var rate = new ShippingOption
+        var selectedOption = new ShippingOption
         {
             Name = foundSo.Name,
             Description = foundSo.Description,
@@ -250,20 +250,20 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
             IsPickupInStore = foundSo.IsPickupInStore
         };
 
-        rate.DisplayOrder = foundSo.DisplayOrder;
+        selectedOption.DisplayOrder = foundSo.DisplayOrder;
 
         if (customShippingTotal.HasValue && _settings.AllowShippingRateOverride)
         {
             var cart = await GetCartAsync(customer, storeId);
-            var (overriddenRate, priceOverrideNote) = await AdjustShippingAsync(cart, rate.IsPickupInStore, customShippingTotal.Value, customer, storeId);
+            var (overriddenRate, priceOverrideNote) = await AdjustShippingAsync(cart, selectedOption.IsPickupInStore, customShippingTotal.Value, customer, storeId);
 
-            rate.Rate = overriddenRate;
+            selectedOption.Rate = overriddenRate;
 
             if (!string.IsNullOrEmpty(priceOverrideNote))
                 warnings.Add(priceOverrideNote);
         }
 
-        await _genericAttributeService.SaveAttributeAsync(customer, NopCustomerDefaults.SelectedShippingOptionAttribute, rate, storeId);
+        await _genericAttributeService.SaveAttributeAsync(customer, NopCustomerDefaults.SelectedShippingOptionAttribute, selectedOption, storeId);
         await _genericAttributeService.SaveAttributeAsync<PickupPoint>(customer, NopCustomerDefaults.SelectedPickupPointAttribute, null, storeId);
 
         await ResetPhoneOrderAsync(customer, storeId);
