@@ -129,10 +129,10 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                     return errors;
                 }
 
-                var (warningsErrors, cartWarnings) = await GetCartWarningsAsync(customer, storeId, cart);
+                var (cartErrors, itemWarnings) = await GetCartWarningsAsync(customer, storeId, cart);
 
-                errors.AddRange(warningsErrors);
-                errors.AddRange(cartWarnings.SelectMany(w => w.Value));
+                errors.AddRange(cartErrors);
+                errors.AddRange(itemWarnings.SelectMany(w => w.Value));
 
                 // Add Billing address warning
                 var customerBillingAddress = await _customerService.GetCustomerBillingAddressAsync(customer);
