@@ -57,7 +57,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                     ShoppingCartType.ShoppingCart,
                     product, attributesXml, customerEnteredPrice, rentalStartDate, rentalEndDate);
 
-                var priceOverride = shoppingCartItem != null && await _phoneOrderService.GetPriceOverrideAsync(shoppingCartItem) != null;
+                var hadPriceOverride = shoppingCartItem != null && await _phoneOrderService.GetPriceOverrideAsync(shoppingCartItem) != null;
 
                 var warnings = await _shoppingCartService.AddToCartAsync(
                     customer: customer,
@@ -76,7 +76,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
 
                 await ResetPhoneOrderAsync(customer, storeId);
 
-                if ((unitPrice.HasValue && _settings.AllowPriceOverride) || priceOverride)
+                if ((unitPrice.HasValue && _settings.AllowPriceOverride) || hadPriceOverride)
                 {
                     shoppingCartItem = await _shoppingCartService.FindShoppingCartItemInTheCartAsync(await GetCartAsync(customer, storeId),
                         ShoppingCartType.ShoppingCart,
