@@ -77,8 +77,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
             return await RunAsCustomerKeepingPaymentMethodAsync<IList<string>>(customer, storeId, async () =>
             {
                 //ensure the cart item exists
-                var shoppingCarts = await GetCartAsync(customer, storeId);
-                var sci = shoppingCarts.FirstOrDefault(sci => sci.Id == shoppingCartItemId);
+                var cart = await GetCartAsync(customer, storeId);
+                var sci = cart.FirstOrDefault(sci => sci.Id == shoppingCartItemId);
                 if (sci == null)
                     return new List<string>();
 
@@ -99,8 +99,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                     sci.AttributesXml, sci.CustomerEnteredPrice, sci.RentalStartDateUtc, sci.RentalEndDateUtc, quantity);
 
                 //thus, update the original shopping cart item from the updated one
-                shoppingCarts = await GetCartAsync(customer, storeId);
-                sci = shoppingCarts.FirstOrDefault(sci => sci.Id == shoppingCartItemId)
+                cart = await GetCartAsync(customer, storeId);
+                sci = cart.FirstOrDefault(sci => sci.Id == shoppingCartItemId)
                     ?? sci;
 
                 //remove unit price override if neccessary
