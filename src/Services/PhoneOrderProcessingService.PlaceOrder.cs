@@ -66,16 +66,16 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
                 if (_paymentSettings.RegenerateOrderGuidInterval > 0)
                 {
-                    var processPaymentRequestFromSession = await GetPaymentRequestFromAttributesAsync(customer, storeId);
+                    var savedPaymentRequest = await GetPaymentRequestFromAttributesAsync(customer, storeId);
 
-                    if (processPaymentRequestFromSession != null && processPaymentRequestFromSession.OrderGuidGeneratedOnUtc != null)
+                    if (savedPaymentRequest != null && savedPaymentRequest.OrderGuidGeneratedOnUtc != null)
                     {
-                        var seconds = (DateTime.UtcNow - processPaymentRequestFromSession.OrderGuidGeneratedOnUtc.Value).TotalSeconds;
+                        var seconds = (DateTime.UtcNow - savedPaymentRequest.OrderGuidGeneratedOnUtc.Value).TotalSeconds;
 
                         if (seconds < _paymentSettings.RegenerateOrderGuidInterval)
                         {
-                            request.OrderGuid = processPaymentRequestFromSession.OrderGuid;
-                            request.OrderGuidGeneratedOnUtc = processPaymentRequestFromSession.OrderGuidGeneratedOnUtc;
+                            request.OrderGuid = savedPaymentRequest.OrderGuid;
+                            request.OrderGuidGeneratedOnUtc = savedPaymentRequest.OrderGuidGeneratedOnUtc;
                         }
                     }
                 }
