@@ -105,7 +105,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         Task EnsureCustomerLanguageAsync(Customer customer, int storeId);
 
         /// <summary>
-        /// Gets the store of the currently selected address
+        /// Gets the store whose host matches the current request URL
         /// </summary>
         /// <returns>
         /// The task result contains the store
