@@ -17,7 +17,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
 {
     public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     {
-        public async Task<decimal> GetUnitPriceInCurrencyAsync(Customer customer, int storeId, decimal unitPrice)
+        public async Task<decimal> RoundUnitPriceAsync(Customer customer, int storeId, decimal unitPrice)
         {
             // A null currency fails the pattern match and takes the shop rounding branch, the same
             // as the primary currency.
@@ -33,12 +33,12 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
             }
         }
 
-        public async Task SetCustomerCurrencyAsync(Customer customer, int? currencyId, int storeId)
+        public async Task SaveCustomerCurrencyIdAsync(Customer customer, int? currencyId, int storeId)
         {
             await _genericAttributeService.SaveCustomerCurrencyIdAsync(customer, currencyId, storeId);
         }
 
-        public async Task SetCustomerLanguageAsync(Customer customer, int? languageId, int storeId)
+        public async Task SaveCustomerLanguageIdAsync(Customer customer, int? languageId, int storeId)
         {
             await _genericAttributeService.SaveCustomerLanguageIdAsync(customer, languageId, storeId);
         }

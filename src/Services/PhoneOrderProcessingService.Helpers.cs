@@ -52,16 +52,14 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
 
         private async Task<ProcessPaymentRequest> GetPaymentRequestFromAttributesAsync(Customer customer, int storeId)
         {
-            var processPaymentRequestModel = await _genericAttributeService.GetAttributeAsync<string>(customer, PhoneAndManualOrdersDefaults.ProcessPaymentRequestAttribute, storeId);
+            var processPaymentRequestJson = await _genericAttributeService.GetAttributeAsync<string>(customer, PhoneAndManualOrdersDefaults.ProcessPaymentRequestAttribute, storeId);
 
-            if (string.IsNullOrEmpty(processPaymentRequestModel))
+            if (string.IsNullOrEmpty(processPaymentRequestJson))
                 return null;
 
             try
             {
-                var paymentRequest = JsonConvert.DeserializeObject<ProcessPaymentRequest>(processPaymentRequestModel);
-
-                return paymentRequest;
+                return JsonConvert.DeserializeObject<ProcessPaymentRequest>(processPaymentRequestJson);
             }
             catch
             {
@@ -75,34 +73,30 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
             if (shippingTotal < decimal.Zero)
                 shippingTotal = decimal.Zero;
 
-            var shippingAdjusment = (await _orderTotalCalculationService.AdjustShippingRateAsync(decimal.Zero, cart, isPickupInStore)).Item1;
+            var additionalShippingCharge = (await _orderTotalCalculationService.AdjustShippingRateAsync(decimal.Zero, cart, isPickupInStore)).Item1;
 
-            var subtotalShippingAdjusting = Math.Max(shippingTotal - shippingAdjusment, decimal.Zero);
+            var baseShippingRate = Math.Max(shippingTotal - additionalShippingCharge, decimal.Zero);
 
-            var (adjustedShippingTotal, _) = await _orderTotalCalculationService.AdjustShippingRateAsync(subtotalShippingAdjusting, cart, isPickupInStore);
+            var (adjustedShippingTotal, _) = await _orderTotalCalculationService.AdjustShippingRateAsync(baseShippingRate, cart, isPickupInStore);
 
             if (Math.Abs(adjustedShippingTotal - shippingTotal) > 0.01M)
             {
-                var adjustmentSubtotal = subtotalShippingAdjusting;
-
                 var template = await GetLocaleResourceAsync("melvevo.plugin.misc.manualcreateorder.cost.shipping.hint");
-                var formattedValue = await GetCurrentOrderAmountSummaryAsync(customer, storeId, adjustedShippingTotal);
-                var decription = string.Format(template, formattedValue);
+                var formattedValue = await FormatInOrderCurrencyAsync(customer, storeId, adjustedShippingTotal);
+                var description = string.Format(template, formattedValue);
 
-                return (adjustmentSubtotal, decription);
+                return (baseShippingRate, description);
             }
 
-            return (subtotalShippingAdjusting, null);
+            return (baseShippingRate, null);
         }
 
         public async Task<Currency> GetPrimaryStoreCurrencyAsync()
         {
-            var currency = await _currencyService.GetCurrencyByIdAsync(_currencySettings.PrimaryStoreCurrencyId);
-
-            return currency;
+            return await _currencyService.GetCurrencyByIdAsync(_currencySettings.PrimaryStoreCurrencyId);
         }
 
-        protected async Task<T> GetCustomerSelectedAttributes<T>(Customer customer, int storeId, Func<Task<T>> action)
+        protected async Task<T> RunAsCustomerKeepingPaymentMethodAsync<T>(Customer customer, int storeId, Func<Task<T>> action)
         {
             var paymentMethodSystemName = await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.SelectedPaymentMethodAttribute, storeId);
 

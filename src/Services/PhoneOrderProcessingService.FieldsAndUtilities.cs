@@ -113,9 +113,9 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 	private readonly ShippingSettings _shippingSettings;
 	private readonly HashSet<string> _phoneOrderOnlyPaymentMethodSystemNames = new(StringComparer.InvariantCultureIgnoreCase);
 
-	private static readonly char[] aag = { ',' };
-	private static readonly TimeSpan aai = TimeSpan.FromMinutes(5);
-	private static readonly ConcurrentDictionary<string, DateTime> aaj = new();
+	private static readonly char[] _checkboxValueSeparators = { ',' };
+	private static readonly TimeSpan _orderLockTimeout = TimeSpan.FromMinutes(5);
+	private static readonly ConcurrentDictionary<string, DateTime> _runningOrderLockExpirations = new();
 	private static readonly IFormCollection _emptyForm = FormCollection.Empty;
 
 	#endregion
@@ -226,7 +226,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 			var product = await _productService.GetProductByIdAsync(sci.ProductId);
 			var (catalogUnitPrice, _, _) = await _shoppingCartService.GetUnitPriceAsync(product, customer, sci.ShoppingCartType, sci.Quantity,
 				sci.AttributesXml, sci.CustomerEnteredPrice, sci.RentalStartDateUtc, sci.RentalEndDateUtc, true);
-			lines.Add($"{product?.Name} × {sci.Quantity}: {await GetCurrentOrderAmountSummaryAsync(customer, storeId, catalogUnitPrice)} → {await GetCurrentOrderAmountSummaryAsync(customer, storeId, unitPrice)}");
+			lines.Add($"{product?.Name} × {sci.Quantity}: {await FormatInOrderCurrencyAsync(customer, storeId, catalogUnitPrice)} → {await FormatInOrderCurrencyAsync(customer, storeId, unitPrice)}");
 		}
 
 		return lines.Any() ? "Змінено ціни:" + Environment.NewLine + string.Join(Environment.NewLine, lines) : string.Empty;

@@ -46,13 +46,13 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         }
 
         /// <summary>
-        /// Get phone order purchase amount summary
+        /// Formats an amount in the primary store currency as a price in the customer's order currency
         /// </summary>
         /// <param name="customer">Customer</param>
         /// <param name="storeId">Store identifier</param>
         /// <param name="primaryAmount">Amount to format</param>
         /// <returns>A task that represents the asynchronous operation</returns>
-        public async Task<string> GetCurrentOrderAmountSummaryAsync(Customer customer, int storeId, decimal primaryAmount)
+        public async Task<string> FormatInOrderCurrencyAsync(Customer customer, int storeId, decimal primaryAmount)
         {
             var orderCurrency = await GetOrderCurrencyAsync(customer, storeId);
             if (orderCurrency == null)
@@ -74,11 +74,11 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         /// <returns>A task that represents the asynchronous operation</returns>
         public async Task<IList<string>> UpdateCartItemAsync(Customer customer, int storeId, int shoppingCartItemId, int quantity, decimal? unitPrice, bool resetUnitPrice)
         {
-            return await GetCustomerSelectedAttributes<IList<string>>(customer, storeId, async () =>
+            return await RunAsCustomerKeepingPaymentMethodAsync<IList<string>>(customer, storeId, async () =>
             {
                 //ensure the cart item exists
-                var shoppingCarts = await GetCartAsync(customer, storeId);
-                var sci = shoppingCarts.FirstOrDefault(sci => sci.Id == shoppingCartItemId);
+                var cart = await GetCartAsync(customer, storeId);
+                var sci = cart.FirstOrDefault(sci => sci.Id == shoppingCartItemId);
                 if (sci == null)
                     return new List<string>();
 
@@ -99,8 +99,8 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                     sci.AttributesXml, sci.CustomerEnteredPrice, sci.RentalStartDateUtc, sci.RentalEndDateUtc, quantity);
 
                 //thus, update the original shopping cart item from the updated one
-                shoppingCarts = await GetCartAsync(customer, storeId);
-                sci = shoppingCarts.FirstOrDefault(sci => sci.Id == shoppingCartItemId)
+                cart = await GetCartAsync(customer, storeId);
+                sci = cart.FirstOrDefault(sci => sci.Id == shoppingCartItemId)
                     ?? sci;
 
                 //remove unit price override if neccessary

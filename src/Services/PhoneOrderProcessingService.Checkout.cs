@@ -140,7 +140,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
                     itemWarnings[sci.Id] = warnings;
             }
 
-            return (cartWarnings, itemWarnings as IDictionary<int, IList<string>>);
+            return (cartWarnings, itemWarnings);
         });
     }
 
@@ -221,7 +221,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
                     var cblAttributes = form[controlId];
                     if (!StringValues.IsNullOrEmpty(cblAttributes))
                     {
-                        foreach (var item in cblAttributes.ToString().Split(aag, StringSplitOptions.RemoveEmptyEntries))
+                        foreach (var item in cblAttributes.ToString().Split(_checkboxValueSeparators, StringSplitOptions.RemoveEmptyEntries))
                         {
                             if (int.TryParse(item, out var selectedAttributeId) && selectedAttributeId > 0)
                                 attributesXml = _checkoutAttributeParser.AddCheckoutAttribute(attributesXml,
@@ -411,7 +411,7 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
     }
 
     /// <inheritdoc />
-    public async Task<IList<string>> GetOfferedShippingOptionAsync(Customer customer, int storeId, string name,
+    public async Task<IList<string>> SelectOfferedShippingOptionAsync(Customer customer, int storeId, string name,
         string systemName, decimal? customShippingTotal)
     {
         ArgumentNullException.ThrowIfNull(customer);

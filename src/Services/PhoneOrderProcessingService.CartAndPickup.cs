@@ -51,13 +51,13 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         public async Task<IList<string>> AddProductAsync(Customer customer, int storeId, Product product, string attributesXml,
             decimal customerEnteredPrice, DateTime? rentalStartDate, DateTime? rentalEndDate, int quantity, decimal? unitPrice)
         {
-            return await GetFormattedErrorsAsync(async () => await GetCustomerSelectedAttributes(customer, storeId, async () =>
+            return await GetFormattedErrorsAsync(async () => await RunAsCustomerKeepingPaymentMethodAsync(customer, storeId, async () =>
             {
                 var shoppingCartItem = await _shoppingCartService.FindShoppingCartItemInTheCartAsync(await GetCartAsync(customer, storeId),
                     ShoppingCartType.ShoppingCart,
                     product, attributesXml, customerEnteredPrice, rentalStartDate, rentalEndDate);
 
-                var priceOverride = shoppingCartItem != null && await _phoneOrderService.GetPriceOverrideAsync(shoppingCartItem) != null;
+                var hadPriceOverride = shoppingCartItem != null && await _phoneOrderService.GetPriceOverrideAsync(shoppingCartItem) != null;
 
                 var warnings = await _shoppingCartService.AddToCartAsync(
                     customer: customer,
@@ -76,7 +76,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
 
                 await ResetPhoneOrderAsync(customer, storeId);
 
-                if ((unitPrice.HasValue && _settings.AllowPriceOverride) || priceOverride)
+                if ((unitPrice.HasValue && _settings.AllowPriceOverride) || hadPriceOverride)
                 {
                     shoppingCartItem = await _shoppingCartService.FindShoppingCartItemInTheCartAsync(await GetCartAsync(customer, storeId),
                         ShoppingCartType.ShoppingCart,
@@ -87,11 +87,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                         //set the specified unit price
                         if (unitPrice.HasValue && _settings.AllowPriceOverride)
                         {
-                            var priceOverrideService = _phoneOrderService;
-                            var priceOverrideCart = shoppingCartItem;
-                            var price = unitPrice.Value;
-
-                            await priceOverrideService.SetPriceOverrideAsync(priceOverrideCart, price);
+                            await _phoneOrderService.SetPriceOverrideAsync(shoppingCartItem, unitPrice.Value);
                         }
                         //sync the price override
                         else
@@ -116,7 +112,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
         public async Task<IList<string>> EditShoppingCartItemAsync(Customer customer, int shoppingCartItemId,
             int quantity, bool resetUnitPrice, decimal? unitPrice, int storeId)
         {
-            return await GetFormattedErrorsAsync(async () => await GetCustomerSelectedAttributes(customer, storeId, async () =>
+            return await GetFormattedErrorsAsync(async () => await RunAsCustomerKeepingPaymentMethodAsync(customer, storeId, async () =>
             {
                 var shoppingCartItem = (await GetCartAsync(customer, storeId)).FirstOrDefault(sci => sci.Id == shoppingCartItemId);
                 if (shoppingCartItem is null)
@@ -145,11 +141,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Services
                     //set the specified unit price
                     if (unitPrice.HasValue && _settings.AllowPriceOverride)
                     {
-                        var priceOverrideService = _phoneOrderService;
-                        var priceOverrideCart = shoppingCartItem;
-                        var price = unitPrice.Value;
-
-                        await priceOverrideService.SetPriceOverrideAsync(priceOverrideCart, price);
+                        await _phoneOrderService.SetPriceOverrideAsync(shoppingCartItem, unitPrice.Value);
                     }
                     //reset the price override
                     else
