@@ -53,7 +53,7 @@ public class PhoneOrderPaymentController : BasePublicController
     private readonly Nop.Core.Domain.Payments.PaymentSettings _paymentSettings;
     private readonly PhoneAndManualOrdersSettings _pluginSettings;
     private readonly bool _showDebugInfo;
-    private readonly ZENDATRALogger _zendaTraLogger;
+    private readonly ZENDATRALogger _zendatraLogger;
 
     #endregion
 
@@ -98,7 +98,7 @@ public class PhoneOrderPaymentController : BasePublicController
         _paymentSettings = paymentSettings;
         _pluginSettings = pluginSettings;
         _showDebugInfo = pluginSettings.showDebugInfo;
-        _zendaTraLogger = zendatraLogger;
+        _zendatraLogger = zendatraLogger;
     }
 
     #endregion
@@ -121,7 +121,7 @@ public class PhoneOrderPaymentController : BasePublicController
     {
         if (_showDebugInfo)
         {
-            await _zendaTraLogger.LogMessageAsync(message);
+            await _zendatraLogger.LogMessageAsync(message);
         }
     }
 
