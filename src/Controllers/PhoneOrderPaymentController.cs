@@ -418,10 +418,10 @@ public class PhoneOrderPaymentController : BasePublicController
                             return;
                         }
 
-                        var paymentControllerWarnings = await paymentMethod.ValidatePaymentFormAsync(form);
-                        if (paymentControllerWarnings.Any())
+                        var paymentFormWarnings = await paymentMethod.ValidatePaymentFormAsync(form);
+                        if (paymentFormWarnings.Any())
                         {
-                            warnings.AddRange(paymentControllerWarnings);
+                            warnings.AddRange(paymentFormWarnings);
                             return;
                         }
 
