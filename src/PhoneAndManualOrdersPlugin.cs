@@ -50,15 +50,15 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders
         {
             for (var i = 0; i < item.ChildNodes.Count; i++)
             {
-                var child1 = item.ChildNodes[i];
-                if (child1.SystemName == parentSystemName)
+                var node = item.ChildNodes[i];
+                if (node.SystemName == parentSystemName)
                 {
                     item.ChildNodes.Insert(i+1, child);
                     item.Visible = true;
                     return true;
                 }
 
-                if (InsertSubItem(child1, parentSystemName, child))
+                if (InsertSubItem(node, parentSystemName, child))
                     return true;
             }
             return false;
