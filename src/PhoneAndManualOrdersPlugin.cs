@@ -171,7 +171,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders
                     Enabled = true,
                     SerialNumber = "",
                     showDebugInfo = false,
-                    Version = 104,
+                    Version = PluginLog.ReleaseVersion,
                     GoogleMapsApiKey = "",
                     GoogleMapsCountryRestriction = "",
                     DefaultCountryId = 0,
@@ -265,14 +265,14 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders
             var settings = EngineContext.Current.Resolve<PhoneAndManualOrdersSettings>();
 
       
-            if (settings.Version < 104)
+            if (settings.Version < PluginLog.ReleaseVersion)
             {
                 if (settings.Version < 101)
                 {
                     settings.AllowChangeOrderDate = true;
                 }
 
-                settings.Version = 104;
+                settings.Version = PluginLog.ReleaseVersion;
                 await settingService.SaveSettingAsync(settings);
                 await InstallLocaleResources.UpdateAsync();
             }
