@@ -137,7 +137,7 @@ public static class PhoneAndManualOrdersDefaults
     /// </summary>
     public static string OrderPlacedByStaffItemName => "PhoneAndManualOrders.OrderPlacedByStaff";
 
-    public static string ConfigurationRouteName => "Admin/PhoneOrder/Configure";
+    public static string ConfigurationPagePath => "Admin/PhoneOrder/Configure";
 
     public static string CreateUpdateMenuPath => "/Admin/PhoneOrder/Create";
 

@@ -43,7 +43,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders
 
         public override string GetConfigurationPageUrl()
         {
-            return $"{_webHelper.GetStoreLocation()}{PhoneAndManualOrdersDefaults.ConfigurationRouteName}";
+            return $"{_webHelper.GetStoreLocation()}{PhoneAndManualOrdersDefaults.ConfigurationPagePath}";
         }
 
         private static bool InsertSubItem(SiteMapNode item, string parentSystemName, SiteMapNode child)
