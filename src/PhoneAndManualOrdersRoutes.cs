@@ -2,5 +2,5 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders;
 
 public static class PhoneAndManualOrdersRoutes
 {
-    public const string TrackPayment = "phoneorder/pay";
+    public const string PaymentPagePath = "phoneorder/pay";
 }

@@ -276,7 +276,7 @@ public partial class PhoneOrderModelFactory : IPhoneOrderModelFactory
         if (!storeUrl.EndsWith('/'))
             storeUrl += "/";
 
-        return $"{storeUrl}{PhoneAndManualOrdersRoutes.TrackPayment}/{phoneOrder.PhoneOrderGuid}";
+        return $"{storeUrl}{PhoneAndManualOrdersRoutes.PaymentPagePath}/{phoneOrder.PhoneOrderGuid}";
     }
 
     /// <summary>
