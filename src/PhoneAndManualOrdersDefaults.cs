@@ -123,7 +123,7 @@ public static class PhoneAndManualOrdersDefaults
     public static string PaymentPageUrlItemName => "PhoneAndManualOrdersPaymentPageUrl"; 
 
     /// <summary>
-    /// Gets the payment method property indicating the order is placed before customer payment.
+    /// Gets the payment method property indicating the order is placed after customer payment.
     /// </summary>
     public static string PlacesOrderAfterPaymentProperty => "PlacesOrderAfterPayment"; 
 
