@@ -84,13 +84,13 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Infrastructure
         }
 
         /// <summary>
-        /// Handles asynchronous event
+        /// Keeps the price changes note of the customer's open phone order in the current request
         /// </summary>
         /// <param name="customerId">Customer identifier</param>
         /// <param name="storeId">Store identifier</param>
         /// <param name="cart">List of cart items to be processed</param>
         /// <returns>A task that represents the asynchronous operation</returns>
-        private async Task HandleEventAsync(int customerId, int storeId, IList<ShoppingCartItem>? cart)
+        private async Task KeepPriceChangesNoteAsync(int customerId, int storeId, IList<ShoppingCartItem>? cart)
         {
             try
             {
@@ -223,7 +223,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Infrastructure
             }
 
             if (_pluginSettings.Enabled && !httpContext.Items.ContainsKey(PhoneAndManualOrdersDefaults.PlacingPhoneOrderItemName))
-                await HandleEventAsync(order.CustomerId, order.StoreId, cart: null);
+                await KeepPriceChangesNoteAsync(order.CustomerId, order.StoreId, cart: null);
         }
 
         /// <summary>
