@@ -301,7 +301,7 @@ public class PhoneOrderService : IPhoneOrderService
         {
             var overrides = await _itemPriceRepository.Table.ToListAsync();
 
-            var existing = overrides
+            return overrides
                 .GroupBy(r => r.ShoppingCartItemId)
                 .ToDictionary(g => g.Key, g =>
                 {
@@ -314,8 +314,6 @@ public class PhoneOrderService : IPhoneOrderService
                         Fingerprint = latest.Fingerprint
                     };
                 });
-
-            return (IDictionary<int, PhoneOrderPriceOverride>)existing;
         });
     }
 
