@@ -33,7 +33,7 @@ public static class PhoneAndManualOrdersDefaults
     public static CacheKey OpenPhoneOrdersCacheKey => new("PhoneAndManualOrders.OpenPhoneOrders"); 
 
     /// <summary>
-    /// Gets the checkout attribute name carrying the customer's offered pickup point selections.
+    /// Gets the generic attribute name carrying the customer's offered pickup point selections.
     /// </summary>
     public static string OfferedPickupPointsAttribute => "MelveVo.PMO.OfferedPickupPoints"; 
 
@@ -43,32 +43,32 @@ public static class PhoneAndManualOrdersDefaults
     public static string CheckoutAttributesFormKey => "OrderAttributes"; 
 
     /// <summary>
-    /// Gets the form key that carries the deferred process payment request body.
+    /// Gets the generic attribute name that stores the deferred process payment request body.
     /// </summary>
     public static string ProcessPaymentRequestAttribute => "CustomProperties"; 
 
     /// <summary>
-    /// Gets the generic attribute name that stores the checkout order lock.
+    /// Gets the lock key format that keeps an order from being placed twice at once.
     /// </summary>
     public static string OrderLockKey => "MelveVo.PMO.OrderPlacementLock-{0}-{1}"; 
 
     /// <summary>
-    /// Gets the generic attribute item name used for cleared cart snapshots.
+    /// Gets the request item name that holds the customers whose carts were cleared.
     /// </summary>
     public static string ClearedCartsItemName => "ClearedCarts"; 
 
     /// <summary>
-    /// Gets the generic attribute name that identifies the customer whose cart is being processed.
+    /// Gets the request item name that identifies the customer whose cart is being processed.
     /// </summary>
     public static string ContextCustomerItemName => "ContextCustomer"; 
 
     /// <summary>
-    /// Gets the generic attribute name that stores the original order placement timestamp.
+    /// Gets the request item name that stores the original order placement timestamp.
     /// </summary>
     public static string OrderCreatedOnUtcItemName => "OrderCreatedOnUtc"; 
 
     /// <summary>
-    /// Gets the generic attribute name flagging that an order is being placed in phone order mode.
+    /// Gets the request item name flagging that an order is being placed in phone order mode.
     /// </summary>
     public static string PlacingPhoneOrderItemName => "MelveVo.PMO.PlacingPhoneOrder";
 
@@ -98,7 +98,7 @@ public static class PhoneAndManualOrdersDefaults
     public static string PhoneOrderCustomValueName => "PhoneOrder"; 
 
     /// <summary>
-    /// Gets the generic attribute name that stores on-behalf-of information.
+    /// Gets the request item name that stores on-behalf-of information.
     /// </summary>
     public static string OnBehalfItemName => "OnBehalf"; 
 
@@ -118,7 +118,7 @@ public static class PhoneAndManualOrdersDefaults
     public static string AdminPhoneOrderViewComponentMethod => "PhoneOrderPayment"; 
 
     /// <summary>
-    /// Gets the generic attribute name that stores the payment page url for completion pages.
+    /// Gets the request item name that stores the payment page url for completion pages.
     /// </summary>
     public static string PaymentPageUrlItemName => "PhoneAndManualOrdersPaymentPageUrl"; 
 
@@ -133,7 +133,7 @@ public static class PhoneAndManualOrdersDefaults
     public static string PaymentUrlMethod => "PaymentUrl"; 
 
     /// <summary>
-    /// Gets the generic attribute name flagging who is placing a phone order.
+    /// Gets the request item name flagging who is placing a phone order.
     /// </summary>
     public static string OrderPlacedByStaffItemName => "PhoneAndManualOrders.OrderPlacedByStaff";
 
