@@ -111,9 +111,9 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Infrastructure
 
                 if ((storeId = GetCurrentStoreId()) > 0 && storeId != storeOfAddress.Id)
                 {
-                    currentStore = await _storeService.GetStoreByIdAsync(storeId);
+                    var requestedStore = await _storeService.GetStoreByIdAsync(storeId);
 
-                    _cachedStore = TryGetCleanClone(currentStore, storeOfAddress);
+                    _cachedStore = TryGetCleanClone(requestedStore, storeOfAddress);
                 }
 
                 _storeWasLoaded = true;
