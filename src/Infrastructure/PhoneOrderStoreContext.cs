@@ -64,7 +64,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Infrastructure
             var request = _httpContextAccessor.HttpContext?.Request;
 
             if (request?.Path.StartsWithSegments(PhoneAndManualOrdersDefaults.AdminPathPrefix, StringComparison.OrdinalIgnoreCase) != true
-                || int.TryParse(request.Query[PhoneAndManualOrdersDefaults.StoreIdQueryParameter].FirstOrDefault(), out int storeId) != true
+                || !int.TryParse(request.Query[PhoneAndManualOrdersDefaults.StoreIdQueryParameter].FirstOrDefault(), out int storeId)
                 || storeId <= 0)
                 return 0;
 
