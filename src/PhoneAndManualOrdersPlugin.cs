@@ -43,22 +43,22 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders
 
         public override string GetConfigurationPageUrl()
         {
-            return $"{_webHelper.GetStoreLocation()}{PhoneAndManualOrdersDefaults.ConfigurationRouteName}";
+            return $"{_webHelper.GetStoreLocation()}{PhoneAndManualOrdersDefaults.ConfigurationPagePath}";
         }
 
         private static bool InsertSubItem(SiteMapNode item, string parentSystemName, SiteMapNode child)
         {
             for (var i = 0; i < item.ChildNodes.Count; i++)
             {
-                var child1 = item.ChildNodes[i];
-                if (child1.SystemName == parentSystemName)
+                var node = item.ChildNodes[i];
+                if (node.SystemName == parentSystemName)
                 {
                     item.ChildNodes.Insert(i+1, child);
                     item.Visible = true;
                     return true;
                 }
 
-                if (InsertSubItem(child1, parentSystemName, child))
+                if (InsertSubItem(node, parentSystemName, child))
                     return true;
             }
             return false;
@@ -171,7 +171,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders
                     Enabled = true,
                     SerialNumber = "",
                     showDebugInfo = false,
-                    Version = 104,
+                    Version = PluginLog.ReleaseVersion,
                     GoogleMapsApiKey = "",
                     GoogleMapsCountryRestriction = "",
                     DefaultCountryId = 0,
@@ -265,14 +265,14 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders
             var settings = EngineContext.Current.Resolve<PhoneAndManualOrdersSettings>();
 
       
-            if (settings.Version < 104)
+            if (settings.Version < PluginLog.ReleaseVersion)
             {
                 if (settings.Version < 101)
                 {
                     settings.AllowChangeOrderDate = true;
                 }
 
-                settings.Version = 104;
+                settings.Version = PluginLog.ReleaseVersion;
                 await settingService.SaveSettingAsync(settings);
                 await InstallLocaleResources.UpdateAsync();
             }

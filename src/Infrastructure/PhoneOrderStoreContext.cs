@@ -64,7 +64,7 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Infrastructure
             var request = _httpContextAccessor.HttpContext?.Request;
 
             if (request?.Path.StartsWithSegments(PhoneAndManualOrdersDefaults.AdminPathPrefix, StringComparison.OrdinalIgnoreCase) != true
-                || int.TryParse(request.Query[PhoneAndManualOrdersDefaults.StoreIdQueryParameter].FirstOrDefault(), out int storeId) != true
+                || !int.TryParse(request.Query[PhoneAndManualOrdersDefaults.StoreIdQueryParameter].FirstOrDefault(), out int storeId)
                 || storeId <= 0)
                 return 0;
 
@@ -111,9 +111,9 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Infrastructure
 
                 if ((storeId = GetCurrentStoreId()) > 0 && storeId != storeOfAddress.Id)
                 {
-                    currentStore = await _storeService.GetStoreByIdAsync(storeId);
+                    var requestedStore = await _storeService.GetStoreByIdAsync(storeId);
 
-                    _cachedStore = TryGetCleanClone(currentStore, storeOfAddress);
+                    _cachedStore = TryGetCleanClone(requestedStore, storeOfAddress);
                 }
 
                 _storeWasLoaded = true;
