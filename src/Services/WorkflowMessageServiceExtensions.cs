@@ -36,53 +36,53 @@ public static class WorkflowMessageServiceExtensions
         ArgumentNullException.ThrowIfNull(phoneOrder);
         ArgumentNullException.ThrowIfNull(customer);
 
-        var _customerService = EngineContext.Current.Resolve<ICustomerService>();
-        var _dateTimeHelper = EngineContext.Current.Resolve<IDateTimeHelper>();
-        var _emailAccountService = EngineContext.Current.Resolve<IEmailAccountService>();
-        var _emailAccountSettings = EngineContext.Current.Resolve<Nop.Core.Domain.Messages.EmailAccountSettings>();
-        var _localizationService = EngineContext.Current.Resolve<ILocalizationService>();
-        var _messageTemplateService = EngineContext.Current.Resolve<IMessageTemplateService>();
-        var _messageTokenProvider = EngineContext.Current.Resolve<IMessageTokenProvider>();
-        var _phoneOrderModelFactory = EngineContext.Current.Resolve<IPhoneOrderModelFactory>();
-        var _storeService = EngineContext.Current.Resolve<IStoreService>();
-        var _workContext = EngineContext.Current.Resolve<Nop.Core.IWorkContext>();
+        var customerService = EngineContext.Current.Resolve<ICustomerService>();
+        var dateTimeHelper = EngineContext.Current.Resolve<IDateTimeHelper>();
+        var emailAccountService = EngineContext.Current.Resolve<IEmailAccountService>();
+        var emailAccountSettings = EngineContext.Current.Resolve<Nop.Core.Domain.Messages.EmailAccountSettings>();
+        var localizationService = EngineContext.Current.Resolve<ILocalizationService>();
+        var messageTemplateService = EngineContext.Current.Resolve<IMessageTemplateService>();
+        var messageTokenProvider = EngineContext.Current.Resolve<IMessageTokenProvider>();
+        var phoneOrderModelFactory = EngineContext.Current.Resolve<IPhoneOrderModelFactory>();
+        var storeService = EngineContext.Current.Resolve<IStoreService>();
+        var workContext = EngineContext.Current.Resolve<Nop.Core.IWorkContext>();
 
-        var billingAddress = await _customerService.GetCustomerBillingAddressAsync(customer);
+        var billingAddress = await customerService.GetCustomerBillingAddressAsync(customer);
         var toEmail = !string.IsNullOrWhiteSpace(billingAddress?.Email) ? billingAddress.Email : customer.Email;
 
         if (string.IsNullOrWhiteSpace(toEmail) || !CommonHelper.IsValidEmail(toEmail))
             return (null, toEmail);
 
-        var store = await _storeService.GetStoreByIdAsync(phoneOrder.StoreId);
+        var store = await storeService.GetStoreByIdAsync(phoneOrder.StoreId);
         if (store is null)
             return (null, toEmail);
 
-        var messageTemplates = await _messageTemplateService.GetMessageTemplatesByNameAsync(MessageTemplatePaymentLink.SystemName, store.Id);
+        var messageTemplates = await messageTemplateService.GetMessageTemplatesByNameAsync(MessageTemplatePaymentLink.SystemName, store.Id);
         var messageTemplate = messageTemplates.FirstOrDefault();
         if (messageTemplate is null || !messageTemplate.IsActive)
             return (null, toEmail);
 
         var languageId = await CustomerAttributeExtensions.GetCustomerLanguageIdAsync(EngineContext.Current.Resolve<Nop.Services.Common.IGenericAttributeService>(), customer, store.Id)
-            ?? (await _workContext.GetWorkingLanguageAsync()).Id;
+            ?? (await workContext.GetWorkingLanguageAsync()).Id;
 
-        var emailAccountId = await _localizationService.GetLocalizedAsync(messageTemplate, x => x.EmailAccountId, languageId);
-        var emailAccount = await _emailAccountService.GetEmailAccountByIdAsync(emailAccountId)
-            ?? await _emailAccountService.GetEmailAccountByIdAsync(_emailAccountSettings.DefaultEmailAccountId)
-            ?? (await _emailAccountService.GetAllEmailAccountsAsync()).FirstOrDefault();
+        var emailAccountId = await localizationService.GetLocalizedAsync(messageTemplate, x => x.EmailAccountId, languageId);
+        var emailAccount = await emailAccountService.GetEmailAccountByIdAsync(emailAccountId)
+            ?? await emailAccountService.GetEmailAccountByIdAsync(emailAccountSettings.DefaultEmailAccountId)
+            ?? (await emailAccountService.GetAllEmailAccountsAsync()).FirstOrDefault();
 
         if (emailAccount is null)
             return (null, toEmail);
 
         var tokens = new List<Token>();
 
-        await _messageTokenProvider.AddStoreTokensAsync(tokens, store, emailAccount);
-        await _messageTokenProvider.AddCustomerTokensAsync(tokens, customer);
+        await messageTokenProvider.AddStoreTokensAsync(tokens, store, emailAccount);
+        await messageTokenProvider.AddCustomerTokensAsync(tokens, customer);
 
         var customerName = $"{billingAddress?.FirstName} {billingAddress?.LastName}".Trim();
         if (string.IsNullOrEmpty(customerName))
-            customerName = await _customerService.GetCustomerFullNameAsync(customer);
+            customerName = await customerService.GetCustomerFullNameAsync(customer);
 
-        var orderPanelsModel = await _phoneOrderModelFactory.PrepareOrderPanelsModelAsync(customer, store.Id);
+        var orderPanelsModel = await phoneOrderModelFactory.PrepareOrderPanelsModelAsync(customer, store.Id);
 
         var cartItemsHtml = new StringBuilder();
         cartItemsHtml.Append("<table cellspacing=\"0\" cellpadding=\"4\" border=\"0\" width=\"100%\">");
@@ -112,9 +112,9 @@ public static class WorkflowMessageServiceExtensions
         var linkExpiresOnFormatted = string.Empty;
         if (phoneOrder.LinkExpiresOnUtc.HasValue)
         {
-            var linkExpiresOnLocal = await _dateTimeHelper.ConvertToUserTimeAsync(
+            var linkExpiresOnLocal = await dateTimeHelper.ConvertToUserTimeAsync(
                 phoneOrder.LinkExpiresOnUtc.Value, DateTimeKind.Utc);
-            var expiresLabel = await _localizationService.GetResourceAsync("Admin.Misc.PhoneAndManualOrders.Payment.LinkExpires", languageId, true);
+            var expiresLabel = await localizationService.GetResourceAsync("Admin.Misc.PhoneAndManualOrders.Payment.LinkExpires", languageId, true);
             linkExpiresOnFormatted = string.Format(expiresLabel, linkExpiresOnLocal.ToString("g"));
         }
 
