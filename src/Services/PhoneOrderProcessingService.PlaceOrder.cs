@@ -147,12 +147,12 @@ public partial class PhoneOrderProcessingService : IPhoneOrderProcessingService
 
             var enteredOnUtc = DateTime.UtcNow;
             var orderDate = await _dateTimeHelper.ConvertToUserTimeAsync(createdOnUtc.Value, DateTimeKind.Utc);
-            var by = await _dateTimeHelper.ConvertToUserTimeAsync(enteredOnUtc, DateTimeKind.Utc);
+            var enteredOn = await _dateTimeHelper.ConvertToUserTimeAsync(enteredOnUtc, DateTimeKind.Utc);
 
             await _orderService.InsertOrderNoteAsync(new OrderNote
             {
                 OrderId = order.Id,
-                Note = $"Створено менеджером/оператором з нагоди телефонного замовлення №{placedPhoneOrder.Id} – {FormatNoteDate(orderDate)} ({FormatNoteDate(createdOnUtc.Value)} ({createdByName}), введено - {FormatNoteDate(by)} ({FormatNoteDate(enteredOnUtc)})) {realDateNote}",
+                Note = $"Створено менеджером/оператором з нагоди телефонного замовлення №{placedPhoneOrder.Id} – {FormatNoteDate(orderDate)} ({FormatNoteDate(createdOnUtc.Value)} ({createdByName}), введено - {FormatNoteDate(enteredOn)} ({FormatNoteDate(enteredOnUtc)})) {realDateNote}",
                 DisplayToCustomer = false,
                 CreatedOnUtc = enteredOnUtc
             });
