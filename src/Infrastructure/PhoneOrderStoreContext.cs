@@ -111,9 +111,9 @@ namespace MelveVo.Plugin.Misc.PhoneAndManualOrders.Infrastructure
 
                 if ((storeId = GetCurrentStoreId()) > 0 && storeId != storeOfAddress.Id)
                 {
-                    var requestedStore = await _storeService.GetStoreByIdAsync(storeId);
+                    currentStore = await _storeService.GetStoreByIdAsync(storeId);
 
-                    _cachedStore = TryGetCleanClone(requestedStore, storeOfAddress);
+                    _cachedStore = TryGetCleanClone(currentStore, storeOfAddress);
                 }
 
                 _storeWasLoaded = true;
